@@ -1,0 +1,12 @@
+namespace ElreRia;
+
+public enum UITab
+{
+    /// <summary>
+    /// Default value, meaning no tab is selected.
+    /// </summary>
+    None,
+    Documents,
+    SavedConfigurations,
+    Configurator
+}
