@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Windows;
 using System.Diagnostics;
-using SolriTia_Common;
+using ProdLib_Common;
 using System.Data;
 using Array = System.Array;
 using System.Reflection;

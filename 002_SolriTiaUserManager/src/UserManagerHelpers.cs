@@ -37,7 +37,7 @@ namespace SolriTia.UserManager
                     , true
                     , true
                     , false
-                    , Helpers.GetArchiCADProdLibFolderPath()
+                    , Helpers.GetArchiCADSolriTiaFolderPath()
                     , ""
                     );
             }

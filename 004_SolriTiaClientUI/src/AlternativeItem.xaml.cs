@@ -10,7 +10,7 @@ using System.Windows.Shapes;
 using ElreRia;
 using System.IO;
 using DaldeVo;
-using SolriTia_Common;
+using ProdLib_Common;
 
 namespace SolriTia.ClientUI
 {
@@ -31,7 +31,10 @@ namespace SolriTia.ClientUI
             DMDFile,
             PYFile,
             GeneralFile,
-            Loading
+            Loading,
+            CommonData = Loading,
+            Export = GeneralFile,
+            Dxf = DxfFile
         };
 
         private MainWindow _mainwindow;

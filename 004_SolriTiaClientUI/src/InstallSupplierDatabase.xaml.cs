@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using SolriTia_Common;
+using ProdLib_Common;
 
 namespace SolriTia.ClientUI
 {

@@ -201,9 +201,6 @@ namespace SolriTia.ClientUI
             }
         }
 
-        public delegate void OnInsertRequestedEventHandler(object sender, InsertRequestEventArgs e);
-        public delegate void OnCADExtensionRequestedEventHandler(object sender, CADRequestEventArgs e);
-
         #endregion
     }
 

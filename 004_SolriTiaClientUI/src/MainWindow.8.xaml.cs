@@ -494,10 +494,10 @@ namespace SolriTia.ClientUI
             }
         }
 
-        private string getLocalizedPropertyTypeName(ProdLibDataset prodlibdataset, string propertyTypeGUID, string propertytypename)
+        private string getLocalizedPropertyTypeName(SolriTiaDataset prodlibdataset, string propertyTypeGUID, string propertytypename)
         {
             propertytypename = getLocalizedText(propertytypename);
-            foreach (ProdLibDataset.PropertyTypeTranslationsRow row in prodlibdataset.PropertyTypeTranslations)
+            foreach (SolriTiaDataset.PropertyTypeTranslationsRow row in prodlibdataset.PropertyTypeTranslations)
             {
                 // The first stored translation for the current localization wins over the generic
                 // localized text.

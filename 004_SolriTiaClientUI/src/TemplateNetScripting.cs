@@ -20,7 +20,6 @@ using ProdLib.TemplateEngine.Models;
 using SolriTia.CADTools;
 using ProdLib_Common;
 using static ElreRia.Alternative;
-using ElreRia.ProdLibDataTableAdapters;
 using System.Threading.Tasks;
 
 namespace SolriTia.ClientUI
@@ -37,7 +36,7 @@ namespace SolriTia.ClientUI
         private decimal _softwareVersion;
         private ElreRia.CADData _caddata;
         private ElreRia.SupplierDataset _supplierdataset;
-        private ElreRia.ProdLibDataset _prodlibdataset;
+        private ElreRia.SolriTiaDataset _prodlibdataset;
         private ElreRia.LibrarySettings _librarysettingsdataset;
         private ElreRia.UserSettings _usersettings;
         private ElreRia.PropertyValues _usereditedpropertyvalues;
@@ -52,7 +51,7 @@ namespace SolriTia.ClientUI
         /// <summary>
         /// Resolved once, when the object is created.
         /// </summary>
-        private string prodlibDataFolder = Helpers.GetPublicProdlibDataFolderPath();
+        private string prodlibDataFolder = Helpers.GetPublicSolritiaDataFolderPath();
         private string selectedModule = null;
         private string moduleCellValue = null;
         private string partialPageDefinition = null;
@@ -304,7 +303,7 @@ namespace SolriTia.ClientUI
         {
             this._supplierdataset = supplierdataset;
         }
-        public void setProdLibDataset(ElreRia.ProdLibDataset prodLibDataset)
+        public void setProdLibDataset(ElreRia.SolriTiaDataset prodLibDataset)
         {
             this._prodlibdataset = prodLibDataset;
         }
@@ -483,13 +482,13 @@ namespace SolriTia.ClientUI
         /// is missing are skipped. Duplicate unit or property-type GUIDs make the dictionary Add
         /// throw.
         /// </summary>
-        public static List<List<PropertyValueInfo>> GetPropertyValuesWithInfo(ElreRia.SupplierDataset supplierdataset, ElreRia.ProdLibDataset prodlibdataset, string itemguid, string language, bool getExternalProperties = false)
+        public static List<List<PropertyValueInfo>> GetPropertyValuesWithInfo(ElreRia.SupplierDataset supplierdataset, ElreRia.SolriTiaDataset prodlibdataset, string itemguid, string language, bool getExternalProperties = false)
         {
             var propertyvalueRows = Helpers.GetAllItemProperties(supplierdataset, itemguid, language);
 
-            Dictionary<string, ElreRia.ProdLibDataset.UnitsRow> allunits = new Dictionary<string, ElreRia.ProdLibDataset.UnitsRow>();
+            Dictionary<string, ElreRia.SolriTiaDataset.UnitsRow> allunits = new Dictionary<string, ElreRia.SolriTiaDataset.UnitsRow>();
             foreach (var unit in prodlibdataset.Units) allunits.Add(unit.GUID, unit);
-            Dictionary<string, ElreRia.ProdLibDataset.PropertyTypesRow> allproptypes = new Dictionary<string, ElreRia.ProdLibDataset.PropertyTypesRow>();
+            Dictionary<string, ElreRia.SolriTiaDataset.PropertyTypesRow> allproptypes = new Dictionary<string, ElreRia.SolriTiaDataset.PropertyTypesRow>();
             foreach (var proptype in prodlibdataset.PropertyTypes) allproptypes.Add(proptype.GUID, proptype);
 
             Dictionary<string, List<PropertyValueInfo>> temp = new Dictionary<string, List<PropertyValueInfo>>();
@@ -950,11 +949,11 @@ namespace SolriTia.ClientUI
             string mergeXDataFileContents = "";
             CrossSection.ReadShapesAndDrawingPrimitives(dxfFilenameWithoutExtension, dxfDirectory.FullName, minaobj, false, false, MainWindow.getLocalizedTranslations(), needsSigning, ref shapes2d, ref dxfDrawings, ref mergeXDataFileContents);
             var stream = GDIHelpers.GetShapePNGContents(dxfDrawings, iconsize, iconsize);
-            var file = File.Create(System.IO.Path.Combine(Helpers.GetProdLibTempFolder(), childitemsrow));
+            var file = File.Create(System.IO.Path.Combine(Helpers.GetSolriTiaTempFolder(), childitemsrow));
             stream.CopyTo(file);
             file.Close();
 
-            return System.IO.Path.Combine(Helpers.GetProdLibTempFolder(), childitemsrow);
+            return System.IO.Path.Combine(Helpers.GetSolriTiaTempFolder(), childitemsrow);
         }
 
         // code to construct pages in HTML GUI
@@ -965,7 +964,7 @@ namespace SolriTia.ClientUI
 
         public string getWebUIPath()
         {
-            return Helpers.GetProdLibWebUIFolderPath();
+            return Helpers.GetSolriTiaWebUIFolderPath();
         }
 
         /// <summary>
@@ -1691,7 +1690,7 @@ namespace SolriTia.ClientUI
         /// </summary>
         string filetypeToImage(string filetype)
         {
-            string imagefolder = Helpers.GetPublicProdlibDataFolderPath() + "\\webUI\\resources\\icons";
+            string imagefolder = Helpers.GetPublicSolritiaDataFolderPath() + "\\webUI\\resources\\icons";
             switch (filetype)
             {
                 case "pdf":
@@ -1848,7 +1847,7 @@ namespace SolriTia.ClientUI
                         {
                             drobjdict.Add(drwng);
                         }
-                        string targetpath = Helpers.GetProdLibTempFolder() + "\\" + attachmentsrow.GUID;
+                        string targetpath = Helpers.GetSolriTiaTempFolder() + "\\" + attachmentsrow.GUID;
                         Dictionary<string, object> propvaldict = new Dictionary<string, object>();
                         propvaldict.Add("drawing", drobjdict);
                         propvaldict.Add("target", targetpath);
@@ -1859,7 +1858,7 @@ namespace SolriTia.ClientUI
                     }
                     if (attachmentsrow.FileTypeGUID == "Filetype_dxf")
                     {
-                        string targetpath = Helpers.GetProdLibTempFolder() + "\\" + attachmentsrow.GUID;
+                        string targetpath = Helpers.GetSolriTiaTempFolder() + "\\" + attachmentsrow.GUID;
                         if (dxfToPng(ElreRia.Helpers.GetFullFilePathOnDisk(supplierDataset, attachmentsrow.FileGUID), targetpath)) return targetpath;
                         else
                             return FileHelpers.PathCombine(MainWindow.AssemblyDirectory, "resources\\file.png");
@@ -2104,7 +2103,7 @@ namespace SolriTia.ClientUI
                                 var ad = new Alternative
                                 {
                                     Text = "Loading...",
-                                    ImagePath = FileHelpers.PathCombine(Helpers.GetPublicProdlibDataFolderPath(), "webUI\\resources\\icons\\prodlib_loadingicon_transparent.gif"),
+                                    ImagePath = FileHelpers.PathCombine(Helpers.GetPublicSolritiaDataFolderPath(), "webUI\\resources\\icons\\prodlib_loadingicon_transparent.gif"),
                                     Filetype = "",
                                     AlternativeType = AlternativeTypes.Undefined,
                                     AlternativeFunctionality = a.AlternativeFunctionality,
@@ -2150,7 +2149,7 @@ namespace SolriTia.ClientUI
                                             // "C:\d\Door_front.dxf" is previewed from
                                             // "C:\d\Door_front_THUMBNAIL.dxf".
                                             string tmpDxfFilePath = Path.GetDirectoryName(dp) + "\\" + Path.GetFileNameWithoutExtension(dp) + "_THUMBNAIL" + Path.GetExtension(dp);
-                                            string targetpath = Helpers.GetProdLibTempFolder() + "\\" + ElreRia.Helpers.CreateGUID() + ".png";
+                                            string targetpath = Helpers.GetSolriTiaTempFolder() + "\\" + ElreRia.Helpers.CreateGUID() + ".png";
                                             if (dxfToPng(tmpDxfFilePath, targetpath))
                                                 ad.ImagePath = targetpath;
                                             else
@@ -2162,7 +2161,7 @@ namespace SolriTia.ClientUI
                                         }
                                     }
                                     else
-                                        ad.ImagePath = FileHelpers.PathCombine(Helpers.GetPublicProdlibDataFolderPath(), "webUI\\resources\\icons\\prodlib_loadingicon_transparent.gif"); ;
+                                        ad.ImagePath = FileHelpers.PathCombine(Helpers.GetPublicSolritiaDataFolderPath(), "webUI\\resources\\icons\\prodlib_loadingicon_transparent.gif"); ;
 
                                     ad.AttachmentGUID = "";
                                     // Without recomputation FilePath stays empty, so the entry

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ElreRia;
-using SolriTia_Common;
+using ProdLib_Common;
 namespace SolriTia.ClientUI
 {
     public class ThreadMessageHandler 

@@ -4,7 +4,7 @@ using SolriTia.ClientUI;
 using SolriTia.UserManager;
 using SolriTia.UserManager.View;
 using ElreRia;
-using SolriTia_Common;
+using ProdLib_Common;
 using System.IO.Compression;
 using CefSharp.WinForms;
 using log4net;

@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Xml;
-using SolriTia_Common;
+using ProdLib_Common;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -78,13 +78,13 @@ namespace SolriTia.ClientUI
 
                 // Comprobamos que todos los ficheros se encuentran físicamente y los actualizamos si fallan.
                 string destPath = Helpers.GetPublicSolritiaDataFolderPath();
-                if (Directory.Exists(destPath + "\\webUI"))
+                if (Directory.Exists(Path.Combine(destPath, "webUI")))
                 {
                     foreach (FileIntegrityInfo fileObject in responseObject.files)
                     {
                         bool requiresDownload = true;
-                        string url_relpath = String.Join("\\", fileObject.path.Split('\\').Skip(1));
-                        string filename = destPath + "\\" + url_relpath;
+                        string url_relpath = String.Join(Path.DirectorySeparatorChar.ToString(), fileObject.path.Split('\\').Skip(1));
+                        string filename = Path.Combine(destPath, url_relpath);
 
                         if (!IsInsideFolder(destPath, filename))
                         {
@@ -122,8 +122,8 @@ namespace SolriTia.ClientUI
                     foreach (FileIntegrityInfo fileObject in responseObject.files)
                     {
                         string downloadUrl = UPDATE_URL + "/standalone_file_updater_version/getfile.php?filepath=" + Uri.EscapeDataString(fileObject.path);
-                        string url_relpath = String.Join("\\", fileObject.path.Split('\\').Skip(1));
-                        string filename = destPath + "\\" + url_relpath;
+                        string url_relpath = String.Join(Path.DirectorySeparatorChar.ToString(), fileObject.path.Split('\\').Skip(1));
+                        string filename = Path.Combine(destPath, url_relpath);
 
                         if (!IsInsideFolder(destPath, filename))
                         {
@@ -161,7 +161,7 @@ namespace SolriTia.ClientUI
                 // Comprobamos que todos los ficheros se encuentran físicamente y los actualizamos si fallan.
                 string destPath = Helpers.GetPublicSolritiaDataFolderPath();
                 bool requiresDownload = true;
-                string filename = destPath + "\\ClassificationData.xml";
+                string filename = Path.Combine(destPath, "ClassificationData.xml");
                 if (File.Exists(filename))
                 {
                     // Calculamos el HASH
@@ -215,8 +215,8 @@ namespace SolriTia.ClientUI
                     foreach (FileIntegrityInfo fileObject in responseObject.files)
                     {
                         bool requiresDownload = true;
-                        string url_relpath = String.Join("\\", fileObject.path.Split('\\').Skip(1));
-                        string filename = basePath + "\\" + url_relpath;
+                        string url_relpath = String.Join(Path.DirectorySeparatorChar.ToString(), fileObject.path.Split('\\').Skip(1));
+                        string filename = Path.Combine(basePath, url_relpath);
 
                         if (!IsInsideFolder(basePath, filename))
                         {
@@ -254,8 +254,8 @@ namespace SolriTia.ClientUI
                     foreach (FileIntegrityInfo fileObject in responseObject.files)
                     {
                         string downloadUrl = downloadBaseURL + Uri.EscapeDataString(fileObject.path);
-                        string url_relpath = String.Join("\\", fileObject.path.Split('\\').Skip(1));
-                        string filename = basePath + "\\" + url_relpath;
+                        string url_relpath = String.Join(Path.DirectorySeparatorChar.ToString(), fileObject.path.Split('\\').Skip(1));
+                        string filename = Path.Combine(basePath, url_relpath);
 
                         if (!IsInsideFolder(basePath, filename))
                         {
@@ -727,7 +727,7 @@ namespace SolriTia.ClientUI
             InstalledSuppliersDataset installedsuppliers = new InstalledSuppliersDataset();
 
             var centralizedDataPath = false;
-            SolriTia_Common.ClientSettings.ClientSettings clientSettings = new SolriTia_Common.ClientSettings.ClientSettings();
+            ProdLib_Common.ClientSettings.ClientSettings clientSettings = new ProdLib_Common.ClientSettings.ClientSettings();
             var clientSettingsPath = Helpers.GetClientSettingsDatasetPath();
 
             if (File.Exists(clientSettingsPath))
@@ -758,7 +758,7 @@ namespace SolriTia.ClientUI
         {
             try
             {
-                string root = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "\\" : baseFolder).TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? Path.DirectorySeparatorChar.ToString() : baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(candidate);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }

@@ -31,23 +31,6 @@ namespace SolriTia.ClientUI
     /// </summary>
     public partial class MainWindow : Window
     {
-
-        /// <summary>
-        ///  Main variables and their initialization
-        /// </summary>
-
-        public ProdLib_Common.ConstsAndEnums.StructuralTypes StructuralType = ProdLib_Common.ConstsAndEnums.StructuralTypes.Wall;
-        private decimal _softwareVersion = 0.0M;
-        public decimal SoftwareVersion { get { return _softwareVersion; } set { _softwareVersion = value; } }
-        public ProdLib_Common.ConstsAndEnums.CADSoftware CadSoftware { get; set; }
-        public ProdLib_Common.ConstsAndEnums.CADSoftware RelatedCadSoftware
-        {
-            get
-            {
-                return ProdLib_Common.ConstsAndEnums.GetRelatedCADSoftware(CadSoftware);
-            }
-        }
-        public static string _selectedlocalization = "";
         public static string writePdfFile(string itemGuid, Dictionary<string, PropertyValueInfo> propvalues, string pdffileguid, SupplierDataset supplierdataset)
         {
             // Properties with an empty name or a null value are skipped. A duplicate name would

@@ -3,7 +3,7 @@ using System.IO.Compression;
 using System.Windows.Controls;
 
 using ElreRia;
-using SolriTia_Common;
+using ProdLib_Common;
 using CefSharp;
 using System.Windows;
 using SolriTia.ClientUI;

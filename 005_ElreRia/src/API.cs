@@ -15,7 +15,16 @@ namespace ElreRia
             Revit,
             Tekla,
             BricsCAD,
-            Archicad
+            Archicad,
+            ThreeD,
+            Attachment,
+            RevitSwitch,
+            none = None,
+            pdf = PDF,
+            dxf = DwgDxf,
+            revit = Revit,
+            tekla = Tekla,
+            bcad = BricsCAD
         }
 
         /// <summary>
@@ -31,12 +40,15 @@ namespace ElreRia
             /// DragAndDrop is 5, which is the bit pattern Open | Insert, so HasFlag(Open) and
             /// HasFlag(Insert) are both true for it. Compare it with == rather than flag tests.
             /// </summary>
-            DragAndDrop = 5
+            DragAndDrop = 5,
+            WindowsAppExe = 8
         }
 
         public enum AlternativeTypes
         {
-            None, NativeType_, DxfFile, ShapeFile, RevitComponent, RevitProject, DMDFile, PYFile, RevitItemExtension, RevitSharedParametersTxt, RevitPropertySetTxt, PdfFile, DwgFile, File3D, SketchupFile, BcadItemExtension, TeklaCustomItem, TeklaProfile, RevitTxt, ProductCard, ArchicadFile, TeklaTsepInstaller, ArchicadXml
+            None, NativeType_, DxfFile, ShapeFile, RevitComponent, RevitProject, DMDFile, PYFile, RevitItemExtension, RevitSharedParametersTxt, RevitPropertySetTxt, PdfFile, DwgFile, File3D, SketchupFile, BcadItemExtension, TeklaCustomItem, TeklaProfile, RevitTxt, ProductCard, ArchicadFile, TeklaTsepInstaller, ArchicadXml,
+            RevitFile = RevitComponent, DXFFile = DxfFile, DWGFile = DwgFile, PDFFile = PdfFile, DocumentFile = PdfFile, PythonFile = ShapeFile, DMD = DMDFile, RevitTXT = RevitSharedParametersTxt, Import_3D = File3D, RevitDLL = RevitItemExtension, BcadDLL = BcadItemExtension, InsertUEL = TeklaCustomItem, InsertProfile = TeklaProfile, InsertTeklaTsep = TeklaTsepInstaller, ArchicadXML = ArchicadXml, OtherFile = NativeType_,
+            Undefined = 23, Unknown, Revit, RevitExe, StructuralProperties, Curves2D, Windows_Exe, DWG, LocalDynamicDWG, LocalFile, SchedulableElement, Path, DWGDrawing, StepModel, DWGComponent, Component3DModel, PreviewPNG, GenericModel, IFCModel, DWGModel, RCPModel, XMLFile, Extension, TextDxf, GenericURL, LinkURL, DocURL, ClassificationURL, InventorBackstage, Rhino, ItemAdjuster, BuildupAdjuster, Schematic, Drawing2D, Drawing, OutputsPdf, RequiresSatAlternative, Component, ParameterFile, IFCExport
         }
 
         /// <summary>
@@ -635,6 +647,64 @@ namespace ElreRia
             ExecuteJSCodeInMainWindowBrowser = 41,
             RevitExtension_SetShemaToElements = 42,
             CallCADExtensionInTheSameProcess = 43,
+            setSelectedItem = 44,
+            setSelectedItemGUID = 45,
+            JavaScript = 46,
+            renderItemFromResults = 47,
+            reopen = 48,
+            reopenWithFilenameFilter = 49,
+            showLoading = 50,
+            ResetPropertyValues = 51,
+            UpdateUserEditedPropertyValue = 52,
+            ResizeUI = 53,
+            UpdateSinglePropertyValue = 54,
+            showAlternativesWorkaround = 55,
+            CreateAlternativesGroupClean = 56,
+            StartExternalDownload = 57,
+            dragAlternative = 58,
+            OpenAlternative = 59,
+            InsertAlternative = 60,
+            InsertAlternativePropertyValues = 61,
+            DownloadUpdateManually = 62,
+            DownloadAndInstallUpdate = 63,
+            AutoUpdateSuppliers = 64,
+            CancelRestartUI = 65,
+            UpdateLibraryFinished = 66,
+            OnConfigurationSubmitted = 67,
+            OnSoftwareSettingsSubmitted = 68,
+            ShowWindow = 69,
+            ShowAbout = 70,
+            ShowExtensionDocument = 71,
+            ShowExtensionDocumentSameProcess = 72,
+            ActivateConfigurator = 73,
+            HideConfigurators = 74,
+            GlobalObjectLanguage = 75,
+            TriggerOpenAttachment = 76,
+            TriggerInsertAttachment = 77,
+            TriggerInsertModule = 78,
+            TriggerDXFToPNG = 79,
+            SetPropertyValue_FromHTMLPage = 80,
+            SelectItemByIndex_FromHTMLPage = 81,
+            SelectItemByGUID_FromHTMLPage = 82,
+            SetSelectedItemGUID_FromHTMLPage = 83,
+            SelectUiTab = 84,
+            SwitchProject = 85,
+            InsertPosition = 86,
+            RedrawInsertPreview = 87,
+            InsertInBackground = 88,
+            ProcessCADExtensionRequest = 89,
+            CADEXTENSIONREQUEST = 90,
+            InsertEditStructuralObject = 91,
+            WebLib_ShowEditWindow = 92,
+            RestartAndOpenUi = 93,
+            TransferProdLibDataTypeInstance = 94,
+            SetSchemaAfterPlacement = 95,
+            InsertObjectDWGWithoutLayerMapping = 96,
+            CADextCall = 97,
+            ElevatorCreated = 98,
+            InvokeFamilyTypeDialog = 99,
+            ReRegisterFileWatchers = 100,
+            DatasetUpdated = 101,
         }
 
         /// <summary>
@@ -740,6 +810,11 @@ namespace ElreRia
         public ActionInformation() { }
 
         public string OwnerWindowGUID { get; set; }
+
+        /// <summary>
+        /// The supplier window an action belongs to is the window that queued it.
+        /// </summary>
+        public string SupplierWindowName { get { return this.OwnerWindowGUID; } set { this.OwnerWindowGUID = value; } }
 
         public string Data { get; set; }
 
@@ -923,7 +998,7 @@ namespace ElreRia
             {
                 try
                 {
-                    string settingsPath = System.IO.Path.Combine(Helpers.GetProdLibWebUIFolderPath(), "Settings.json");
+                    string settingsPath = System.IO.Path.Combine(Helpers.GetSolriTiaWebUIFolderPath(), "Settings.json");
                     if (System.IO.File.Exists(settingsPath))
                     {
                         _settings = JsonHelpers.Deserialize<ProdLibAppSettings>(System.IO.File.ReadAllText(settingsPath));

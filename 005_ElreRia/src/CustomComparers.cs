@@ -14,7 +14,7 @@ namespace ElreRia
         }
     }
 
-    public class SuppliersRowCustomComparer : IComparer<ProdLibDataset.SuppliersRow>
+    public class SuppliersRowCustomComparer : IComparer<SolriTiaDataset.SuppliersRow>
     {
         public SuppliersRowCustomComparer()
         {
@@ -37,7 +37,7 @@ namespace ElreRia
         /// as a side effect of sorting. String CompareTo is culture-sensitive, and a null Name
         /// throws.
         /// </summary>
-        public int Compare(ProdLibDataset.SuppliersRow x, ProdLibDataset.SuppliersRow y)
+        public int Compare(SolriTiaDataset.SuppliersRow x, SolriTiaDataset.SuppliersRow y)
         {
             if (y.IsCategoryNull())
             {
@@ -78,9 +78,9 @@ namespace ElreRia
         }
     }
 
-    public class SuppliersRowIndexComparer : IComparer<ProdLibDataset.SuppliersRow>
+    public class SuppliersRowIndexComparer : IComparer<SolriTiaDataset.SuppliersRow>
     {
-        public int Compare(ProdLibDataset.SuppliersRow x, ProdLibDataset.SuppliersRow y)
+        public int Compare(SolriTiaDataset.SuppliersRow x, SolriTiaDataset.SuppliersRow y)
         {
             return x.Index.CompareTo(y.Index);
         }
@@ -106,6 +106,63 @@ namespace ElreRia
                 return 1;
             }
             return x.Index.CompareTo(y.Index);
+        }
+    }
+}
+
+namespace ElreRia
+{
+    /// <summary>
+    /// Orders the properties of one type group by their index, then by name.
+    /// </summary>
+    public class PropertyValueInfoComparer : IComparer<PropertyValueInfo>
+    {
+        public int Compare(PropertyValueInfo x, PropertyValueInfo y)
+        {
+            int result = x.PropertyIndex.CompareTo(y.PropertyIndex);
+            if (result == 0)
+            {
+                result = string.CompareOrdinal(x.PropertyName, y.PropertyName);
+            }
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// Orders the type groups by the type index of their first property; an empty group goes first.
+    /// </summary>
+    public class PropertyTypeIndexComparer : IComparer<List<PropertyValueInfo>>
+    {
+        public int Compare(List<PropertyValueInfo> x, List<PropertyValueInfo> y)
+        {
+            int xindex = x.Count > 0 ? x[0].PropertyTypeIndex : int.MinValue;
+            int yindex = y.Count > 0 ? y[0].PropertyTypeIndex : int.MinValue;
+            return xindex.CompareTo(yindex);
+        }
+    }
+
+    /// <summary>
+    /// Orders sub-items by their Index text: numbers by value before other texts, which compare as
+    /// text; a null index counts as "".
+    /// </summary>
+    public class SubItemIndexComparer : IComparer<SupplierDataset.SubItemsRow>
+    {
+        public int Compare(SupplierDataset.SubItemsRow x, SupplierDataset.SubItemsRow y)
+        {
+            string xindex = x.IsIndexNull() ? "" : x.Index;
+            string yindex = y.IsIndexNull() ? "" : y.Index;
+            int xvalue, yvalue;
+            bool xnumber = int.TryParse(xindex, out xvalue);
+            bool ynumber = int.TryParse(yindex, out yvalue);
+            if (xnumber && ynumber)
+            {
+                return xvalue.CompareTo(yvalue);
+            }
+            if (xnumber != ynumber)
+            {
+                return xnumber ? -1 : 1;
+            }
+            return string.CompareOrdinal(xindex, yindex);
         }
     }
 }

@@ -1,6 +1,5 @@
 using ElreRia;
 using ProdLib_Common;
-using ProdLib_Common.Filesystem.Unpacked;
 using System;
 using System.Data.Common;
 using System.IO;

@@ -3,32 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Windows;
-using SolriTia_Common;
-using ElreRia.DataSets;
-using ElreRia.DataSets.SupplierDatasetTableAdapters;
+using ProdLib_Common;
 using System.Reflection;
 using System.Drawing;
-using ElreRia.DataSets.SolriTiaDatasetTableAdapters;
-using ElreRia.Json;
-using SolriTia_Common.Auth0Api;
 using ICSharpCode.SharpZipLib.Zip;
-using SolriTia_Common.JsonConverters;
-using ElreRia.DatabaseUpdater;
-using ElreRia.DataSets.UserDataTableAdapters;
 using System.Diagnostics;
-using ElreRia.DataSets.MaterialDatasetTableAdapters;
-using ElreRia.DataSets.ClassificationDatasetTableAdapters;
-using ElreRia.DataVersionDatasetTableAdapters;
 using System.Collections;
-using ElreRia.Json.PageDefinition;
-using SolriTia_Common.ClientSettings;
+using ProdLib_Common.ClientSettings;
 
 namespace ElreRia
 {
     public class Helpers
     {
-        public enum MaterialsPaths { MaterialsDataset, MaterialsFolder, HatchPatternsFolder, SolriTiaPATFile, AppearanceFolder, BrandsFolder, CategoriesFolder}
-        public enum PageURLs { URLTroubleshooting, URLPrivacyPolicy};
+        public enum MaterialsPaths { MaterialsDataset, MaterialsFolder, HatchPatternsFolder, SolriTiaPATFile, AppearanceFolder, BrandsFolder, CategoriesFolder, Config = MaterialsFolder}
+        public enum PageURLs { URLTroubleshooting, URLPrivacyPolicy, OnlineHelp};
+        public enum IsParameterIEnableNullValuesEnum { ReadFromPropertyValue }
+        public enum PropertyUIEditingModeEnum { HiddenOrReadOnly = 2 }
         public static bool UseWorkingFolder = false;
         public static bool IsInTestMode = false;
         public static string MyLibFTemplateFolderName = "SolriTia.MyLib.Files";
@@ -55,7 +45,14 @@ namespace ElreRia
             LoggerAPI,
             LoggerAPI2,
             GetDataUpdates,
-            GetDatasetHash
+            GetDatasetHash,
+            GetLatestSoftwareVersions,
+            GetLatestProdLibDatasetHash,
+            DownloadWebPage,
+            SoftwareUpdatesWebPath,
+            StandaloneFileUpdaterWebPath,
+            SolriTia,
+            LOG_V2
         }
 
         public class DownloadSupplierDatabaseException : Exception
@@ -64,7 +61,8 @@ namespace ElreRia
             {
                 LockedFile,
                 LockedDllFile,
-                Other
+                Other,
+                RestartSoftware = LockedDllFile
             }
 
             public ECause Cause;
@@ -94,7 +92,7 @@ namespace ElreRia
         public static string GetExecutingAssemblyFolder()
         {
             UriBuilder uri = new UriBuilder(Assembly.GetExecutingAssembly().CodeBase);
-            return Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path).Replace('/', '\\'));
+            return Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path).Replace('/', Path.DirectorySeparatorChar));
         }
 
         /// <summary>
@@ -782,7 +780,7 @@ namespace ElreRia
             {
                 // parts[Length - 2] is the folder that holds the "SolriTia" temp folder, i.e. the
                 // parent of Path.GetTempPath().
-                string[] parts = tempFolder.Split('\\');
+                string[] parts = tempFolder.Split(Path.DirectorySeparatorChar);
                 try
                 {
                     Guid guid;
@@ -1010,7 +1008,7 @@ namespace ElreRia
         /// </summary>
         public static string GetCentrallizedCustomSupplierDatasetPath(string supplierGUID)
         {
-            SolriTia_Common.ClientSettings.ClientSettings clientSettings = new SolriTia_Common.ClientSettings.ClientSettings();
+            ProdLib_Common.ClientSettings.ClientSettings clientSettings = new ProdLib_Common.ClientSettings.ClientSettings();
             string clientSettingsPath = GetClientSettingsDatasetPath();
             if (File.Exists(clientSettingsPath))
             {
@@ -2302,7 +2300,7 @@ namespace ElreRia
 
         public static string GetLogFolder()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SolriTia", "SolriTia") + "\\logs";
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SolriTia", "SolriTia", "logs");
         }
 
         public static string GetLogFileNameBase(bool materials)

@@ -8,6 +8,9 @@ namespace ElreRia
         None,
         Documents,
         SavedConfigurations,
-        Configurator
+        Configurator,
+        TabItemInfo,
+        ProductCard,
+        SpecialFeatures
     }
 }

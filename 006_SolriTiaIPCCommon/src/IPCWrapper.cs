@@ -1,4 +1,4 @@
-using SolriTia_Common;
+using ProdLib_Common;
 using System;
 using System.Collections.Generic;
 using System.IO.Pipes;
@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Reflection.Metadata;
 using System.Xml.Linq;
 using System.Threading;
 using ElreRia;
@@ -747,7 +746,7 @@ namespace SolriTia.IPCCommon
         {
             if (_clientStream == null)
             {
-                _clientStream = new NamedPipeClientStream(".", _clientPipe, PipeDirection.InOut, PipeOptions.CurrentUserOnly);
+                _clientStream = new NamedPipeClientStream(".", _clientPipe, PipeDirection.InOut, PipeOptions.None);
                 _clientStream.Connect();
                 _clientWriter = new StreamWriter(_clientStream);
                 _clientReader = new StreamReader(_clientStream);
@@ -817,9 +816,9 @@ namespace SolriTia.IPCCommon
         {
             if (_serverStream == null)
             {
-                // This allows one server instance and accepts only the current user. Calling
+                // This allows one server instance, with the default pipe access. Calling
                 // WaitForConnection here blocks the worker task until the helper connects.
-                _serverStream = new NamedPipeServerStream(_serverPipe, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.CurrentUserOnly);
+                _serverStream = new NamedPipeServerStream(_serverPipe, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None);
                 _serverStream.WaitForConnection();
                 _serverReader = new StreamReader(_serverStream);
                 _serverWriter = new StreamWriter(_serverStream);

@@ -1,5 +1,5 @@
 using System;
-using SolriTia_Common.ConstsAndEnums;
+using static ProdLib_Common.ConstsAndEnums;
 using ElreRia;
 
 namespace SolriTia.IPCCommon

@@ -151,7 +151,7 @@ namespace UpdateChecker
                         Helpers.GetDatabaseFile("ProdLib", "ProdLib", startedinworkingfolder, usetempfolder, currentUser, null, "");
 
                         //Now make sure the tables file as no errors in it. sometimes the network is just not good enough, which causes errors
-                        ProdLibDataset tmp = new ProdLibDataset();
+                        SolriTiaDataset tmp = new SolriTiaDataset();
                         try
                         {
                             tmp.SafeReadXml(p);

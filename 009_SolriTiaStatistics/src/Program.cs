@@ -8,7 +8,7 @@ using SolriTia.LogRequestModels;
 using ElreRia;
 using System.IO;
 using SolriTia.UserManager;
-using SolriTia_Common;
+using ProdLib_Common;
 
 namespace SolriTia.Statistics
 {

@@ -26,6 +26,7 @@ using Helpers = ElreRia.Helpers;
 using CommonHelpers = ProdLib_Common.CommonHelpers;
 using FileHelpers = ProdLib_Common.FileHelpers;
 using Path = System.IO.Path;
+using ProdLibDataset = ElreRia.SolriTiaDataset;
 
 
 // This line is not mandatory, but improves loading performances
@@ -168,7 +169,7 @@ namespace ProdLib_BcadExtension
                 // The certificate is checked with false first, and the result decides whether the
                 // dll is loaded. The second call, with true, runs only after that check passes,
                 // and its return value is ignored.
-                if(Helpers.VerifyFileCertificate(e.FullFilename, e.SupplierGUID, false))
+                if(BcadTools.VerifyFileCertificate(e.FullFilename, e.SupplierGUID, false))
                 {
                     Helpers.VerifyFileCertificate(e.FullFilename, e.SupplierGUID, true);
 
@@ -293,7 +294,7 @@ namespace ProdLib_BcadExtension
                 new DocumentCollectionEventHandler(DocumentManager_DocumentToBeDestroyed);
 
             // Create filewatchers to get new datasets faster
-            this.fileWatcherSuppliers = AddFileWatcher(Helpers.GetPublicProdlibDataFolderPath(), Path.GetFileName(Helpers.GetInstalledSuppliersDatasetPath()));
+            this.fileWatcherSuppliers = AddFileWatcher(Helpers.GetPublicSolritiaDataFolderPath(), Path.GetFileName(Helpers.GetInstalledSuppliersDatasetPath()));
             this.fileWatcherSettings = AddFileWatcher(Path.GetDirectoryName(Helpers.GetUserSettingsDatasetPath()), Path.GetFileName(Helpers.GetUserSettingsDatasetPath()));
 
             bool visible = false;
@@ -596,7 +597,7 @@ namespace ProdLib_BcadExtension
             // A COLORTHEME value of 0 selects the dark panel colours; any other value selects the
             // light ones.
             PanelSettings.ThemeColors tc = ((short)Application.GetSystemVariable("COLORTHEME") == 0) ?
-                PanelSettings.ThemeColors.Dark : PanelSettings.ThemeColors.Light;
+                PanelSettings.ThemeColors.kAcadDARK : PanelSettings.ThemeColors.kAcadLIGHT;
 
             List<SupplierList> panelList = Generator.GeneratePanels(tc, ConstsAndEnums.CADSoftware.AutoCAD);
             foreach (SupplierList sl in panelList)
@@ -618,7 +619,7 @@ namespace ProdLib_BcadExtension
                 if (e.Name == "COLORTHEME" && e.Changed && panelList != null)
                 {
                     PanelSettings.ThemeColors newTc = ((short)Application.GetSystemVariable("COLORTHEME") == 0) ?
-                    PanelSettings.ThemeColors.Dark : PanelSettings.ThemeColors.Light;
+                    PanelSettings.ThemeColors.kAcadDARK : PanelSettings.ThemeColors.kAcadLIGHT;
 
                     foreach (SupplierList panel in panelList)
                         panel.ChangeThemeColors(newTc);
@@ -648,7 +649,7 @@ namespace ProdLib_BcadExtension
                     _ps.Remove(0);
                 }
                 PanelSettings.ThemeColors tc = ((short)Application.GetSystemVariable("COLORTHEME") == 0) ?
-                PanelSettings.ThemeColors.Dark : PanelSettings.ThemeColors.Light;
+                PanelSettings.ThemeColors.kAcadDARK : PanelSettings.ThemeColors.kAcadLIGHT;
 
                 SupplierList panel = Generator.GenerateSearchResults(tc, ConstsAndEnums.CADSoftware.AutoCAD);
                 AddEventTriggers(panel);
@@ -676,7 +677,7 @@ namespace ProdLib_BcadExtension
                 _ps.Remove(0);
             }
             PanelSettings.ThemeColors tc = ((short)Application.GetSystemVariable("COLORTHEME") == 0) ?
-                PanelSettings.ThemeColors.Dark : PanelSettings.ThemeColors.Light;
+                PanelSettings.ThemeColors.kAcadDARK : PanelSettings.ThemeColors.kAcadLIGHT;
 
             var result = Generator.GeneratePanels(tc, ConstsAndEnums.CADSoftware.AutoCAD);
             foreach (SupplierList panel in result)
@@ -932,7 +933,7 @@ namespace ProdLib_BcadExtension
         {
             AcadApplication app = Application.AcadApplication as AcadApplication;
 
-            GetSuppliers(out List<ProdLibDataset.SuppliersRow> preinstalled_, out List<ProdLibDataset.SuppliersRow> suppliers_, out List<ProdLibDataset.SuppliersRow> customSuppliers_);
+            GetSuppliers(out List<SolriTiaDataset.SuppliersRow> preinstalled_, out List<SolriTiaDataset.SuppliersRow> suppliers_, out List<SolriTiaDataset.SuppliersRow> customSuppliers_);
 
             bool createMenu = true;
 
@@ -966,9 +967,9 @@ namespace ProdLib_BcadExtension
                         // the end is a stale entry.
                         for (int i = 0; i < 3 && !mod; ++i)
                         {
-                            List<ProdLibDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
+                            List<SolriTiaDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
 
-                            foreach (ProdLibDataset.SuppliersRow sup in main_supp)
+                            foreach (SolriTiaDataset.SuppliersRow sup in main_supp)
                             {
                                 string name = FixName(sup.Name);
                                 if (items.Contains(name))
@@ -1000,9 +1001,9 @@ namespace ProdLib_BcadExtension
 
                             for (int i = 0; i < 3 && !mod; ++i)
                             {
-                                List<ProdLibDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
+                                List<SolriTiaDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
 
-                                foreach (ProdLibDataset.SuppliersRow sup in main_supp)
+                                foreach (SolriTiaDataset.SuppliersRow sup in main_supp)
                                 {
                                     string name = FixName(sup.Name);
                                     if (items.Contains(name))
@@ -1052,7 +1053,7 @@ namespace ProdLib_BcadExtension
                     creator.AddMenuItem(_webLibLabel, COMMAND_PRODLIB_WEB_LIB, weblib.name, logo);
                 }
 
-                foreach (ProdLibDataset.SuppliersRow sup in preinstalled_)
+                foreach (SolriTiaDataset.SuppliersRow sup in preinstalled_)
                 {
                     creator.AddMenuItem(sup);
                 }
@@ -1078,7 +1079,7 @@ namespace ProdLib_BcadExtension
 
                             if (currentRows != null && currentRows.Count > 0)
                             {
-                                List<ProdLibDataset.SuppliersRow> tempsr = new List<ProdLibDataset.SuppliersRow>();
+                                List<SolriTiaDataset.SuppliersRow> tempsr = new List<SolriTiaDataset.SuppliersRow>();
 
                                 foreach (var supplierRow in currentRows)
                                 {
@@ -1095,11 +1096,11 @@ namespace ProdLib_BcadExtension
 
                                 if (tempsr.Count > 0)
                                 {
-                                    tempsr.Sort(delegate (ProdLibDataset.SuppliersRow emp1, ProdLibDataset.SuppliersRow emp2)
+                                    tempsr.Sort(delegate (SolriTiaDataset.SuppliersRow emp1, SolriTiaDataset.SuppliersRow emp2)
                                     {
                                         return emp1.Name.CompareTo(emp2.Name);
                                     });
-                                    tempsr.ForEach(delegate (ProdLibDataset.SuppliersRow row)
+                                    tempsr.ForEach(delegate (SolriTiaDataset.SuppliersRow row)
                                     {
                                         creator.AddMenuItem(row);
                                     });
@@ -1126,7 +1127,7 @@ namespace ProdLib_BcadExtension
                     if (allSuppliers.Count > 0)
                         creator.AddSeparator();
 
-                    foreach (ProdLibDataset.SuppliersRow sup in customSuppliers_)
+                    foreach (SolriTiaDataset.SuppliersRow sup in customSuppliers_)
                     {
                         creator.AddMenuItem(sup);
                     }
@@ -1256,9 +1257,9 @@ namespace ProdLib_BcadExtension
                 };
                 tab.Panels.Add(panel2);
 
-                GetSuppliers(out List<ProdLibDataset.SuppliersRow> preinstalled_, out List<ProdLibDataset.SuppliersRow> suppliers_, out List<ProdLibDataset.SuppliersRow> customSuppliers_);
+                GetSuppliers(out List<SolriTiaDataset.SuppliersRow> preinstalled_, out List<SolriTiaDataset.SuppliersRow> suppliers_, out List<SolriTiaDataset.SuppliersRow> customSuppliers_);
 
-                foreach (ProdLibDataset.SuppliersRow row in suppliers_)
+                foreach (SolriTiaDataset.SuppliersRow row in suppliers_)
                 {
                     RibbonPanelSource ribbonPanelSource = null; // Panel used depending on the panel it is assigned to
                     bool addNewRow = false;
@@ -1305,7 +1306,7 @@ namespace ProdLib_BcadExtension
                 if (ribbonPanelSource1.Items.Count == 0)
                     tab.Panels.RemoveAt(tab.Panels.Count - 1);
 
-                foreach (ProdLibDataset.SuppliersRow row in preinstalled_)
+                foreach (SolriTiaDataset.SuppliersRow row in preinstalled_)
                 {
                     string logoPath = GetLogoImagePath(row.Name, Helpers.GetSupplierSmallLogoImage(row.GUID));
                     CreateOrUpdateRibbonButton(panelsource1, COMMAND_PRODLIB_SHOWUI + row.GUID + " ", FixName(row.Name), string.Format("Launch {0} User Interface", row.Name), logoPath);
@@ -1320,7 +1321,7 @@ namespace ProdLib_BcadExtension
                     };
                     tab.Panels.Add(rp);
 
-                    foreach (ProdLibDataset.SuppliersRow row in customSuppliers_)
+                    foreach (SolriTiaDataset.SuppliersRow row in customSuppliers_)
                     {
                         string logoPath = GetLogoImagePath(row.Name, Helpers.GetSupplierSmallLogoImage(row.GUID));
                         CreateOrUpdateRibbonButton(ribbonPanelSourceGroup, COMMAND_PRODLIB_SHOWUI + row.GUID + " ", FixName(row.Name), string.Format("Launch {0} User Interface", row.Name), logoPath);
@@ -1364,11 +1365,11 @@ namespace ProdLib_BcadExtension
 
         }
 
-        private void GetSuppliers(out List<ProdLibDataset.SuppliersRow> preinstalled_, out List<ProdLibDataset.SuppliersRow> suppliers_, out List<ProdLibDataset.SuppliersRow> customSuppliers_)
+        private void GetSuppliers(out List<SolriTiaDataset.SuppliersRow> preinstalled_, out List<SolriTiaDataset.SuppliersRow> suppliers_, out List<SolriTiaDataset.SuppliersRow> customSuppliers_)
         {
-            preinstalled_ = new List<ProdLibDataset.SuppliersRow>();
-            suppliers_ = new List<ProdLibDataset.SuppliersRow>();
-            customSuppliers_ = new List<ProdLibDataset.SuppliersRow>();
+            preinstalled_ = new List<SolriTiaDataset.SuppliersRow>();
+            suppliers_ = new List<SolriTiaDataset.SuppliersRow>();
+            customSuppliers_ = new List<SolriTiaDataset.SuppliersRow>();
             try
             {
                 string datasetPath = Helpers.GetInstalledSuppliersDatasetPath();
@@ -1376,8 +1377,8 @@ namespace ProdLib_BcadExtension
                 InstalledSuppliersDataset installedDS = new InstalledSuppliersDataset();
                 installedDS.SafeReadXml(datasetPath, ReadXmlExtension.Mode.Standard);
 
-                string path = Helpers.GetProdLibDatasetPath();
-                ProdLibDataset ds = new ProdLibDataset();
+                string path = Helpers.GetSolriTiaDatasetPath();
+                SolriTiaDataset ds = new SolriTiaDataset();
                 if (System.IO.File.Exists(path))
                 {
                     // When the dataset cannot be read, all three lists stay empty for the standard
@@ -1387,7 +1388,7 @@ namespace ProdLib_BcadExtension
 
                     foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in installedDS.InstalledSuppliers)
                     {
-                        foreach (ProdLibDataset.SuppliersRow row2 in ds.Suppliers)
+                        foreach (SolriTiaDataset.SuppliersRow row2 in ds.Suppliers)
                         {
                             if (row2.GUID == row.SupplierGUID)
                             {
@@ -1404,7 +1405,7 @@ namespace ProdLib_BcadExtension
                         }
                     }
 
-                    foreach (ProdLibDataset.SuppliersRow row2 in ds.Suppliers)
+                    foreach (SolriTiaDataset.SuppliersRow row2 in ds.Suppliers)
                     {
                         if (!row2.IsPreInstalledNull() && row2.PreInstalled == true)
                         {
@@ -1415,12 +1416,12 @@ namespace ProdLib_BcadExtension
                         }
                     }
 
-                    preinstalled_.Sort(delegate (ProdLibDataset.SuppliersRow emp1, ProdLibDataset.SuppliersRow emp2)
+                    preinstalled_.Sort(delegate (SolriTiaDataset.SuppliersRow emp1, SolriTiaDataset.SuppliersRow emp2)
                     {
                         return emp1.Name.CompareTo(emp2.Name);
                     });
 
-                    suppliers_.Sort(delegate (ProdLibDataset.SuppliersRow emp1, ProdLibDataset.SuppliersRow emp2)
+                    suppliers_.Sort(delegate (SolriTiaDataset.SuppliersRow emp1, SolriTiaDataset.SuppliersRow emp2)
                     {
                         return emp1.Name.CompareTo(emp2.Name);
                     });
@@ -1445,7 +1446,7 @@ namespace ProdLib_BcadExtension
                         useNetworkFolder = true;
                 }
                 string customInstalledSuppliersDatasetPath = Helpers.GetCustomInstalledSuppliersDatasetPath(useNetworkFolder);
-                string customProdLibDatasetPath = Helpers.GetCustomProdLibDatasetPath(useNetworkFolder);
+                string customProdLibDatasetPath = Helpers.GetCustomSolriTiaDatasetPath(useNetworkFolder);
 
                 InstalledSuppliersDataset customInstalledDS = new InstalledSuppliersDataset();
                 customInstalledDS.SafeReadXml(customInstalledSuppliersDatasetPath, ReadXmlExtension.Mode.Custom);
@@ -1466,13 +1467,13 @@ namespace ProdLib_BcadExtension
                     List<InstalledSuppliersDataset.InstalledSuppliersRow> rows = customInstalledDS.InstalledSuppliers.ToList();
                     rows.Sort(new ElreRia.InstalledSuppliersRowIndexComparer());
 
-                    ProdLibDataset customDS = new ProdLibDataset();
+                    SolriTiaDataset customDS = new SolriTiaDataset();
                     if (System.IO.File.Exists(customProdLibDatasetPath))
                     {
                         customDS.SafeReadXml(customProdLibDatasetPath, ReadXmlExtension.Mode.Custom);
                         foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in rows)
                         {
-                            var tempRows = customDS.Suppliers.Cast<ProdLibDataset.SuppliersRow>().Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
+                            var tempRows = customDS.Suppliers.Cast<SolriTiaDataset.SuppliersRow>().Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
                             if (tempRows.Count() > 0)
                             {
                                 var tempSupplierRow = tempRows.First();

@@ -382,6 +382,10 @@ namespace ProdLib_Common
 				case EDataFolder.DF_DMD:
 					if (_dmdFolderPath != "") return _dmdFolderPath;
 					break;
+				case EDataFolder.Temp:
+					return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ProdLib")).FullName;
+				case EDataFolder.LogoImages:
+					return Directory.CreateDirectory(Path.Combine(GetDataFolderPath(EDataFolder.DF_CONTENT), "LogoImages")).FullName;
 			}
 
 			string basePath = null;
@@ -486,7 +490,7 @@ namespace ProdLib_Common
             // CodeBase is a file URI, so it is unescaped and its slashes are converted to build a
             // local folder path.
             UriBuilder uri = new UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
-            return Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path).Replace('/', '\\'));
+            return Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path).Replace('/', Path.DirectorySeparatorChar));
         }
 
         public static string GetCommonDocumentsFolder()
@@ -512,7 +516,17 @@ namespace ProdLib_Common
 		public enum EDataFolder
 		{
 			DF_CONTENT = 0,
-			DF_DMD = 1
+			DF_DMD = 1,
+			Temp = 2,
+			LogoImages = 3,
+			SolriTia = DF_CONTENT,
+			ProductionLibrary = DF_CONTENT,
+			Main = DF_CONTENT,
+			MainDataFolder = DF_CONTENT,
+			Machine = DF_CONTENT,
+			Common = DF_CONTENT,
+			DMD = DF_DMD,
+			PublicDMDFolder = DF_DMD
 		}
 	}
 }

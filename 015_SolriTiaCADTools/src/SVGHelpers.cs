@@ -11,7 +11,7 @@ namespace SolriTia.CADTools
         /// Shapes must be drawn after text, and that order cannot be swapped without flipping the
         /// text.
         /// </summary>
-        public static SvgGraphics _CreateSVGGraphFromDrawingPrimitives(List<SolriTia_Common.DrawingPrimitiveBase> shapePrimitives, int centerPointX, int centerPointY)
+        public static SvgGraphics _CreateSVGGraphFromDrawingPrimitives(List<ProdLib_Common.DrawingPrimitiveBase> shapePrimitives, int centerPointX, int centerPointY)
         {
             SvgGraphics svgGraph = new SvgGraphics();
 
@@ -30,7 +30,7 @@ namespace SolriTia.CADTools
             return svgGraph;
         }
 
-        public static string GetShapeSVGContent(List<SolriTia_Common.DrawingPrimitiveBase> shapePrimitives, int centerPoinX, int centerPointY)
+        public static string GetShapeSVGContent(List<ProdLib_Common.DrawingPrimitiveBase> shapePrimitives, int centerPoinX, int centerPointY)
         {
             var loc_svgGraph = _CreateSVGGraphFromDrawingPrimitives(shapePrimitives, centerPoinX, centerPointY);
             var loc_content = loc_svgGraph.WriteSVGString();

@@ -13,7 +13,7 @@ namespace SolriTia.NodeDotNetHelpers
     static class Program
     {
         private static InstalledSuppliersDataset installeddataset;
-        private static ProdLibDataset prodlibdataset;
+        private static SolriTiaDataset prodlibdataset;
 
         /// <summary>
         /// The main entry point for the application.
@@ -170,7 +170,7 @@ namespace SolriTia.NodeDotNetHelpers
             isds = new InstalledSuppliersDataset();
             isds.SafeReadXml(customfilepath, ReadXmlExtension.Mode.RespectEnvironment);
 
-            ProdLibDataset pds = new ProdLibDataset();
+            SolriTiaDataset pds = new SolriTiaDataset();
             pds.SafeReadXml(custom2filepath, ReadXmlExtension.Mode.RespectEnvironment);
         }
 
@@ -214,7 +214,7 @@ namespace SolriTia.NodeDotNetHelpers
             String custom2filepath = ProdLibHelpers.GetCustomProdLibDatasetPath(disable_central_storage_override: true);
 
             installeddataset = new InstalledSuppliersDataset();
-            prodlibdataset = new ProdLibDataset();
+            prodlibdataset = new SolriTiaDataset();
 
             // These assign the static fields, so the datasets stay loaded after the method
             // returns.
@@ -224,7 +224,7 @@ namespace SolriTia.NodeDotNetHelpers
             List<MyLibData> list = new List<MyLibData>();
             foreach (var row in installeddataset.InstalledSuppliers)
             {
-                ProdLibDataset.SuppliersRow supplier = prodlibdataset.Suppliers.FindByGUID(row.SupplierGUID);
+                SolriTiaDataset.SuppliersRow supplier = prodlibdataset.Suppliers.FindByGUID(row.SupplierGUID);
                 if (supplier != null)
                 {
                     MyLibData data = new MyLibData()
@@ -258,14 +258,14 @@ namespace SolriTia.NodeDotNetHelpers
                     String customfilepath2 = ProdLibHelpers.GetCustomInstalledSuppliersDatasetPath(disable_central_storage_override:false);
                     String custom2filepath2 = ProdLibHelpers.GetCustomProdLibDatasetPath(disable_central_storage_override: false);
                     InstalledSuppliersDataset installeddataset2 = new InstalledSuppliersDataset();
-                    ProdLibDataset prodlibdataset2 = new ProdLibDataset();
+                    SolriTiaDataset prodlibdataset2 = new SolriTiaDataset();
                     installeddataset2.SafeReadXml(customfilepath2, ReadXmlExtension.Mode.RespectEnvironment);
                     prodlibdataset2.SafeReadXml(custom2filepath2, ReadXmlExtension.Mode.RespectEnvironment);
 
                     //      Go through libraries in installeddataset
                     foreach (var row in installeddataset2.InstalledSuppliers)
                     {
-                        ProdLibDataset.SuppliersRow supplier = prodlibdataset2.Suppliers.FindByGUID(row.SupplierGUID);
+                        SolriTiaDataset.SuppliersRow supplier = prodlibdataset2.Suppliers.FindByGUID(row.SupplierGUID);
                         if (supplier != null)
                         {
                             MyLibData data = new MyLibData()

@@ -23,9 +23,9 @@ namespace BriteRia
         public static string _currentSupplierGUID = "";
         public IPCWrapper_MainWindow window;
 
-        public ProdLibDataset _prodlibdataset;
+        public SolriTiaDataset _prodlibdataset;
         public SupplierDataset _supplierDataset;
-        ProdLibDataset _customProdlibdataset;
+        SolriTiaDataset _customProdlibdataset;
 
         public Autodesk.Revit.UI.Result ExecuteImpl(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements) {
 
@@ -157,11 +157,11 @@ namespace BriteRia
 
             if (!string.IsNullOrEmpty(customProdlibDatasetxmlPath))
             {
-                _customProdlibdataset = new ProdLibDataset();
+                _customProdlibdataset = new SolriTiaDataset();
                 _customProdlibdataset.SafeReadXml(customProdlibDatasetxmlPath, ReadXmlExtension.Mode.Empty);
             }
 
-            _prodlibdataset = new ProdLibDataset();
+            _prodlibdataset = new SolriTiaDataset();
             _prodlibdataset.SafeReadXml(prodlibdatasetxmlPath, ReadXmlExtension.Mode.Empty);
 
             // With no supplier GUID the generic library is shown. GUIDs starting with "Supplier_"
@@ -173,7 +173,7 @@ namespace BriteRia
             }
             else if(!_currentSupplierGUID.StartsWith("Supplier_"))
             {
-                IEnumerable<ProdLibDataset.SuppliersRow> suppliersrows = _customProdlibdataset.Suppliers.Cast<ProdLibDataset.SuppliersRow>()
+                IEnumerable<SolriTiaDataset.SuppliersRow> suppliersrows = _customProdlibdataset.Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
                     .Where(row => row.GUID == _currentSupplierGUID);
 
                 if(suppliersrows.Count() == 0)
@@ -183,10 +183,10 @@ namespace BriteRia
                     // command fails.
                     if (useCustomForSuppliersDataset == true)
                     {
-                        ProdLibDataset prodlibdataset = new ProdLibDataset();
+                        SolriTiaDataset prodlibdataset = new SolriTiaDataset();
                         prodlibdataset.SafeReadXml(Helpers.GetCustomProdLibDatasetPath(true), ReadXmlExtension.Mode.Open);
 
-                        suppliersrows = prodlibdataset.Suppliers.Cast<ProdLibDataset.SuppliersRow>()
+                        suppliersrows = prodlibdataset.Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
                             .Where(row => row.GUID == _currentSupplierGUID);
                     }
                     else
@@ -197,7 +197,7 @@ namespace BriteRia
                 }
 
                 // First() throws if the centralized dataset does not contain the GUID either.
-                ProdLibDataset.SuppliersRow suppliersrow = suppliersrows.First();
+                SolriTiaDataset.SuppliersRow suppliersrow = suppliersrows.First();
 
                 IPCWrapper_MainWindow.MainSupplierGUID = suppliersrow.GUID;
                 

@@ -59,7 +59,7 @@ namespace BriteRia
                         var prodLibDataset = InsertEditTools.GetProdLibDataset();
                         if (prodLibDataset != null)
                         {
-                            ProdLibDataset.SuppliersRow supplier = prodLibDataset.Suppliers.FindByGUID(supplierGUID);
+                            SolriTiaDataset.SuppliersRow supplier = prodLibDataset.Suppliers.FindByGUID(supplierGUID);
                             if (supplier != null)
                                 supplierName = supplier.Name;
                         }

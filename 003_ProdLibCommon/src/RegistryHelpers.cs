@@ -1,0 +1,41 @@
+using System;
+using Microsoft.Win32;
+
+namespace ProdLib_Common
+{
+    public static class RegistryHelpers
+    {
+        /// <summary>
+        /// Reads a value under a key given with its hive, e.g.
+        /// "hkey_local_machine\SOFTWARE\ProdLib\ProdLib" (hive names in any case). A missing hive,
+        /// key or value, or a read error, gives defaultValue.
+        /// </summary>
+        public static object ReadRegistryValue(string keyPath, string valueName, object defaultValue)
+        {
+            try
+            {
+                int split = keyPath.IndexOf('\\');
+                string hiveName = (split < 0 ? keyPath : keyPath.Substring(0, split)).ToUpperInvariant();
+                string subKey = split < 0 ? "" : keyPath.Substring(split + 1);
+                RegistryHive hive;
+                switch (hiveName)
+                {
+                    case "HKEY_LOCAL_MACHINE": case "HKLM": hive = RegistryHive.LocalMachine; break;
+                    case "HKEY_CURRENT_USER": case "HKCU": hive = RegistryHive.CurrentUser; break;
+                    case "HKEY_CLASSES_ROOT": hive = RegistryHive.ClassesRoot; break;
+                    case "HKEY_USERS": hive = RegistryHive.Users; break;
+                    default: return defaultValue;
+                }
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
+                using (RegistryKey key = baseKey.OpenSubKey(subKey))
+                {
+                    return key?.GetValue(valueName, defaultValue) ?? defaultValue;
+                }
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProdLib_Common
+{
+    public class clsDrawingLayer
+    {
+        public string Name { get; set; }
+    }
+}

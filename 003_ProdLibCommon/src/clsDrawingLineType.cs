@@ -1,0 +1,7 @@
+namespace ProdLib_Common
+{
+    public class clsDrawingLineType
+    {
+        public string Name { get; set; }
+    }
+}

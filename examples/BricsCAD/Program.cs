@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Bricscad.ApplicationServices;
+using Bricscad.EditorInput;
+using Teigha.Runtime;
+
+namespace BcadExample
+{
+    /// <summary>
+    /// BricsCAD's part, on the stand-in: loads the plug-in, finds its ExtensionApplication, calls
+    /// Initialize, runs each [CommandMethod] command (and the command lines they send), calls Terminate.
+    /// Usage: mono BcadExample.exe [plug-in.dll] [supplier GUID]
+    /// </summary>
+    static class Program
+    {
+        static readonly Dictionary<string, MethodInfo> _commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<Type, object> _instances = new Dictionary<Type, object>();
+
+        static int Main(string[] args)
+        {
+            string dll = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProdLib_BcadExtension.dll");
+            string supplierGuid = args.Length > 1 ? args[1] : "";
+            Console.WriteLine("NETLOAD " + dll);
+            Assembly plugin = Assembly.LoadFrom(Path.GetFullPath(dll));
+
+            var attr = plugin.GetCustomAttribute<ExtensionApplicationAttribute>();
+            if (attr == null) { Console.WriteLine("no ExtensionApplication attribute"); return 1; }
+            Console.WriteLine("ExtensionApplication: " + attr.Type.FullName);
+            var app = (IExtensionApplication)Activator.CreateInstance(attr.Type);
+            _instances[attr.Type] = app;
+
+            foreach (var type in plugin.GetTypes())
+                foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
+                {
+                    var cm = m.GetCustomAttribute<CommandMethodAttribute>();
+                    if (cm != null) _commands[cm.GlobalName] = m;
+                }
+            Console.WriteLine("Commands: " + string.Join(", ", _commands.Keys));
+
+            Run("Initialize", () => app.Initialize());
+            Application.RaiseIdle();
+
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            foreach (var name in _commands.Keys.ToList())
+            {
+                // Answers to the command's prompts: the supplier for PRODLIB_SHOWUI.
+                doc.Editor.Input.Enqueue(name + " " + (name == "PRODLIB_SHOWUI" ? supplierGuid + " " : ""));
+                RunCommandLine(doc);
+                Application.RaiseIdle();
+            }
+
+            Run("Terminate", () => app.Terminate());
+            Console.WriteLine("Alerts: " + Application.Alerts.Count);
+            return 0;
+        }
+
+        /// <summary>Reads command names from the command line and runs them while input is left.</summary>
+        static void RunCommandLine(Document doc)
+        {
+            while (doc.Editor.Input.Count > 0)
+            {
+                string name = doc.Editor.GetString(new PromptStringOptions("\nCommand: ")).StringResult;
+                if (!_commands.TryGetValue(name.TrimStart('.', '_'), out var method))
+                {
+                    Console.WriteLine("  (" + name + " is not a plug-in command: the host's own, not run here)");
+                    doc.Editor.Input.Clear();
+                    continue;
+                }
+                object target = null;
+                if (!method.IsStatic && !_instances.TryGetValue(method.DeclaringType, out target))
+                    _instances[method.DeclaringType] = target = Activator.CreateInstance(method.DeclaringType);
+                doc.CommandInProgress = name;
+                Run(name, () => method.Invoke(target, null));
+                doc.CommandInProgress = "";
+            }
+        }
+
+        static void Run(string what, Action action)
+        {
+            try
+            {
+                action();
+                Console.WriteLine("  " + what + ": done");
+            }
+            catch (System.Exception ex)
+            {
+                var inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                Console.WriteLine("  " + what + ": stopped, " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0]);
+            }
+        }
+    }
+}
