@@ -19,7 +19,6 @@ namespace ProdLib_Common
         public struct Output
         {
             public string _crosssectioname;
-            public string _filetype;
             public string _templatePath;
             public List<DrawingPrimitiveBase> _drawingprimitives;
         }
@@ -144,7 +143,7 @@ namespace ProdLib_Common
         /// clsCodedomCompiler into &lt;filename&gt;.dll beside it (kept while it is newer than the
         /// source, unless forceRecompile). For a supplier that requires signing the shipped,
         /// signed &lt;filename&gt;.dll is verified and run instead, never a fresh compile. Each
-        /// public class of the script that implements ICrossSectionExtension gives the shapes,
+        /// class of the script that implements ICrossSectionExtension gives the shapes,
         /// and one that implements IDrawingExtension the drawing primitives, from the parameters
         /// (plus IgnoreDefaultVisibilityParameter). Without drawing primitives the outlines of the
         /// shapes are drawn. Texts found in localizedTranslations are translated. crossSectionName
@@ -166,7 +165,7 @@ namespace ProdLib_Common
             bool found = false;
             try
             {
-                foreach (Type type in script.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract))
+                foreach (Type type in script.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
                 {
                     bool isShapes = typeof(ICrossSectionExtension).IsAssignableFrom(type);
                     bool isDrawing = typeof(IDrawingExtension).IsAssignableFrom(type);
@@ -192,7 +191,7 @@ namespace ProdLib_Common
             }
             if (!found)
             {
-                return filename + ": no public class implements ICrossSectionExtension or IDrawingExtension";
+                return filename + ": no class implements ICrossSectionExtension or IDrawingExtension";
             }
             if (drawingPrimitives == null && shapes != null)
             {
@@ -233,7 +232,6 @@ namespace ProdLib_Common
             firstOutput = new Output
             {
                 _crosssectioname = crossSectionName,
-                _filetype = outputFileType,
                 _templatePath = File.Exists(template) ? template : "",
                 _drawingprimitives = drawingPrimitives ?? new List<DrawingPrimitiveBase>()
             };

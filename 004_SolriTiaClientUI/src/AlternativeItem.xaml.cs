@@ -243,8 +243,8 @@ namespace SolriTia.ClientUI
                             List<Shape2D> shapes = null;
                             List<DrawingPrimitiveBase> drawingprimitives = null;
                             string errors = "";
-                            string readingerror = SolriTia_Common.CrossSection.ReadShapesAndDrawingPrimitives(cadfile, di.FullName, 
-                                dictionary, false, true, null, requiresSigning, ref shapes, ref drawingprimitives, ref errors);
+                            string readingerror = ProdLib_Common.CrossSection.ReadShapesAndDrawingPrimitives(cadfile, di.FullName, 
+                                dictionary, false, true, null, requiresSigning, out shapes, out drawingprimitives, out errors);
 
                             // A reading error is shown in a message box, but processing continues
                             // with whatever shapes and primitives were returned.

@@ -33,7 +33,7 @@ namespace SolriTia.ClientUI {
             };
 
 			// create a unique Cachefolder for cefSharp in the Temp folder
-			cacheFolder = Helpers.GetProdLibTempFolder() + "\\Cachefolder_" + Helpers.CreateGUID();
+			cacheFolder = Helpers.GetSolriTiaTempFolder() + "\\Cachefolder_" + Helpers.CreateGUID();
 			if (!Directory.Exists(cacheFolder)) {
 				Directory.CreateDirectory(cacheFolder);
 			}

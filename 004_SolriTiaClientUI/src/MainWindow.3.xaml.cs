@@ -1,5 +1,5 @@
 using CefSharp;
-using ProdLib.Logger;
+using SolriTia.Logger;
 using ElreRia;
 using ProdLib_Common;
 using System;
@@ -76,9 +76,11 @@ namespace SolriTia.ClientUI
                     this.wb_documents.ExecuteScriptAsync(actioninfo.Data);
                     break;
                 case ActionInformation.Actions.setSelectedItemGUID:
+                case ActionInformation.Actions.SetSelectedItemGUID_FromHTMLPage:
                     this.setSelectedItemGUID(curSupWindow.SupplierGUID, actioninfo.Data);
                     break;
                 case ActionInformation.Actions.setSelectedItem:
+                case ActionInformation.Actions.SelectItemByGUID_FromHTMLPage:
 
                     string itemguid = actioninfo.Data;
 
@@ -88,6 +90,7 @@ namespace SolriTia.ClientUI
                     setSelectedItem(curSupWindow.SupplierGUID, itemguid, false, true, "", _selectedlocalization, true, false);
                     break;
                 case ActionInformation.Actions.renderItemFromResults:
+                case ActionInformation.Actions.SelectItemByIndex_FromHTMLPage:
                     if (_itemsOnSelectItemPage != null && _itemsOnSelectItemPage.Count > 0)
                     {
                         // Data carries an index into the items on the select-item page. It must
@@ -152,6 +155,7 @@ namespace SolriTia.ClientUI
                     break;
 
                 case ActionInformation.Actions.UpdateUserEditedPropertyValue:
+                case ActionInformation.Actions.SetPropertyValue_FromHTMLPage:
 
                     // Get modified pvals
                     string updpropitemGUID = curSupWindow.SelectedItemGUID;
@@ -382,7 +386,7 @@ namespace SolriTia.ClientUI
                         if (filetypeVar is null) filetypeVar = "";
 
                         alt.Filetype = filetypeVar;
-                        getAlternativeTypesWithFileTypeGUID("Filetype_" + filetypeVar, ref alt);
+                        getAlternativeTypesWithFileTypeGUID("Filetype_" + filetypeVar, alt);
                         alt.setAlternativeFunctionality(CadSoftware, SoftwareVersion);
 
                         // "external_download" marks this alternative as not belonging to any
@@ -406,6 +410,7 @@ namespace SolriTia.ClientUI
                         break;
                     }
                 case ActionInformation.Actions.OpenAlternative:
+                case ActionInformation.Actions.TriggerOpenAttachment:
                     {
                         try
                         {
@@ -422,6 +427,7 @@ namespace SolriTia.ClientUI
                         break;
                     }
                 case ActionInformation.Actions.InsertAlternative:
+                case ActionInformation.Actions.TriggerInsertAttachment:
                     // Alternatives arriving without a supplier take the current window's supplier
                     // before insertion.
                     if (string.IsNullOrEmpty(actioninfo.Alternative.SupplierGUID))
@@ -432,6 +438,7 @@ namespace SolriTia.ClientUI
                     break;
 
                 case ActionInformation.Actions.InsertAlternativePropertyValues:
+                case ActionInformation.Actions.TriggerInsertModule:
                     // "alt" and "pvals" are cast with as. Values of the wrong type become null,
                     // and the alternative is dereferenced right away.
                     Alternative altobj = actioninfo.DataDict["alt"] as Alternative;
@@ -648,10 +655,12 @@ namespace SolriTia.ClientUI
                     }
                     break;
 
+                case ActionInformation.Actions.SelectUiTab:
+                case ActionInformation.Actions.SwitchProject:
                 case ActionInformation.Actions.ShowWindow: this.Visibility = Visibility.Visible; this.OnShow?.Invoke(this, true); break;
                 case ActionInformation.Actions.ShowAbout:
                     {
-                        AboutBox frm = new AboutBox(ProdLibVersion.GetVersionString());
+                        AboutBox frm = new AboutBox(SolriTiaVersion.GetVersionString());
                         frm.ShowDialog();
                         break;
                     }

@@ -14,9 +14,8 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using log4net;
 using SolriTia.CADTools;
-using SolriTia.ClientUI.SettingsControl;
 using ElreRia;
-using SolriTia_Common;
+using ProdLib_Common;
 
 namespace SolriTia.ClientUI
 {
@@ -439,10 +438,10 @@ namespace SolriTia.ClientUI
             string itemGuid = sw.SelectedItemGUID;
             string SolriTiaIDurl = "https://www.library-portal.example/library/nodes/" + sw.SelectedItemGUID;
     
-            // Because && binds tighter than ||, this branch is taken for ARCHICAD always, and for
-            // EXTENSIONONLY only when the alternative is insertable as ARCHICAD.
-            if (CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.ARCHICAD||
-                CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.EXTENSIONONLY && this.IsAlternativeSupportedForInsertion(alternative, SolriTia_Common.ConstsAndEnums.CADSoftware.ARCHICAD, 0))
+            // Because && binds tighter than ||, this branch is taken for ARCHICAD and Revit always, and
+            // for EXTENSIONONLY only when the alternative is insertable as ARCHICAD.
+            if (CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.ARCHICAD|| CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.Revit ||
+                CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.EXTENSIONONLY && this.IsAlternativeSupportedForInsertion(alternative, ProdLib_Common.ConstsAndEnums.CADSoftware.ARCHICAD, 0))
             {
                 string typename = RevitTypeToAdd;
                 string nameOfObjectToInserted = typename;
@@ -495,7 +494,7 @@ namespace SolriTia.ClientUI
                     }
                     else
                     {
-                        fullfilename = SolriTia_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), Path.GetFileName(FullPath));
+                        fullfilename = ProdLib_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), Path.GetFileName(FullPath));
                         try
                         {
                             // The old temp copy is deleted first because File.Copy without the
@@ -526,8 +525,8 @@ namespace SolriTia.ClientUI
                         PropertyValueInfos = propvalues,
                         SetProperties = setProperties,
                         StructuralType = StructuralType,
-                        SolriTiaID = itemGuid,
-                        SolriTiaLink = SolriTiaIDurl,
+                        ProdLibID = itemGuid,
+                        ProdLibLink = SolriTiaIDurl,
                         ExternalApplicationName = appname,
                         UItab = uitab,
                         ReOpenUIAfterInsert = reopenafterinsert,
@@ -553,11 +552,11 @@ namespace SolriTia.ClientUI
                         this.insertRequested = true;
                     }
             }
-            else if (CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.AUTOCAD 
-                     || CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.BRICSCAD
-                     ||  ((CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.RHINO)
-                     || (CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.EXTENSIONONLY))
-                     && IsAlternativeSupportedForInsertion(alternative, SolriTia_Common.ConstsAndEnums.CADSoftware.AUTOCAD, 0))
+            else if (CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.AUTOCAD 
+                     || CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.BRICSCAD
+                     ||  ((CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.RHINO)
+                     || (CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.EXTENSIONONLY))
+                     && IsAlternativeSupportedForInsertion(alternative, ProdLib_Common.ConstsAndEnums.CADSoftware.AUTOCAD, 0))
             {
                 if (alternative != null)
                 {
@@ -569,7 +568,7 @@ namespace SolriTia.ClientUI
                     {
                         var filepath = alternative.FilePath;
                         dxffilepath =
-                            SolriTia_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), System.IO.Path.GetFileName(filepath));
+                            ProdLib_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), System.IO.Path.GetFileName(filepath));
                         try
                         {
                             if (System.IO.File.Exists(dxffilepath))
@@ -603,7 +602,7 @@ namespace SolriTia.ClientUI
                         return;
                     }
                     
-                     Logger.Logger.Log(sw.SelectedItemGUID, CadSoftware.ToString()+ " "+ SoftwareVersion.ToString(), dxffilepath, SolriTia_Common.ConstsAndEnums.StructuralTypes.GENERIC, false);
+                     Logger.Logger.Log(sw.SelectedItemGUID, CadSoftware.ToString()+ " "+ SoftwareVersion.ToString(), dxffilepath, ProdLib_Common.ConstsAndEnums.StructuralTypes.GENERIC, false);
 
 
                      string itemname = "";
@@ -633,8 +632,8 @@ namespace SolriTia.ClientUI
                         SupplierGUID = sw.SupplierGUID,
                         ItemGUID = sw.SelectedItemGUID,
                         PropertyValueInfos = propvalues,
-                        SolriTiaID = itemGuid,
-                        SolriTiaLink = SolriTiaIDurl,
+                        ProdLibID = itemGuid,
+                        ProdLibLink = SolriTiaIDurl,
                         ExternalApplicationName = appname,
                         UItab = uitab,
                         ReOpenUIAfterInsert = reopenafterinsert,
@@ -682,7 +681,7 @@ namespace SolriTia.ClientUI
                     insertRequested = true;
                 }
             }
-            else if (CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.SKETCHUP)
+            else if (CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.SKETCHUP)
             {
                 if (alternative != null)
                 {
@@ -701,7 +700,7 @@ namespace SolriTia.ClientUI
                     }
 
                     string filepath = alternative.FilePath;
-                    string dxffilepath = SolriTia_Common.FileHelpers.PathCombine(temppath.FullName, Path.GetFileName(filepath));
+                    string dxffilepath = ProdLib_Common.FileHelpers.PathCombine(temppath.FullName, Path.GetFileName(filepath));
                     try
                     {
                         if (File.Exists(dxffilepath))
@@ -721,8 +720,8 @@ namespace SolriTia.ClientUI
                         SupplierGUID = sw.SupplierGUID,
                         ItemGUID = sw.SelectedItemGUID,
                         PropertyValueInfos = propvalues,
-                        SolriTiaID = itemGuid,
-                        SolriTiaLink = SolriTiaIDurl,
+                        ProdLibID = itemGuid,
+                        ProdLibLink = SolriTiaIDurl,
                         ExternalApplicationName = appname,
                         UItab = uitab,
                         ReOpenUIAfterInsert = reopenafterinsert,
@@ -734,7 +733,7 @@ namespace SolriTia.ClientUI
                     // sessions apart. Line 1 holds the model path. Each following line is
                     // "SketchUpName;value;unitGUID", written only for properties that have a
                     // SketchUp name.
-                    string tempFilePath = SolriTia_Common.FileHelpers.PathCombine(temppath.FullName, "sketchupinsert_" + Process.GetCurrentProcess().Id + ".txt");
+                    string tempFilePath = ProdLib_Common.FileHelpers.PathCombine(temppath.FullName, "sketchupinsert_" + Process.GetCurrentProcess().Id + ".txt");
                     List<string> lines = new List<string>();
                     lines.Add(dxffilepath);
                     foreach (var x in propvalues)
@@ -754,19 +753,19 @@ namespace SolriTia.ClientUI
                     File.WriteAllLines(tempFilePath, lines);
 
                     var fullpath = getFilePathFromAlternative(sw._supplierdataset, alternative, false);
-                     Logger.Logger.Log(sw.SelectedItemGUID, CadSoftware.ToString()+" "+SoftwareVersion.ToString(), fullpath, SolriTia_Common.ConstsAndEnums.StructuralTypes.GENERIC, false);
+                     Logger.Logger.Log(sw.SelectedItemGUID, CadSoftware.ToString()+" "+SoftwareVersion.ToString(), fullpath, ProdLib_Common.ConstsAndEnums.StructuralTypes.GENERIC, false);
 
                     insertRequested = true;
                 }
             }
-            else if ((CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.EXTENSIONONLY || 
-                     CadSoftware == SolriTia_Common.ConstsAndEnums.CADSoftware.RHINO)
+            else if ((CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.EXTENSIONONLY || 
+                     CadSoftware == ProdLib_Common.ConstsAndEnums.CADSoftware.RHINO)
                      && IsAlternativeSupportedForInsertion(alternative, CadSoftware, 0))
             {
                 string fullpath = getFilePathFromAlternative(sw._supplierdataset, alternative, false);
                 if (!string.IsNullOrEmpty(fullpath))
                 {
-                     Logger.Logger.Log(sw.SelectedItemGUID, CadSoftware.ToString()+" "+SoftwareVersion.ToString(), fullpath, SolriTia_Common.ConstsAndEnums.StructuralTypes.GENERIC, false);
+                     Logger.Logger.Log(sw.SelectedItemGUID, CadSoftware.ToString()+" "+SoftwareVersion.ToString(), fullpath, ProdLib_Common.ConstsAndEnums.StructuralTypes.GENERIC, false);
 
                     this.StructuralType = alternative.StructuralType;
 
@@ -777,8 +776,8 @@ namespace SolriTia.ClientUI
                         ItemGUID = sw.SelectedItemGUID,
                         PropertyValueInfos = propvalues,
                         StructuralType = this.StructuralType,
-                        SolriTiaID = itemGuid,
-                        SolriTiaLink = SolriTiaIDurl,
+                        ProdLibID = itemGuid,
+                        ProdLibLink = SolriTiaIDurl,
                         ExternalApplicationName = appname,
                         UItab = uitab,
                         ReOpenUIAfterInsert = reopenafterinsert,
@@ -850,7 +849,7 @@ namespace SolriTia.ClientUI
                     }
                     catch (Exception ex)
                     {
-                        SolriTia_Common.CommonHelpers.WriteLogLine(ex.Message);
+                        ProdLib_Common.CommonHelpers.WriteLogLine(ex.Message);
                         MessageBox.Show("Text position in DXF was not in correct format");
                     }
                 }
@@ -959,7 +958,7 @@ namespace SolriTia.ClientUI
             List<DrawingPrimitiveBase> drawingPrimitives = null;
             string suggestedFileName = "";
 
-            string errorMessage = SolriTia_Common.CrossSection.ReadShapesAndDrawingPrimitives(Filename, di.FullName,
+            string errorMessage = ProdLib_Common.CrossSection.ReadShapesAndDrawingPrimitives(Filename, di.FullName,
                 sizeParameters, false, false, getLocalizedTranslations(), requiresSign, out shapes, out drawingPrimitives,
                 out suggestedFileName);
 
@@ -976,8 +975,8 @@ namespace SolriTia.ClientUI
                 suggestedFileName = "_";
             }
 
-            string writePath = SolriTia_Common.FileHelpers.UnescapePath(
-                SolriTia_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), suggestedFileName + ".dxf"));
+            string writePath = ProdLib_Common.FileHelpers.UnescapePath(
+                ProdLib_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), suggestedFileName + ".dxf"));
 
             {
                 // The output name must differ from every attachment file name of the item,
@@ -990,8 +989,8 @@ namespace SolriTia.ClientUI
                 {
                     if (alldxffilenames.Contains(Path.GetFileName(writePath).ToLower()))
                     {
-                        writePath = SolriTia_Common.FileHelpers.UnescapePath(
-                            SolriTia_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), suggestedFileName + " (" + (++counter) + ").dxf"));
+                        writePath = ProdLib_Common.FileHelpers.UnescapePath(
+                            ProdLib_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), suggestedFileName + " (" + (++counter) + ").dxf"));
                         continue;
                     }
 
@@ -1004,8 +1003,8 @@ namespace SolriTia.ClientUI
                     }
                     catch
                     {
-                        writePath = SolriTia_Common.FileHelpers.UnescapePath(
-                            SolriTia_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), suggestedFileName + " (" + (++counter) + ").dxf"));
+                        writePath = ProdLib_Common.FileHelpers.UnescapePath(
+                            ProdLib_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), suggestedFileName + " (" + (++counter) + ").dxf"));
                         continue;
                     }
 

@@ -1,22 +1,20 @@
 namespace SolriTia.ClientUI {
     using System;
-    using SolriTia.ClientDatabase;
-    using SolriTia.Common;
+    using ElreRia;
+    using ProdLib_Common;
     using System.Windows;
     using System.Collections.Generic;
     using System.IO;
     using System.IO.Compression;
     using Microsoft.Win32;
     using System.Linq;
-    using SolriTia.GenericUI;
-    using static SolriTia.Common.ConstsAndEnums;
-    using MyLibrary.Common;
-    using static SolriTia.Common.CrossSection;
+    using static ProdLib_Common.ConstsAndEnums;
+    using static ProdLib_Common.CrossSection;
+    using Path = System.IO.Path;
     using System.Web.Script.Serialization;
-    using static SolriTia.ClientDatabase.Alternative.AlternativeCategories;
-    using static SolriTia.ClientDatabase.Alternative.AlternativeFunctionalities;
-    using static SolriTia.ClientDatabase.Alternative.AlternativeTypes;
-    using SolriTia.Common.Localization;
+    using static ElreRia.Alternative.AlternativeCategories;
+    using static ElreRia.Alternative.AlternativeFunctionalities;
+    using static ElreRia.Alternative.AlternativeTypes;
     
     
     /// <summary>
@@ -42,7 +40,7 @@ namespace SolriTia.ClientUI {
                 // a non-category.
                 string mappedGuid = itemOrCatGUID;
                 // check guid in main supplier
-                if (ClientDatabase.SystemExtension.MapExternalGuid(MainSupplierGUID, supwnd._supplierdataset, ref mappedGuid)) {
+                if (SystemExtension.MapExternalGuid(MainSupplierGUID, supwnd._supplierdataset, ref mappedGuid)) {
                     categoryRow = supwnd._supplierdataset.Categories.FindByGUID(mappedGuid);
             }
 
@@ -64,7 +62,7 @@ namespace SolriTia.ClientUI {
                 }
             }
 
-            supwnd._propertyValuesWithInfos = Helpers.GetPropertyValuesWithInfo(supwnd._supplierdataset, supwnd._solritiadataset, itemOrCatGUID, _selectedlocalization, MainSupplierGUID, true);
+            supwnd._propertyValuesWithInfos = Helpers.GetPropertyValuesWithInfo(supwnd._supplierdataset, supwnd._prodlibdataset, itemOrCatGUID, _selectedlocalization, MainSupplierGUID, true);
             var propertyvalues = GetModifiedPropertyValues(supwnd.SelectedItemGUID, supwnd.SupplierGUID);
             var attachments = Helpers.GetAllAttachments(supwnd._supplierdataset, itemOrCatGUID, MainSupplierGUID);
             // Attachments are filtered by rules before area properties are solved and before
@@ -493,10 +491,10 @@ namespace SolriTia.ClientUI {
                 return Helpers.GetFullFilePathOnDisk(supplierDataset, attachmentsrow.ThumbnailImageFileGUID);
             }
             switch (alternative.AlternativeType) {
-                case SolriTia.ClientDatabase.Alternative.AlternativeTypes.Revit:
-                case SolriTia.ClientDatabase.Alternative.AlternativeTypes.RevitExe:
+                case Alternative.AlternativeTypes.Revit:
+                case Alternative.AlternativeTypes.RevitExe:
                     return getIcon(new List<string> { alternative.StructuralType.ToString().ToLowerInvariant() }, "revit", "generic");
-                case SolriTia.ClientDatabase.Alternative.AlternativeTypes.StructuralProperties:
+                case Alternative.AlternativeTypes.StructuralProperties:
                     return getIcon(new List<string> { alternative.StructuralType.ToString().ToLowerInvariant() }, "structural_properties", "generic");
                 default:
                     if (attachmentsrow == null) { return getIcon(null, "generic"); }
@@ -522,7 +520,7 @@ namespace SolriTia.ClientUI {
                         List<Shape2D> allshapes = null;
                         List<DrawingPrimitiveBase> alldrawingprimitives = null;
                         var predefinedPropertiesSerialized = "";
-                        var error = SolriTia.Common.CrossSection.ReadShapesAndDrawingPrimitives(nameWithoutExtension, di.FullName, AllInputs, false, true, null, needsToBeSigned, ref allshapes, ref alldrawingprimitives, ref predefinedPropertiesSerialized);
+                        var error = ProdLib_Common.CrossSection.ReadShapesAndDrawingPrimitives(nameWithoutExtension, di.FullName, AllInputs, false, true, null, needsToBeSigned, out allshapes, out alldrawingprimitives, out predefinedPropertiesSerialized);
                         if (error != "") {
                             Console.WriteLine(error);
                         }

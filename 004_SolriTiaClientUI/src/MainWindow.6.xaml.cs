@@ -10,21 +10,20 @@ using System.Drawing;
 using Size = System.Drawing.Size;
 using System.Windows.Documents;
 using ElreRia;
-using SolriTia_Common;
+using ProdLib_Common;
 using DaldeVo;
-using DaldeVo.Controls;
 using SolriTia.UserManager;
-using SolriTia.TemplateEngine;
-using static SolriTia_Common.ConstsAndEnums;
+using ProdLib.TemplateEngine;
+using static ProdLib_Common.ConstsAndEnums;
 using System.Windows.Threading;
 using System.Linq;
 using System.Diagnostics;
 using Microsoft.Win32;
 using MyLibrary;
-using Matrix = SolriTia_Common.Matrix;
+using Matrix = ProdLib_Common.Matrix;
 using Line = System.Windows.Shapes.Line;
-using SolriTia.PDFTools;
-using ThicknessConverter = SolriTia_Common.ThicknessConverter;
+using ProdLib.PDFTools;
+using ThicknessConverter = ProdLib_Common.ThicknessConverter;
 using System.Web.Script.Serialization;
 using Point = System.Windows.Point;
 using Path = System.IO.Path;
@@ -55,8 +54,8 @@ namespace SolriTia.ClientUI
                 return false;
             }
 
-            SolriTia_Common.DrawingObjectDictionary converted = new SolriTia_Common.DrawingObjectDictionary();
-            foreach (SolriTia_Common.DrawingPrimitiveBase item in obj)
+            ProdLib_Common.DrawingObjectDictionary converted = new ProdLib_Common.DrawingObjectDictionary();
+            foreach (ProdLib_Common.DrawingPrimitiveBase item in obj)
             {
                 converted.Add(item);
             }

@@ -1,8 +1,7 @@
 using CefSharp;
 using CefSharp.WinForms;
 using Microsoft.Win32;
-using SolriTia.ClientUI.Events;
-using SolriTia_Common;
+using ProdLib_Common;
 using ElreRia;
 using System;
 using System.Collections.Generic;
@@ -16,9 +15,8 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Xml.Xsl;
-using SolriTia.ClientUI.Common.Net;
 using DaldeVo;
-using static SolriTia_Common.ConstsAndEnums;
+using static ProdLib_Common.ConstsAndEnums;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -32,6 +30,7 @@ using MouseButtons = System.Windows.Forms.MouseButtons;
 using RadioButton = System.Windows.Controls.RadioButton;
 using TreeNode = System.Windows.Controls.TreeViewItem;
 using System.Data.Common;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 
 namespace SolriTia.ClientUI
 {
@@ -91,7 +90,7 @@ namespace SolriTia.ClientUI
                     {
 
                         alternativenamefilter = itemrow.FileNameFilter;
-                        sw._propertyValuesWithInfos = ElreRia.Helpers.GetPropertyValuesWithInfo(sw._supplierdataset, sw._solritiadataset, sw.SelectedItemGUID, _selectedlocalization, null, false);
+                        sw._propertyValuesWithInfos = ElreRia.Helpers.GetPropertyValuesWithInfo(sw._supplierdataset, sw._prodlibdataset, sw.SelectedItemGUID, _selectedlocalization, null, false);
                         Dictionary<string, PropertyValueInfo> changedvalues = GetModifiedPropertyValues(sw.SelectedItemGUID, sw.SupplierGUID);
                         foreach (PropertyValueInfo pvi in changedvalues.Values)
                         {
@@ -132,7 +131,7 @@ namespace SolriTia.ClientUI
                 }
             }
 
-            List<SupplierDataset.AttachmentsRow> attachmentRows = ElreRia.Helpers.GetAllAttachments(sw._supplierdataset, itemGUID, this.MainSupplierGUID);
+            List<SupplierDataset.AttachmentsRow> attachmentRows = ElreRia.Helpers.GetAllAttachments(sw._supplierdataset, itemGUID, MainSupplierGUID);
             Dictionary<string, PropertyValueInfo> solved_propvalues_with_vis = new Dictionary<string, PropertyValueInfo>();
             if (sw._propertyValuesWithInfos != null)
             {
@@ -395,7 +394,7 @@ namespace SolriTia.ClientUI
                                 // The structural types stored on the attachment are merged in.
                                 // This lets an attachment enable beam or column choices that the
                                 // item properties did not declare.
-                                ST_values_present.UnionWith(SolriTia_Common.ConstsAndEnums.StructuralTypesFromString(firstrow.StructuralTypes));
+                                ST_values_present.UnionWith(ProdLib_Common.ConstsAndEnums.StructuralTypesFromString(firstrow.StructuralTypes));
 
                             }
                         }

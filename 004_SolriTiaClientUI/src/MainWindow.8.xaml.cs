@@ -1,12 +1,12 @@
 using CefSharp;
 using log4net;
-using ProdLib.Logger;
+using SolriTia.Logger;
 using ProdLib.PDFTools;
 using ProdLib.TemplateEngine;
 using ElreRia;
 using ProdLib_Common;
 using DaldeVo;
-using ProdLib_UserManager;
+using SolriTia.UserManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,7 +47,7 @@ namespace SolriTia.ClientUI
             // name.
             string fileName = filePath.Split('\\').Last().Split('/').Last();
             // We have to copy the file to some folder to make this to work (otherwise it will be immediately deleted by cefsharp).
-            string newPath = Helpers.GetProdLibTempFolder() + "\\" + fileName;
+            string newPath = Helpers.GetSolriTiaTempFolder() + "\\" + fileName;
             // When the file already sits in the temp folder, the copy is skipped and the file is
             // dragged from where it is.
             if (filePath != newPath)
@@ -154,7 +154,7 @@ namespace SolriTia.ClientUI
             updateEnabled = false;
 
             // Map item to a correct coordinate system if this is a foreign product selection
-            Helpers.MapExternalGuid(sw.SupplierGUID, sw._supplierdataset, ref itemOrCatGUID);
+            SystemExtension.MapExternalGuid(sw.SupplierGUID, sw._supplierdataset, ref itemOrCatGUID);
 
             // Check if we have the selected category and if the operation mode has an option to enable updates
             SupplierDataset.CategoriesRow category =
@@ -186,7 +186,7 @@ namespace SolriTia.ClientUI
         }
 
         private void DetermineDMDAlternatives(string supplierGUID, SupplierDataset.AttachmentsRow row, StackPanel targetpanel,
-            bool isInitialShow, string itemGUID, AlternativeItem alternativeitem, bool isGenericAttachment)
+            bool isInitialShow, string itemGUID, AlternativeItem alternativeitem, bool isGenericAttachment = false)
         {
             SupplierWindow sw = GetSupplierWindow(supplierGUID);
             if (sw == null) return;

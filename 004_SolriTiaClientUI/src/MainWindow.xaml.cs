@@ -1,7 +1,7 @@
 using CefSharp;
 using ElreRia;
-using SolriTia_Common;
-using SolriTia_Common.ConstsAndEnums;
+using ProdLib_Common;
+using static ProdLib_Common.ConstsAndEnums;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -96,7 +96,7 @@ namespace SolriTia.ClientUI
           return "";
         }
 
-        var assembly = SolriTia_Common.FileHelpers.LoadAssemblyOrUseLoaded(extensionPath);
+        var assembly = ProdLib_Common.FileHelpers.LoadAssemblyOrUseLoaded(extensionPath);
         // The first type that implements IProductCardExtension wins, in the order GetTypes returns
         // them.
         foreach (var type in assembly.GetTypes())
@@ -143,6 +143,10 @@ namespace SolriTia.ClientUI
 
     public delegate void OnCADExtensionRequestedEventHandler(object sender, CADRequestEventArgs e);
     public event OnCADExtensionRequestedEventHandler OnCADEXtensionRequested;
+
+    // The handlers of the two events, under the names the code raises them by.
+    OnInsertRequestedEventHandler _onInsertRequested { get { return OnInsertRequested; } }
+    OnCADExtensionRequestedEventHandler _onCADExtensionRequested { get { return OnCADEXtensionRequested; } }
 
     public static void SameProcess_OnCADEXtensionRequested(CADRequestEventArgs e)
     {
@@ -364,7 +368,7 @@ namespace SolriTia.ClientUI
       _mainSupplierName = MainSupplierGUID;
 
       var clientSettingsPath = Helpers.GetClientSettingsDatasetPath();
-      var liSettings = new SolriTia_Common.ClientSettings.ClientSettings();
+      var liSettings = new ProdLib_Common.ClientSettings.ClientSettings();
       liSettings.SafeReadXml(clientSettingsPath, ReadXmlExtension.Mode.UseCache);
       // An empty settings file gets a default row, so Singles[0] below always exists.
       if (liSettings.Singles.Count() == 0)
@@ -382,10 +386,10 @@ namespace SolriTia.ClientUI
 
       this.Title = "SolriTia " + mainSuppWindow._supplierName + " library";
 
-      var mainSupplierInSolriTia = mainSuppWindow._solritiadataset.Suppliers.FirstOrDefault(x => x.GUID == MainSupplierGUID);
+      var mainSupplierInSolriTia = mainSuppWindow._prodlibdataset.Suppliers.FirstOrDefault(x => x.GUID == MainSupplierGUID);
       if (mainSupplierInSolriTia != null)
       {
-        if (!mainSupplierInSolriTia.IsTagsNull() && (mainSupplierInSolriTia.Tags & CADTypes.Revit) > 0)
+        if (!mainSupplierInSolriTia.IsTagsNull() && (mainSupplierInSolriTia.Tags & (int)CADSoftware.Revit) > 0)
         {
           // If the library is a Revit library -> load BuildUp windows automatically
           GetOrCreateSupplierWindow(ElreRia.SystemExtension.BuildUpSupplierGUID);
@@ -674,7 +678,7 @@ namespace SolriTia.ClientUI
     private void setNewVersionIndicatorsAppearance(bool informWithMsgBox)
     {
       UpdateManager.GetSoftwareVersionFromFile();
-      SolriTia_Common.SolriTiaVersion.GetVersion();
+      ProdLib_Common.SolriTiaVersion.GetVersion();
     }
     #endregion
   }

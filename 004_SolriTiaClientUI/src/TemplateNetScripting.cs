@@ -947,7 +947,7 @@ namespace SolriTia.ClientUI
             List<Shape2D> shapes2d = null;
             List<DrawingPrimitiveBase> dxfDrawings = null;
             string mergeXDataFileContents = "";
-            CrossSection.ReadShapesAndDrawingPrimitives(dxfFilenameWithoutExtension, dxfDirectory.FullName, minaobj, false, false, MainWindow.getLocalizedTranslations(), needsSigning, ref shapes2d, ref dxfDrawings, ref mergeXDataFileContents);
+            CrossSection.ReadShapesAndDrawingPrimitives(dxfFilenameWithoutExtension, dxfDirectory.FullName, minaobj, false, false, MainWindow.getLocalizedTranslations(), needsSigning, out shapes2d, out dxfDrawings, out mergeXDataFileContents);
             var stream = GDIHelpers.GetShapePNGContents(dxfDrawings, iconsize, iconsize);
             var file = File.Create(System.IO.Path.Combine(Helpers.GetSolriTiaTempFolder(), childitemsrow));
             stream.CopyTo(file);
@@ -982,7 +982,7 @@ namespace SolriTia.ClientUI
         public string getSupplierItem(string GUID, bool propertyvalues, bool productimages)
         {
             var item = new ItemTemplate();
-            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID);
+            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID, "");
             item.PropertyValues = pValues.Select(x => ToTE(x)).ToList();
             item.Properties = pValues.Select(x => ToTE(_supplierdataset.Properties.FindByGUID(x.PropertyGUID))).ToList();
             item.ProductImages = _supplierdataset.ProductImages.Where(pv => pv.ParentGUID.Equals(GUID)).Select(x => ToTE(x)).ToList();
@@ -1020,7 +1020,7 @@ namespace SolriTia.ClientUI
         public string getSupplierCategory(string GUID, bool ChildCategories = true, bool ChildItems = true, bool OwnPropertyValues = true, bool ChildItemPropertyValues = true, bool ChildCategoryPropertyValues = true, bool ProductImages = true)
         {
             var cat = new CategoryTemplate();
-            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID);
+            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID, "");
             cat.Category = ToTE(_supplierdataset.Categories.FindByGUID(GUID));
 
             this._propertyValuesWithInfos = GetPropertyValuesWithInfo(_supplierdataset, _prodlibdataset, GUID, "");
@@ -1051,7 +1051,7 @@ namespace SolriTia.ClientUI
         public string getSupplierItem2(string GUID)
         {
             var item = new ItemTemplate();
-            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID);
+            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID, "");
             item.PropertyValues = pValues.Select(x => ToTE(x)).ToList();
             item.Properties = pValues.Select(x => ToTE(_supplierdataset.Properties.FindByGUID(x.PropertyGUID))).ToList();
             item.ProductImages = _supplierdataset.ProductImages.Where(pv => pv.ParentGUID.Equals(GUID)).Select(x => ToTE(x)).ToList();
@@ -1087,7 +1087,7 @@ namespace SolriTia.ClientUI
         public string getSupplierCategory2(string GUID)
         {
             var cat = new CategoryTemplate();
-            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID);
+            var pValues = Helpers.GetAllItemProperties(_supplierdataset, GUID, "");
             cat.Category = ToTE(_supplierdataset.Categories.FindByGUID(GUID));
 
             this._propertyValuesWithInfos = GetPropertyValuesWithInfo(_supplierdataset, _prodlibdataset, GUID, "");
@@ -1306,7 +1306,7 @@ namespace SolriTia.ClientUI
             {
                 if (sps.Last().Split(new char[] { '.' }).First().All(c => char.IsNumber(c)))
                 {
-                    sps = sps.Reverse().Skip(1).Reverse().ToArray();
+                    sps = Enumerable.Reverse(sps).Skip(1).Reverse().ToArray();
                 }
             }
             return sps.Aggregate((a, b) => (a + b));
@@ -1835,7 +1835,7 @@ namespace SolriTia.ClientUI
                         List<Shape2D> shapes2d = null;
                         List<DrawingPrimitiveBase> dxfDrawings = null;
                         string mergeXDataFileContents = "";
-                        string error = CrossSection.ReadShapesAndDrawingPrimitives(dxfFilenameWithoutExtension, dxfDirectory.FullName, minaobj, false, true, null, needsSigning, ref shapes2d, ref dxfDrawings, ref mergeXDataFileContents);
+                        string error = CrossSection.ReadShapesAndDrawingPrimitives(dxfFilenameWithoutExtension, dxfDirectory.FullName, minaobj, false, true, null, needsSigning, out shapes2d, out dxfDrawings, out mergeXDataFileContents);
                         if (error != "")
                         {
                             MessageBox.Show(error);

@@ -19,6 +19,7 @@ using SolriTia.Logger;
 using SolriTia.CADTools;
 using log4net;
 using SolriTia.UserManager.View;
+using ProgressBar = SolriTia.UserManager.View.ProgressBar;
 
 namespace SolriTia.ClientUI
 {

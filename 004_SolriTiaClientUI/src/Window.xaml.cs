@@ -17,7 +17,7 @@ using System.Diagnostics;
 using System.Collections.Concurrent;
 using SolriTia.UserManager;
 using System.Windows.Controls.Primitives;
-using ProdLib.Logger;
+using SolriTia.Logger;
 using ProdLib.TemplateEngine;
 using System.Runtime.InteropServices;
 using Point = System.Windows.Point;
@@ -67,7 +67,7 @@ namespace SolriTia.ClientUI
             // temp folder. The suffix helper is given the item's attachment file names, in lower
             // case, for its check.
             string _templateName = FileHelpers.AddSuffixIfCanNotWrite(FileHelpers.UnescapePath(FileHelpers.PathCombine(
-                        Helpers.GetProdLibTempFolder(),
+                        Helpers.GetSolriTiaTempFolder(),
                         _firstOutputWritten._crosssectioname + ".pdf")), _fileNamesOfAttachmentsLowercase);
 
             // Any stale output must be removed first. If the delete fails, the locking processes
@@ -183,7 +183,7 @@ namespace SolriTia.ClientUI
             ProdLib_Common.ConstsAndEnums.StructuralTypes _structuralType = default(ProdLib_Common.ConstsAndEnums.StructuralTypes);
             // Both values are filled by reference. They stay at their enum defaults if the
             // file-type GUID is not recognised.
-            Alternative.getAlternativeTypesWithFileTypeGUID(att.FileTypeGUID, ref _itemAlternativeType, ref _structuralType);
+            Alternative.getAlternativeTypesWithFileTypeGUID(att.FileTypeGUID, out _itemAlternativeType, out _structuralType);
 
             //rule: 'dwg/dxf element and no plugin' or 'dwg instance and automatic orbix file creation': 
             //MXP file has to be omitted, because it will be exported.

@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -98,7 +97,7 @@ namespace ElreRia {
         public delegate void ClassificationValuesRowChangeEventHandler(object sender, ClassificationValuesRowChangeEvent e);
         
         [Serializable()]
-        public partial class ClassificationValuesDataTable : DataTable, IEnumerable<ClassificationValuesRow> {
+        public partial class ClassificationValuesDataTable : TypedTableBase<ClassificationValuesRow> {
             private DataColumn columnGUID;
             private DataColumn columnParentGUID;
             private DataColumn columnName;
@@ -128,8 +127,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ClassificationValuesRow this[int index] { get { return ((ClassificationValuesRow)(this.Rows[index])); } }
-            public IEnumerator<ClassificationValuesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ClassificationValuesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddClassificationValuesRow(ClassificationValuesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ClassificationValuesDataTable cln = ((ClassificationValuesDataTable)(base.Clone()));

@@ -121,7 +121,7 @@ namespace ElreRia
         /// Own sub-items first, then those inherited from the category chain; with sortByIndex the
         /// merged list is ordered by SubItemIndexComparer.
         /// </summary>
-        public static List<SupplierDataset.SubItemsRow> GetAllSubItems(SupplierDataset supplierdataset, string itemGUID, bool sortByIndex)
+        public static List<SupplierDataset.SubItemsRow> GetAllSubItems(SupplierDataset supplierdataset, string itemGUID, bool sortByIndex = true)
         {
             List<SupplierDataset.SubItemsRow> subitems = GetSubItems(supplierdataset, itemGUID);
             IEnumerable<SupplierDataset.ItemsRow> itemrows = supplierdataset.Items.Where(itemsrow => itemsrow.GUID == itemGUID);
@@ -965,7 +965,7 @@ namespace ElreRia
             return FileHelpers.PathCombine(GetDataFolderPath(), "InstalledSuppliersData.xml");
         }
 
-        public static string GetCustomInstalledSuppliersDatasetPath(bool uselocal = false)
+        public static string GetCustomInstalledSuppliersDatasetPath(bool disable_central_storage_override = false)
         {
             return FileHelpers.PathCombine(GetDataFolderPath(), "CustomInstalledSuppliersData.xml");
         }
@@ -1036,7 +1036,7 @@ namespace ElreRia
             return "";
         }
 
-        public static string GetCustomSolriTiaDatasetPath(bool uselocal = false)
+        public static string GetCustomSolriTiaDatasetPath(bool disable_central_storage_override = false)
         {
             return FileHelpers.PathCombine(GetDataFolderPath(), "CustomSolriTiaData.xml");
         }
@@ -1294,7 +1294,7 @@ namespace ElreRia
         /// Keyed by property name; when names repeat, the first value in inheritance order wins, so
         /// the item's own value shadows a category's.
         /// </summary>
-        public static Dictionary<string, SupplierDataset.PropertyValuesRow> GetPropertyValuesByName(SupplierDataset supplierdataset, string itemguid, string language)
+        public static Dictionary<string, SupplierDataset.PropertyValuesRow> GetPropertyValuesByName(SupplierDataset supplierdataset, string itemguid, string language = "")
         {
             List<SupplierDataset.PropertyValuesRow> valuerows = GetAllItemProperties(supplierdataset, itemguid, language);
             Dictionary<string, SupplierDataset.PropertyValuesRow> valuesByName = new Dictionary<string, SupplierDataset.PropertyValuesRow>();
@@ -1336,7 +1336,7 @@ namespace ElreRia
         /// Overrides for the item replace values and may hide them. External properties, when
         /// requested, are appended as a last group that is not sorted.
         /// </summary>
-        public static List<List<PropertyValueInfo>> GetPropertyValuesWithInfo(SupplierDataset supplierdataset, SolriTiaDataset solritiadataset, string itemguid, string language, string mainSupplierGUID = null, bool getExternalProperties = false)
+        public static List<List<PropertyValueInfo>> GetPropertyValuesWithInfo(SupplierDataset supplierdataset, SolriTiaDataset solritiadataset, string itemguid, string language = "", string mainSupplierGUID = null, bool getExternalProperties = false)
         {
             List<SupplierDataset.PropertyValuesRow> valuerows = GetAllItemProperties(supplierdataset, itemguid, language);
             Dictionary<string, SolriTiaDataset.UnitsRow> units = new Dictionary<string, SolriTiaDataset.UnitsRow>();
@@ -2554,7 +2554,7 @@ namespace ElreRia
         /// Verification runs only for suppliers that require signing; a failed check is rethrown
         /// after the optional message box.
         /// </summary>
-        public static void VerifyFileCertificate(string filePath, string supplierGuid, bool verbose)
+        public static void VerifyFileCertificate(string filePath, string supplierGuid, bool verbose = false)
         {
             try
             {

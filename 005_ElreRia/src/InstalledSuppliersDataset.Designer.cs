@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -98,7 +97,7 @@ namespace ElreRia {
         public delegate void InstalledSuppliersRowChangeEventHandler(object sender, InstalledSuppliersRowChangeEvent e);
         
         [Serializable()]
-        public partial class InstalledSuppliersDataTable : DataTable, IEnumerable<InstalledSuppliersRow> {
+        public partial class InstalledSuppliersDataTable : TypedTableBase<InstalledSuppliersRow> {
             private DataColumn columnGUID;
             private DataColumn columnSupplierGUID;
             private DataColumn columnIndex;
@@ -136,8 +135,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public InstalledSuppliersRow this[int index] { get { return ((InstalledSuppliersRow)(this.Rows[index])); } }
-            public IEnumerator<InstalledSuppliersRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((InstalledSuppliersRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddInstalledSuppliersRow(InstalledSuppliersRow row) { this.Rows.Add(row); }
             public InstalledSuppliersRow AddInstalledSuppliersRow(string GUID, string SupplierGUID, int Index, string CustomLibraryPath, int InstalledVersion, bool IsNewUI, string LogoFilePath, string Localization) {
                 InstalledSuppliersRow rowInstalledSuppliersRow = ((InstalledSuppliersRow)(this.NewRow()));

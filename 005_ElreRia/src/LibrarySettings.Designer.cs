@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -98,7 +97,7 @@ namespace ElreRia {
         public delegate void LibrariesRowChangeEventHandler(object sender, LibrariesRowChangeEvent e);
         
         [Serializable()]
-        public partial class LibrariesDataTable : DataTable, IEnumerable<LibrariesRow> {
+        public partial class LibrariesDataTable : TypedTableBase<LibrariesRow> {
             private DataColumn columnSupplierGUID;
             private DataColumn columnLocalization;
             private DataColumn columnSelectedTab1;
@@ -128,8 +127,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public LibrariesRow this[int index] { get { return ((LibrariesRow)(this.Rows[index])); } }
-            public IEnumerator<LibrariesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((LibrariesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddLibrariesRow(LibrariesRow row) { this.Rows.Add(row); }
             public LibrariesRow AddLibrariesRow(string SupplierGUID, string Localization, int SelectedTab1, int SelectedTab2) {
                 LibrariesRow rowLibrariesRow = ((LibrariesRow)(this.NewRow()));

@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -138,7 +137,7 @@ namespace ElreRia {
         public delegate void SinglesRowChangeEventHandler(object sender, SinglesRowChangeEvent e);
         
         [Serializable()]
-        public partial class SuppliersDataTable : DataTable, IEnumerable<SuppliersRow> {
+        public partial class SuppliersDataTable : TypedTableBase<SuppliersRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnIndex;
@@ -151,6 +150,7 @@ namespace ElreRia {
             private DataColumn columnPreInstalled;
             private DataColumn columnRequiresSigning;
             private DataColumn columnTags;
+            private DataColumn columnLanguages;
             public event SuppliersRowChangeEventHandler SuppliersRowChanging;
             public event SuppliersRowChangeEventHandler SuppliersRowChanged;
             public event SuppliersRowChangeEventHandler SuppliersRowDeleting;
@@ -181,11 +181,10 @@ namespace ElreRia {
             public DataColumn PreInstalledColumn { get { return this.columnPreInstalled; } }
             public DataColumn RequiresSigningColumn { get { return this.columnRequiresSigning; } }
             public DataColumn TagsColumn { get { return this.columnTags; } }
+            public DataColumn LanguagesColumn { get { return this.columnLanguages; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public SuppliersRow this[int index] { get { return ((SuppliersRow)(this.Rows[index])); } }
-            public IEnumerator<SuppliersRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((SuppliersRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddSuppliersRow(SuppliersRow row) { this.Rows.Add(row); }
             public SuppliersRow FindByGUID(string GUID) { return ((SuppliersRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -207,6 +206,7 @@ namespace ElreRia {
                 this.columnPreInstalled = base.Columns["PreInstalled"];
                 this.columnRequiresSigning = base.Columns["RequiresSigning"];
                 this.columnTags = base.Columns["Tags"];
+                this.columnLanguages = base.Columns["Languages"];
             }
             private void InitClass() {
                 this.columnGUID = new DataColumn("GUID", typeof(string), null, MappingType.Element);
@@ -231,8 +231,10 @@ namespace ElreRia {
                 base.Columns.Add(this.columnPreInstalled);
                 this.columnRequiresSigning = new DataColumn("RequiresSigning", typeof(bool), null, MappingType.Element);
                 base.Columns.Add(this.columnRequiresSigning);
-                this.columnTags = new DataColumn("Tags", typeof(string), null, MappingType.Element);
+                this.columnTags = new DataColumn("Tags", typeof(int), null, MappingType.Element);
                 base.Columns.Add(this.columnTags);
+                this.columnLanguages = new DataColumn("Languages", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnLanguages);
                 this.Constraints.Add(new UniqueConstraint("Constraint1", new DataColumn[] { this.columnGUID }, true));
                 this.columnGUID.AllowDBNull = false;
                 this.columnGUID.Unique = true;
@@ -306,9 +308,13 @@ namespace ElreRia {
                 get { try { return ((bool)(this[this.tableSuppliers.RequiresSigningColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'RequiresSigning\' in table \'Suppliers\' is DBNull.", e); } }
                 set { this[this.tableSuppliers.RequiresSigningColumn] = value; }
             }
-            public string Tags {
-                get { try { return ((string)(this[this.tableSuppliers.TagsColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Tags\' in table \'Suppliers\' is DBNull.", e); } }
+            public int Tags {
+                get { try { return ((int)(this[this.tableSuppliers.TagsColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Tags\' in table \'Suppliers\' is DBNull.", e); } }
                 set { this[this.tableSuppliers.TagsColumn] = value; }
+            }
+            public string Languages {
+                get { try { return ((string)(this[this.tableSuppliers.LanguagesColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Languages\' in table \'Suppliers\' is DBNull.", e); } }
+                set { this[this.tableSuppliers.LanguagesColumn] = value; }
             }
             public bool IsNameNull() { return this.IsNull(this.tableSuppliers.NameColumn); }
             public void SetNameNull() { this[this.tableSuppliers.NameColumn] = Convert.DBNull; }
@@ -332,6 +338,8 @@ namespace ElreRia {
             public void SetRequiresSigningNull() { this[this.tableSuppliers.RequiresSigningColumn] = Convert.DBNull; }
             public bool IsTagsNull() { return this.IsNull(this.tableSuppliers.TagsColumn); }
             public void SetTagsNull() { this[this.tableSuppliers.TagsColumn] = Convert.DBNull; }
+            public bool IsLanguagesNull() { return this.IsNull(this.tableSuppliers.LanguagesColumn); }
+            public void SetLanguagesNull() { this[this.tableSuppliers.LanguagesColumn] = Convert.DBNull; }
         }
         
         public class SuppliersRowChangeEvent : EventArgs {
@@ -346,7 +354,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class UnitsDataTable : DataTable, IEnumerable<UnitsRow> {
+        public partial class UnitsDataTable : TypedTableBase<UnitsRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnFactor;
@@ -374,8 +382,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public UnitsRow this[int index] { get { return ((UnitsRow)(this.Rows[index])); } }
-            public IEnumerator<UnitsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((UnitsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddUnitsRow(UnitsRow row) { this.Rows.Add(row); }
             public UnitsRow FindByGUID(string GUID) { return ((UnitsRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -455,7 +461,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class PropertyTypesDataTable : DataTable, IEnumerable<PropertyTypesRow> {
+        public partial class PropertyTypesDataTable : TypedTableBase<PropertyTypesRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnIndex;
@@ -483,8 +489,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public PropertyTypesRow this[int index] { get { return ((PropertyTypesRow)(this.Rows[index])); } }
-            public IEnumerator<PropertyTypesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((PropertyTypesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddPropertyTypesRow(PropertyTypesRow row) { this.Rows.Add(row); }
             public PropertyTypesRow FindByGUID(string GUID) { return ((PropertyTypesRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -564,7 +568,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class PropertyTypeTranslationsDataTable : DataTable, IEnumerable<PropertyTypeTranslationsRow> {
+        public partial class PropertyTypeTranslationsDataTable : TypedTableBase<PropertyTypeTranslationsRow> {
             private DataColumn columnPropertyTypeGUID;
             private DataColumn columnLanguageName;
             private DataColumn columnTranslation;
@@ -592,8 +596,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public PropertyTypeTranslationsRow this[int index] { get { return ((PropertyTypeTranslationsRow)(this.Rows[index])); } }
-            public IEnumerator<PropertyTypeTranslationsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((PropertyTypeTranslationsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddPropertyTypeTranslationsRow(PropertyTypeTranslationsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 PropertyTypeTranslationsDataTable cln = ((PropertyTypeTranslationsDataTable)(base.Clone()));
@@ -671,7 +673,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class SinglesDataTable : DataTable, IEnumerable<SinglesRow> {
+        public partial class SinglesDataTable : TypedTableBase<SinglesRow> {
             private DataColumn columnURLTroubleshooting;
             private DataColumn columnURLPrivacyPolicy;
             public event SinglesRowChangeEventHandler SinglesRowChanging;
@@ -697,8 +699,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public SinglesRow this[int index] { get { return ((SinglesRow)(this.Rows[index])); } }
-            public IEnumerator<SinglesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((SinglesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddSinglesRow(SinglesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 SinglesDataTable cln = ((SinglesDataTable)(base.Clone()));

@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -195,7 +194,7 @@ namespace ElreRia {
         public delegate void GroupsRowChangeEventHandler(object sender, GroupsRowChangeEvent e);
         
         [Serializable()]
-        public partial class ItemsDataTable : DataTable, IEnumerable<ItemsRow> {
+        public partial class ItemsDataTable : TypedTableBase<ItemsRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnDescription;
@@ -212,14 +211,15 @@ namespace ElreRia {
             private DataColumn columnExcludeFromLanguages;
             private DataColumn columnInstalledComponentGUIDs;
             private DataColumn columnExcludeFromNewUI;
-            private DataColumn columnIsHidden;
+            private DataColumn columnSelect;
             private DataColumn columnIsReleased;
             private DataColumn columnIsDivider;
             private DataColumn columnCADPlatforms;
-            private DataColumn columnDisplaySubItemsAsPage;
+            private DataColumn columnDescriptionFromStructuralLayers;
             private DataColumn columnShowAttachments;
             private DataColumn columnDisablePropertyInheriting;
             private DataColumn columnIsParameterIEnableNullValues;
+            private DataColumn columnWebGLAttachmentGUID;
             public event ItemsRowChangeEventHandler ItemsRowChanging;
             public event ItemsRowChangeEventHandler ItemsRowChanged;
             public event ItemsRowChangeEventHandler ItemsRowDeleting;
@@ -254,23 +254,22 @@ namespace ElreRia {
             public DataColumn ExcludeFromLanguagesColumn { get { return this.columnExcludeFromLanguages; } }
             public DataColumn InstalledComponentGUIDsColumn { get { return this.columnInstalledComponentGUIDs; } }
             public DataColumn ExcludeFromNewUIColumn { get { return this.columnExcludeFromNewUI; } }
-            public DataColumn IsHiddenColumn { get { return this.columnIsHidden; } }
+            public DataColumn SelectColumn { get { return this.columnSelect; } }
             public DataColumn IsReleasedColumn { get { return this.columnIsReleased; } }
             public DataColumn IsDividerColumn { get { return this.columnIsDivider; } }
             public DataColumn CADPlatformsColumn { get { return this.columnCADPlatforms; } }
-            public DataColumn DisplaySubItemsAsPageColumn { get { return this.columnDisplaySubItemsAsPage; } }
+            public DataColumn DescriptionFromStructuralLayersColumn { get { return this.columnDescriptionFromStructuralLayers; } }
             public DataColumn ShowAttachmentsColumn { get { return this.columnShowAttachments; } }
             public DataColumn DisablePropertyInheritingColumn { get { return this.columnDisablePropertyInheriting; } }
             public DataColumn IsParameterIEnableNullValuesColumn { get { return this.columnIsParameterIEnableNullValues; } }
+            public DataColumn WebGLAttachmentGUIDColumn { get { return this.columnWebGLAttachmentGUID; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ItemsRow this[int index] { get { return ((ItemsRow)(this.Rows[index])); } }
-            public IEnumerator<ItemsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ItemsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddItemsRow(ItemsRow row) { this.Rows.Add(row); }
-            public ItemsRow AddItemsRow(string GUID, string Name, string Description, string ParentCategoryGUID, string HTMLFileGUID, int Index, int CADPlatformsUpdateEnabled, bool ExcludeFromWebView, string FileNameFilter, string MaterialGUID, string UnitGUID, bool UsingTemplates, string TextInDXF, string ExcludeFromLanguages, string InstalledComponentGUIDs, bool ExcludeFromNewUI, bool IsHidden, bool IsReleased, bool IsDivider, int CADPlatforms, bool DisplaySubItemsAsPage, bool ShowAttachments, bool DisablePropertyInheriting, int IsParameterIEnableNullValues) {
+            public ItemsRow AddItemsRow(string GUID, string Name, string Description, string ParentCategoryGUID, string HTMLFileGUID, int Index, int CADPlatformsUpdateEnabled, bool ExcludeFromWebView, string FileNameFilter, string MaterialGUID, string UnitGUID, bool UsingTemplates, string TextInDXF, string ExcludeFromLanguages, string InstalledComponentGUIDs, bool ExcludeFromNewUI, bool Select, bool IsReleased, bool IsDivider, int CADPlatforms, bool DescriptionFromStructuralLayers, bool ShowAttachments, bool DisablePropertyInheriting, int IsParameterIEnableNullValues) {
                 ItemsRow rowItemsRow = ((ItemsRow)(this.NewRow()));
-                object[] columnValuesArray = new object[] { GUID, Name, Description, ParentCategoryGUID, HTMLFileGUID, Index, CADPlatformsUpdateEnabled, ExcludeFromWebView, FileNameFilter, MaterialGUID, UnitGUID, UsingTemplates, TextInDXF, ExcludeFromLanguages, InstalledComponentGUIDs, ExcludeFromNewUI, IsHidden, IsReleased, IsDivider, CADPlatforms, DisplaySubItemsAsPage, ShowAttachments, DisablePropertyInheriting, IsParameterIEnableNullValues };
+                object[] columnValuesArray = new object[] { GUID, Name, Description, ParentCategoryGUID, HTMLFileGUID, Index, CADPlatformsUpdateEnabled, ExcludeFromWebView, FileNameFilter, MaterialGUID, UnitGUID, UsingTemplates, TextInDXF, ExcludeFromLanguages, InstalledComponentGUIDs, ExcludeFromNewUI, Select, IsReleased, IsDivider, CADPlatforms, DescriptionFromStructuralLayers, ShowAttachments, DisablePropertyInheriting, IsParameterIEnableNullValues, null };
                 rowItemsRow.ItemArray = columnValuesArray;
                 this.Rows.Add(rowItemsRow);
                 return rowItemsRow;
@@ -299,14 +298,15 @@ namespace ElreRia {
                 this.columnExcludeFromLanguages = base.Columns["ExcludeFromLanguages"];
                 this.columnInstalledComponentGUIDs = base.Columns["InstalledComponentGUIDs"];
                 this.columnExcludeFromNewUI = base.Columns["ExcludeFromNewUI"];
-                this.columnIsHidden = base.Columns["IsHidden"];
+                this.columnSelect = base.Columns["Select"];
                 this.columnIsReleased = base.Columns["IsReleased"];
                 this.columnIsDivider = base.Columns["IsDivider"];
                 this.columnCADPlatforms = base.Columns["CADPlatforms"];
-                this.columnDisplaySubItemsAsPage = base.Columns["DisplaySubItemsAsPage"];
+                this.columnDescriptionFromStructuralLayers = base.Columns["DescriptionFromStructuralLayers"];
                 this.columnShowAttachments = base.Columns["ShowAttachments"];
                 this.columnDisablePropertyInheriting = base.Columns["DisablePropertyInheriting"];
                 this.columnIsParameterIEnableNullValues = base.Columns["IsParameterIEnableNullValues"];
+                this.columnWebGLAttachmentGUID = base.Columns["WebGLAttachmentGUID"];
             }
             private void InitClass() {
                 this.columnGUID = new DataColumn("GUID", typeof(string), null, MappingType.Element);
@@ -341,22 +341,24 @@ namespace ElreRia {
                 base.Columns.Add(this.columnInstalledComponentGUIDs);
                 this.columnExcludeFromNewUI = new DataColumn("ExcludeFromNewUI", typeof(bool), null, MappingType.Element);
                 base.Columns.Add(this.columnExcludeFromNewUI);
-                this.columnIsHidden = new DataColumn("IsHidden", typeof(bool), null, MappingType.Element);
-                base.Columns.Add(this.columnIsHidden);
+                this.columnSelect = new DataColumn("Select", typeof(bool), null, MappingType.Element);
+                base.Columns.Add(this.columnSelect);
                 this.columnIsReleased = new DataColumn("IsReleased", typeof(bool), null, MappingType.Element);
                 base.Columns.Add(this.columnIsReleased);
                 this.columnIsDivider = new DataColumn("IsDivider", typeof(bool), null, MappingType.Element);
                 base.Columns.Add(this.columnIsDivider);
                 this.columnCADPlatforms = new DataColumn("CADPlatforms", typeof(int), null, MappingType.Element);
                 base.Columns.Add(this.columnCADPlatforms);
-                this.columnDisplaySubItemsAsPage = new DataColumn("DisplaySubItemsAsPage", typeof(bool), null, MappingType.Element);
-                base.Columns.Add(this.columnDisplaySubItemsAsPage);
+                this.columnDescriptionFromStructuralLayers = new DataColumn("DescriptionFromStructuralLayers", typeof(bool), null, MappingType.Element);
+                base.Columns.Add(this.columnDescriptionFromStructuralLayers);
                 this.columnShowAttachments = new DataColumn("ShowAttachments", typeof(bool), null, MappingType.Element);
                 base.Columns.Add(this.columnShowAttachments);
                 this.columnDisablePropertyInheriting = new DataColumn("DisablePropertyInheriting", typeof(bool), null, MappingType.Element);
                 base.Columns.Add(this.columnDisablePropertyInheriting);
                 this.columnIsParameterIEnableNullValues = new DataColumn("IsParameterIEnableNullValues", typeof(int), null, MappingType.Element);
                 base.Columns.Add(this.columnIsParameterIEnableNullValues);
+                this.columnWebGLAttachmentGUID = new DataColumn("WebGLAttachmentGUID", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnWebGLAttachmentGUID);
                 this.Constraints.Add(new UniqueConstraint("Constraint1", new DataColumn[] { this.columnGUID }, true));
                 this.columnGUID.AllowDBNull = false;
                 this.columnGUID.Unique = true;
@@ -450,9 +452,9 @@ namespace ElreRia {
                 get { try { return ((bool)(this[this.tableItems.ExcludeFromNewUIColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'ExcludeFromNewUI\' in table \'Items\' is DBNull.", e); } }
                 set { this[this.tableItems.ExcludeFromNewUIColumn] = value; }
             }
-            public bool IsHidden {
-                get { try { return ((bool)(this[this.tableItems.IsHiddenColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'IsHidden\' in table \'Items\' is DBNull.", e); } }
-                set { this[this.tableItems.IsHiddenColumn] = value; }
+            public bool Select {
+                get { try { return ((bool)(this[this.tableItems.SelectColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Select\' in table \'Items\' is DBNull.", e); } }
+                set { this[this.tableItems.SelectColumn] = value; }
             }
             public bool IsReleased {
                 get { try { return ((bool)(this[this.tableItems.IsReleasedColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'IsReleased\' in table \'Items\' is DBNull.", e); } }
@@ -466,9 +468,9 @@ namespace ElreRia {
                 get { try { return ((int)(this[this.tableItems.CADPlatformsColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'CADPlatforms\' in table \'Items\' is DBNull.", e); } }
                 set { this[this.tableItems.CADPlatformsColumn] = value; }
             }
-            public bool DisplaySubItemsAsPage {
-                get { try { return ((bool)(this[this.tableItems.DisplaySubItemsAsPageColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'DisplaySubItemsAsPage\' in table \'Items\' is DBNull.", e); } }
-                set { this[this.tableItems.DisplaySubItemsAsPageColumn] = value; }
+            public bool DescriptionFromStructuralLayers {
+                get { try { return ((bool)(this[this.tableItems.DescriptionFromStructuralLayersColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'DescriptionFromStructuralLayers\' in table \'Items\' is DBNull.", e); } }
+                set { this[this.tableItems.DescriptionFromStructuralLayersColumn] = value; }
             }
             public bool ShowAttachments {
                 get { try { return ((bool)(this[this.tableItems.ShowAttachmentsColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'ShowAttachments\' in table \'Items\' is DBNull.", e); } }
@@ -481,6 +483,10 @@ namespace ElreRia {
             public int IsParameterIEnableNullValues {
                 get { try { return ((int)(this[this.tableItems.IsParameterIEnableNullValuesColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'IsParameterIEnableNullValues\' in table \'Items\' is DBNull.", e); } }
                 set { this[this.tableItems.IsParameterIEnableNullValuesColumn] = value; }
+            }
+            public string WebGLAttachmentGUID {
+                get { try { return ((string)(this[this.tableItems.WebGLAttachmentGUIDColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'WebGLAttachmentGUID\' in table \'Items\' is DBNull.", e); } }
+                set { this[this.tableItems.WebGLAttachmentGUIDColumn] = value; }
             }
             public bool IsNameNull() { return this.IsNull(this.tableItems.NameColumn); }
             public void SetNameNull() { this[this.tableItems.NameColumn] = Convert.DBNull; }
@@ -512,22 +518,24 @@ namespace ElreRia {
             public void SetInstalledComponentGUIDsNull() { this[this.tableItems.InstalledComponentGUIDsColumn] = Convert.DBNull; }
             public bool IsExcludeFromNewUINull() { return this.IsNull(this.tableItems.ExcludeFromNewUIColumn); }
             public void SetExcludeFromNewUINull() { this[this.tableItems.ExcludeFromNewUIColumn] = Convert.DBNull; }
-            public bool IsIsHiddenNull() { return this.IsNull(this.tableItems.IsHiddenColumn); }
-            public void SetIsHiddenNull() { this[this.tableItems.IsHiddenColumn] = Convert.DBNull; }
+            public bool IsSelectNull() { return this.IsNull(this.tableItems.SelectColumn); }
+            public void SetSelectNull() { this[this.tableItems.SelectColumn] = Convert.DBNull; }
             public bool IsIsReleasedNull() { return this.IsNull(this.tableItems.IsReleasedColumn); }
             public void SetIsReleasedNull() { this[this.tableItems.IsReleasedColumn] = Convert.DBNull; }
             public bool IsIsDividerNull() { return this.IsNull(this.tableItems.IsDividerColumn); }
             public void SetIsDividerNull() { this[this.tableItems.IsDividerColumn] = Convert.DBNull; }
             public bool IsCADPlatformsNull() { return this.IsNull(this.tableItems.CADPlatformsColumn); }
             public void SetCADPlatformsNull() { this[this.tableItems.CADPlatformsColumn] = Convert.DBNull; }
-            public bool IsDisplaySubItemsAsPageNull() { return this.IsNull(this.tableItems.DisplaySubItemsAsPageColumn); }
-            public void SetDisplaySubItemsAsPageNull() { this[this.tableItems.DisplaySubItemsAsPageColumn] = Convert.DBNull; }
+            public bool IsDescriptionFromStructuralLayersNull() { return this.IsNull(this.tableItems.DescriptionFromStructuralLayersColumn); }
+            public void SetDescriptionFromStructuralLayersNull() { this[this.tableItems.DescriptionFromStructuralLayersColumn] = Convert.DBNull; }
             public bool IsShowAttachmentsNull() { return this.IsNull(this.tableItems.ShowAttachmentsColumn); }
             public void SetShowAttachmentsNull() { this[this.tableItems.ShowAttachmentsColumn] = Convert.DBNull; }
             public bool IsDisablePropertyInheritingNull() { return this.IsNull(this.tableItems.DisablePropertyInheritingColumn); }
             public void SetDisablePropertyInheritingNull() { this[this.tableItems.DisablePropertyInheritingColumn] = Convert.DBNull; }
             public bool IsIsParameterIEnableNullValuesNull() { return this.IsNull(this.tableItems.IsParameterIEnableNullValuesColumn); }
             public void SetIsParameterIEnableNullValuesNull() { this[this.tableItems.IsParameterIEnableNullValuesColumn] = Convert.DBNull; }
+            public bool IsWebGLAttachmentGUIDNull() { return this.IsNull(this.tableItems.WebGLAttachmentGUIDColumn); }
+            public void SetWebGLAttachmentGUIDNull() { this[this.tableItems.WebGLAttachmentGUIDColumn] = Convert.DBNull; }
         }
         
         public class ItemsRowChangeEvent : EventArgs {
@@ -542,9 +550,10 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class CategoriesDataTable : DataTable, IEnumerable<CategoriesRow> {
+        public partial class CategoriesDataTable : TypedTableBase<CategoriesRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
+            private DataColumn columnDescription;
             private DataColumn columnParentCategoryGUID;
             private DataColumn columnCatalogGUID;
             private DataColumn columnHTMLFileGUID;
@@ -579,6 +588,7 @@ namespace ElreRia {
             }
             public DataColumn GUIDColumn { get { return this.columnGUID; } }
             public DataColumn NameColumn { get { return this.columnName; } }
+            public DataColumn DescriptionColumn { get { return this.columnDescription; } }
             public DataColumn ParentCategoryGUIDColumn { get { return this.columnParentCategoryGUID; } }
             public DataColumn CatalogGUIDColumn { get { return this.columnCatalogGUID; } }
             public DataColumn HTMLFileGUIDColumn { get { return this.columnHTMLFileGUID; } }
@@ -596,8 +606,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public CategoriesRow this[int index] { get { return ((CategoriesRow)(this.Rows[index])); } }
-            public IEnumerator<CategoriesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((CategoriesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddCategoriesRow(CategoriesRow row) { this.Rows.Add(row); }
             public CategoriesRow FindByGUID(string GUID) { return ((CategoriesRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -609,6 +617,7 @@ namespace ElreRia {
             internal void InitVars() {
                 this.columnGUID = base.Columns["GUID"];
                 this.columnName = base.Columns["Name"];
+                this.columnDescription = base.Columns["Description"];
                 this.columnParentCategoryGUID = base.Columns["ParentCategoryGUID"];
                 this.columnCatalogGUID = base.Columns["CatalogGUID"];
                 this.columnHTMLFileGUID = base.Columns["HTMLFileGUID"];
@@ -629,6 +638,8 @@ namespace ElreRia {
                 base.Columns.Add(this.columnGUID);
                 this.columnName = new DataColumn("Name", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnName);
+                this.columnDescription = new DataColumn("Description", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnDescription);
                 this.columnParentCategoryGUID = new DataColumn("ParentCategoryGUID", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnParentCategoryGUID);
                 this.columnCatalogGUID = new DataColumn("CatalogGUID", typeof(string), null, MappingType.Element);
@@ -693,6 +704,10 @@ namespace ElreRia {
             public string Name {
                 get { try { return ((string)(this[this.tableCategories.NameColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Name\' in table \'Categories\' is DBNull.", e); } }
                 set { this[this.tableCategories.NameColumn] = value; }
+            }
+            public string Description {
+                get { try { return ((string)(this[this.tableCategories.DescriptionColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Description\' in table \'Categories\' is DBNull.", e); } }
+                set { this[this.tableCategories.DescriptionColumn] = value; }
             }
             public string ParentCategoryGUID {
                 get {
@@ -759,6 +774,8 @@ namespace ElreRia {
             }
             public bool IsNameNull() { return this.IsNull(this.tableCategories.NameColumn); }
             public void SetNameNull() { this[this.tableCategories.NameColumn] = Convert.DBNull; }
+            public bool IsDescriptionNull() { return this.IsNull(this.tableCategories.DescriptionColumn); }
+            public void SetDescriptionNull() { this[this.tableCategories.DescriptionColumn] = Convert.DBNull; }
             public bool IsParentCategoryGUIDNull() { return this.IsNull(this.tableCategories.ParentCategoryGUIDColumn); }
             public void SetParentCategoryGUIDNull() { this[this.tableCategories.ParentCategoryGUIDColumn] = Convert.DBNull; }
             public bool IsCatalogGUIDNull() { return this.IsNull(this.tableCategories.CatalogGUIDColumn); }
@@ -801,7 +818,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class CatalogsDataTable : DataTable, IEnumerable<CatalogsRow> {
+        public partial class CatalogsDataTable : TypedTableBase<CatalogsRow> {
             private DataColumn columnGUID;
             private DataColumn columnSupplierGUID;
             public event CatalogsRowChangeEventHandler CatalogsRowChanging;
@@ -827,8 +844,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public CatalogsRow this[int index] { get { return ((CatalogsRow)(this.Rows[index])); } }
-            public IEnumerator<CatalogsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((CatalogsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddCatalogsRow(CatalogsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 CatalogsDataTable cln = ((CatalogsDataTable)(base.Clone()));
@@ -897,7 +912,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class SupplierDataTable : DataTable, IEnumerable<SupplierRow> {
+        public partial class SupplierDataTable : TypedTableBase<SupplierRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnCompanyName;
@@ -916,6 +931,7 @@ namespace ElreRia {
             private DataColumn columnLogoImageFileGUID;
             private DataColumn columnSmallLogoImageFileGUID;
             private DataColumn columnOverriddeInfoPage;
+            private DataColumn columnInfoImageFileGUID;
             public event SupplierRowChangeEventHandler SupplierRowChanging;
             public event SupplierRowChangeEventHandler SupplierRowChanged;
             public event SupplierRowChangeEventHandler SupplierRowDeleting;
@@ -952,11 +968,10 @@ namespace ElreRia {
             public DataColumn LogoImageFileGUIDColumn { get { return this.columnLogoImageFileGUID; } }
             public DataColumn SmallLogoImageFileGUIDColumn { get { return this.columnSmallLogoImageFileGUID; } }
             public DataColumn OverriddeInfoPageColumn { get { return this.columnOverriddeInfoPage; } }
+            public DataColumn InfoImageFileGUIDColumn { get { return this.columnInfoImageFileGUID; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public SupplierRow this[int index] { get { return ((SupplierRow)(this.Rows[index])); } }
-            public IEnumerator<SupplierRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((SupplierRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddSupplierRow(SupplierRow row) { this.Rows.Add(row); }
             public SupplierRow FindByGUID(string GUID) { return ((SupplierRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -984,6 +999,7 @@ namespace ElreRia {
                 this.columnLogoImageFileGUID = base.Columns["LogoImageFileGUID"];
                 this.columnSmallLogoImageFileGUID = base.Columns["SmallLogoImageFileGUID"];
                 this.columnOverriddeInfoPage = base.Columns["OverriddeInfoPage"];
+                this.columnInfoImageFileGUID = base.Columns["InfoImageFileGUID"];
             }
             private void InitClass() {
                 this.columnGUID = new DataColumn("GUID", typeof(string), null, MappingType.Element);
@@ -1022,6 +1038,8 @@ namespace ElreRia {
                 base.Columns.Add(this.columnSmallLogoImageFileGUID);
                 this.columnOverriddeInfoPage = new DataColumn("OverriddeInfoPage", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnOverriddeInfoPage);
+                this.columnInfoImageFileGUID = new DataColumn("InfoImageFileGUID", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnInfoImageFileGUID);
                 this.Constraints.Add(new UniqueConstraint("Constraint1", new DataColumn[] { this.columnGUID }, true));
                 this.columnGUID.AllowDBNull = false;
                 this.columnGUID.Unique = true;
@@ -1123,6 +1141,10 @@ namespace ElreRia {
                 get { try { return ((string)(this[this.tableSupplier.OverriddeInfoPageColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'OverriddeInfoPage\' in table \'Supplier\' is DBNull.", e); } }
                 set { this[this.tableSupplier.OverriddeInfoPageColumn] = value; }
             }
+            public string InfoImageFileGUID {
+                get { try { return ((string)(this[this.tableSupplier.InfoImageFileGUIDColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'InfoImageFileGUID\' in table \'Supplier\' is DBNull.", e); } }
+                set { this[this.tableSupplier.InfoImageFileGUIDColumn] = value; }
+            }
             public bool IsNameNull() { return this.IsNull(this.tableSupplier.NameColumn); }
             public void SetNameNull() { this[this.tableSupplier.NameColumn] = Convert.DBNull; }
             public bool IsCompanyNameNull() { return this.IsNull(this.tableSupplier.CompanyNameColumn); }
@@ -1157,6 +1179,8 @@ namespace ElreRia {
             public void SetSmallLogoImageFileGUIDNull() { this[this.tableSupplier.SmallLogoImageFileGUIDColumn] = Convert.DBNull; }
             public bool IsOverriddeInfoPageNull() { return this.IsNull(this.tableSupplier.OverriddeInfoPageColumn); }
             public void SetOverriddeInfoPageNull() { this[this.tableSupplier.OverriddeInfoPageColumn] = Convert.DBNull; }
+            public bool IsInfoImageFileGUIDNull() { return this.IsNull(this.tableSupplier.InfoImageFileGUIDColumn); }
+            public void SetInfoImageFileGUIDNull() { this[this.tableSupplier.InfoImageFileGUIDColumn] = Convert.DBNull; }
         }
         
         public class SupplierRowChangeEvent : EventArgs {
@@ -1171,7 +1195,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class PropertiesDataTable : DataTable, IEnumerable<PropertiesRow> {
+        public partial class PropertiesDataTable : TypedTableBase<PropertiesRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnPropertyTypeGUID;
@@ -1213,8 +1237,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public PropertiesRow this[int index] { get { return ((PropertiesRow)(this.Rows[index])); } }
-            public IEnumerator<PropertiesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((PropertiesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddPropertiesRow(PropertiesRow row) { this.Rows.Add(row); }
             public PropertiesRow FindByGUID(string GUID) { return ((PropertiesRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -1357,7 +1379,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class CatalogPropertiesDataTable : DataTable, IEnumerable<CatalogPropertiesRow> {
+        public partial class CatalogPropertiesDataTable : TypedTableBase<CatalogPropertiesRow> {
             private DataColumn columnCatalogGUID;
             public event CatalogPropertiesRowChangeEventHandler CatalogPropertiesRowChanging;
             public event CatalogPropertiesRowChangeEventHandler CatalogPropertiesRowChanged;
@@ -1381,8 +1403,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public CatalogPropertiesRow this[int index] { get { return ((CatalogPropertiesRow)(this.Rows[index])); } }
-            public IEnumerator<CatalogPropertiesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((CatalogPropertiesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddCatalogPropertiesRow(CatalogPropertiesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 CatalogPropertiesDataTable cln = ((CatalogPropertiesDataTable)(base.Clone()));
@@ -1442,7 +1462,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class PropertyValuesDataTable : DataTable, IEnumerable<PropertyValuesRow> {
+        public partial class PropertyValuesDataTable : TypedTableBase<PropertyValuesRow> {
             private DataColumn columnGUID;
             private DataColumn columnParentGUID;
             private DataColumn columnPropertyGUID;
@@ -1506,8 +1526,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public PropertyValuesRow this[int index] { get { return ((PropertyValuesRow)(this.Rows[index])); } }
-            public IEnumerator<PropertyValuesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((PropertyValuesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddPropertyValuesRow(PropertyValuesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 PropertyValuesDataTable cln = ((PropertyValuesDataTable)(base.Clone()));
@@ -1747,7 +1765,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class AttachmentsDataTable : DataTable, IEnumerable<AttachmentsRow> {
+        public partial class AttachmentsDataTable : TypedTableBase<AttachmentsRow> {
             private DataColumn columnGUID;
             private DataColumn columnParentGUID;
             private DataColumn columnName;
@@ -1763,6 +1781,7 @@ namespace ElreRia {
             private DataColumn columnStructuralTypes;
             private DataColumn columnConnectToValues;
             private DataColumn columnTextPositionInDXF;
+            private DataColumn columnFileFunctionName;
             public event AttachmentsRowChangeEventHandler AttachmentsRowChanging;
             public event AttachmentsRowChangeEventHandler AttachmentsRowChanged;
             public event AttachmentsRowChangeEventHandler AttachmentsRowDeleting;
@@ -1796,12 +1815,12 @@ namespace ElreRia {
             public DataColumn StructuralTypesColumn { get { return this.columnStructuralTypes; } }
             public DataColumn ConnectToValuesColumn { get { return this.columnConnectToValues; } }
             public DataColumn TextPositionInDXFColumn { get { return this.columnTextPositionInDXF; } }
+            public DataColumn FileFunctionNameColumn { get { return this.columnFileFunctionName; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public AttachmentsRow this[int index] { get { return ((AttachmentsRow)(this.Rows[index])); } }
-            public IEnumerator<AttachmentsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((AttachmentsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddAttachmentsRow(AttachmentsRow row) { this.Rows.Add(row); }
+            public AttachmentsRow FindByGUID(string GUID) { return ((AttachmentsRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
                 AttachmentsDataTable cln = ((AttachmentsDataTable)(base.Clone()));
                 cln.InitVars();
@@ -1824,6 +1843,7 @@ namespace ElreRia {
                 this.columnStructuralTypes = base.Columns["StructuralTypes"];
                 this.columnConnectToValues = base.Columns["ConnectToValues"];
                 this.columnTextPositionInDXF = base.Columns["TextPositionInDXF"];
+                this.columnFileFunctionName = base.Columns["FileFunctionName"];
             }
             private void InitClass() {
                 this.columnGUID = new DataColumn("GUID", typeof(string), null, MappingType.Element);
@@ -1848,7 +1868,7 @@ namespace ElreRia {
                 base.Columns.Add(this.columnIndex);
                 this.columnLanguages = new DataColumn("Languages", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnLanguages);
-                this.columnSoftwareVersion = new DataColumn("SoftwareVersion", typeof(int), null, MappingType.Element);
+                this.columnSoftwareVersion = new DataColumn("SoftwareVersion", typeof(decimal), null, MappingType.Element);
                 base.Columns.Add(this.columnSoftwareVersion);
                 this.columnStructuralTypes = new DataColumn("StructuralTypes", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnStructuralTypes);
@@ -1856,6 +1876,11 @@ namespace ElreRia {
                 base.Columns.Add(this.columnConnectToValues);
                 this.columnTextPositionInDXF = new DataColumn("TextPositionInDXF", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnTextPositionInDXF);
+                this.columnFileFunctionName = new DataColumn("FileFunctionName", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnFileFunctionName);
+                this.Constraints.Add(new UniqueConstraint("Constraint1", new DataColumn[] { this.columnGUID }, true));
+                this.columnGUID.AllowDBNull = false;
+                this.columnGUID.Unique = true;
             }
             public AttachmentsRow NewAttachmentsRow() { return ((AttachmentsRow)(this.NewRow())); }
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new AttachmentsRow(builder); }
@@ -1883,7 +1908,7 @@ namespace ElreRia {
             private AttachmentsDataTable tableAttachments;
             internal AttachmentsRow(DataRowBuilder rb) : base(rb) { this.tableAttachments = ((AttachmentsDataTable)(this.Table)); }
             public string GUID {
-                get { try { return ((string)(this[this.tableAttachments.GUIDColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'GUID\' in table \'Attachments\' is DBNull.", e); } }
+                get { return ((string)(this[this.tableAttachments.GUIDColumn])); }
                 set { this[this.tableAttachments.GUIDColumn] = value; }
             }
             public string ParentGUID {
@@ -1926,8 +1951,8 @@ namespace ElreRia {
                 get { try { return ((string)(this[this.tableAttachments.LanguagesColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Languages\' in table \'Attachments\' is DBNull.", e); } }
                 set { this[this.tableAttachments.LanguagesColumn] = value; }
             }
-            public int SoftwareVersion {
-                get { try { return ((int)(this[this.tableAttachments.SoftwareVersionColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'SoftwareVersion\' in table \'Attachments\' is DBNull.", e); } }
+            public decimal SoftwareVersion {
+                get { try { return ((decimal)(this[this.tableAttachments.SoftwareVersionColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'SoftwareVersion\' in table \'Attachments\' is DBNull.", e); } }
                 set { this[this.tableAttachments.SoftwareVersionColumn] = value; }
             }
             public string StructuralTypes {
@@ -1942,8 +1967,10 @@ namespace ElreRia {
                 get { try { return ((string)(this[this.tableAttachments.TextPositionInDXFColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'TextPositionInDXF\' in table \'Attachments\' is DBNull.", e); } }
                 set { this[this.tableAttachments.TextPositionInDXFColumn] = value; }
             }
-            public bool IsGUIDNull() { return this.IsNull(this.tableAttachments.GUIDColumn); }
-            public void SetGUIDNull() { this[this.tableAttachments.GUIDColumn] = Convert.DBNull; }
+            public string FileFunctionName {
+                get { try { return ((string)(this[this.tableAttachments.FileFunctionNameColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'FileFunctionName\' in table \'Attachments\' is DBNull.", e); } }
+                set { this[this.tableAttachments.FileFunctionNameColumn] = value; }
+            }
             public bool IsParentGUIDNull() { return this.IsNull(this.tableAttachments.ParentGUIDColumn); }
             public void SetParentGUIDNull() { this[this.tableAttachments.ParentGUIDColumn] = Convert.DBNull; }
             public bool IsNameNull() { return this.IsNull(this.tableAttachments.NameColumn); }
@@ -1972,6 +1999,8 @@ namespace ElreRia {
             public void SetConnectToValuesNull() { this[this.tableAttachments.ConnectToValuesColumn] = Convert.DBNull; }
             public bool IsTextPositionInDXFNull() { return this.IsNull(this.tableAttachments.TextPositionInDXFColumn); }
             public void SetTextPositionInDXFNull() { this[this.tableAttachments.TextPositionInDXFColumn] = Convert.DBNull; }
+            public bool IsFileFunctionNameNull() { return this.IsNull(this.tableAttachments.FileFunctionNameColumn); }
+            public void SetFileFunctionNameNull() { this[this.tableAttachments.FileFunctionNameColumn] = Convert.DBNull; }
         }
         
         public class AttachmentsRowChangeEvent : EventArgs {
@@ -1986,7 +2015,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ViewsDataTable : DataTable, IEnumerable<ViewsRow> {
+        public partial class ViewsDataTable : TypedTableBase<ViewsRow> {
             private DataColumn columnGUID;
             private DataColumn columnCatalogGUID;
             public event ViewsRowChangeEventHandler ViewsRowChanging;
@@ -2012,8 +2041,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ViewsRow this[int index] { get { return ((ViewsRow)(this.Rows[index])); } }
-            public IEnumerator<ViewsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ViewsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddViewsRow(ViewsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ViewsDataTable cln = ((ViewsDataTable)(base.Clone()));
@@ -2082,7 +2109,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ViewPropertiesDataTable : DataTable, IEnumerable<ViewPropertiesRow> {
+        public partial class ViewPropertiesDataTable : TypedTableBase<ViewPropertiesRow> {
             private DataColumn columnViewGUID;
             public event ViewPropertiesRowChangeEventHandler ViewPropertiesRowChanging;
             public event ViewPropertiesRowChangeEventHandler ViewPropertiesRowChanged;
@@ -2106,8 +2133,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ViewPropertiesRow this[int index] { get { return ((ViewPropertiesRow)(this.Rows[index])); } }
-            public IEnumerator<ViewPropertiesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ViewPropertiesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddViewPropertiesRow(ViewPropertiesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ViewPropertiesDataTable cln = ((ViewPropertiesDataTable)(base.Clone()));
@@ -2167,7 +2192,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class FilesDataTable : DataTable, IEnumerable<FilesRow> {
+        public partial class FilesDataTable : TypedTableBase<FilesRow> {
             private DataColumn columnGUID;
             private DataColumn columnFilename;
             private DataColumn columnFolderGUID;
@@ -2197,8 +2222,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public FilesRow this[int index] { get { return ((FilesRow)(this.Rows[index])); } }
-            public IEnumerator<FilesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((FilesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddFilesRow(FilesRow row) { this.Rows.Add(row); }
             public FilesRow FindByGUID(string GUID) { return ((FilesRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -2287,7 +2310,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class OverriddenPropertyValuesDataTable : DataTable, IEnumerable<OverriddenPropertyValuesRow> {
+        public partial class OverriddenPropertyValuesDataTable : TypedTableBase<OverriddenPropertyValuesRow> {
             private DataColumn columnGUID;
             private DataColumn columnParentGUID;
             private DataColumn columnPropertyGUID;
@@ -2323,8 +2346,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public OverriddenPropertyValuesRow this[int index] { get { return ((OverriddenPropertyValuesRow)(this.Rows[index])); } }
-            public IEnumerator<OverriddenPropertyValuesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((OverriddenPropertyValuesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddOverriddenPropertyValuesRow(OverriddenPropertyValuesRow row) { this.Rows.Add(row); }
             public OverriddenPropertyValuesRow AddOverriddenPropertyValuesRow(string GUID, string ParentGUID, string PropertyGUID, string Value, bool HideProperty, string Languages, bool NotInheriting) {
                 OverriddenPropertyValuesRow rowOverriddenPropertyValuesRow = ((OverriddenPropertyValuesRow)(this.NewRow()));
@@ -2445,7 +2466,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class FoldersDataTable : DataTable, IEnumerable<FoldersRow> {
+        public partial class FoldersDataTable : TypedTableBase<FoldersRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnParentFolderGUID;
@@ -2473,8 +2494,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public FoldersRow this[int index] { get { return ((FoldersRow)(this.Rows[index])); } }
-            public IEnumerator<FoldersRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((FoldersRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddFoldersRow(FoldersRow row) { this.Rows.Add(row); }
             public FoldersRow FindByGUID(string GUID) { return ((FoldersRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -2554,7 +2573,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class GroupsDataTable : DataTable, IEnumerable<GroupsRow> {
+        public partial class GroupsDataTable : TypedTableBase<GroupsRow> {
             private DataColumn columnName;
             public event GroupsRowChangeEventHandler GroupsRowChanging;
             public event GroupsRowChangeEventHandler GroupsRowChanged;
@@ -2578,8 +2597,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public GroupsRow this[int index] { get { return ((GroupsRow)(this.Rows[index])); } }
-            public IEnumerator<GroupsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((GroupsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddGroupsRow(GroupsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 GroupsDataTable cln = ((GroupsDataTable)(base.Clone()));
@@ -2639,7 +2656,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class GroupBindingsDataTable : DataTable, IEnumerable<GroupBindingsRow> {
+        public partial class GroupBindingsDataTable : TypedTableBase<GroupBindingsRow> {
             private DataColumn columnGUID;
             public event GroupBindingsRowChangeEventHandler GroupBindingsRowChanging;
             public event GroupBindingsRowChangeEventHandler GroupBindingsRowChanged;
@@ -2663,8 +2680,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public GroupBindingsRow this[int index] { get { return ((GroupBindingsRow)(this.Rows[index])); } }
-            public IEnumerator<GroupBindingsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((GroupBindingsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddGroupBindingsRow(GroupBindingsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 GroupBindingsDataTable cln = ((GroupBindingsDataTable)(base.Clone()));
@@ -2724,7 +2739,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ValueListsDataTable : DataTable, IEnumerable<ValueListsRow> {
+        public partial class ValueListsDataTable : TypedTableBase<ValueListsRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             public event ValueListsRowChangeEventHandler ValueListsRowChanging;
@@ -2750,8 +2765,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ValueListsRow this[int index] { get { return ((ValueListsRow)(this.Rows[index])); } }
-            public IEnumerator<ValueListsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ValueListsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddValueListsRow(ValueListsRow row) { this.Rows.Add(row); }
             public ValueListsRow FindByGUID(string GUID) { return ((ValueListsRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -2822,7 +2835,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ValueListValuesDataTable : DataTable, IEnumerable<ValueListValuesRow> {
+        public partial class ValueListValuesDataTable : TypedTableBase<ValueListValuesRow> {
             private DataColumn columnGUID;
             private DataColumn columnValueListGUID;
             private DataColumn columnPropertyValueGUID;
@@ -2832,6 +2845,8 @@ namespace ElreRia {
             private DataColumn columnSubValueListGUID;
             private DataColumn columnImageFileGUID;
             private DataColumn columnIndex;
+            private DataColumn columnCADPlatforms;
+            private DataColumn columnListOfValues;
             public event ValueListValuesRowChangeEventHandler ValueListValuesRowChanging;
             public event ValueListValuesRowChangeEventHandler ValueListValuesRowChanged;
             public event ValueListValuesRowChangeEventHandler ValueListValuesRowDeleting;
@@ -2859,11 +2874,11 @@ namespace ElreRia {
             public DataColumn SubValueListGUIDColumn { get { return this.columnSubValueListGUID; } }
             public DataColumn ImageFileGUIDColumn { get { return this.columnImageFileGUID; } }
             public DataColumn IndexColumn { get { return this.columnIndex; } }
+            public DataColumn CADPlatformsColumn { get { return this.columnCADPlatforms; } }
+            public DataColumn ListOfValuesColumn { get { return this.columnListOfValues; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ValueListValuesRow this[int index] { get { return ((ValueListValuesRow)(this.Rows[index])); } }
-            public IEnumerator<ValueListValuesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ValueListValuesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddValueListValuesRow(ValueListValuesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ValueListValuesDataTable cln = ((ValueListValuesDataTable)(base.Clone()));
@@ -2881,6 +2896,8 @@ namespace ElreRia {
                 this.columnSubValueListGUID = base.Columns["SubValueListGUID"];
                 this.columnImageFileGUID = base.Columns["ImageFileGUID"];
                 this.columnIndex = base.Columns["Index"];
+                this.columnCADPlatforms = base.Columns["CADPlatforms"];
+                this.columnListOfValues = base.Columns["ListOfValues"];
             }
             private void InitClass() {
                 this.columnGUID = new DataColumn("GUID", typeof(string), null, MappingType.Element);
@@ -2901,6 +2918,10 @@ namespace ElreRia {
                 base.Columns.Add(this.columnImageFileGUID);
                 this.columnIndex = new DataColumn("Index", typeof(int), null, MappingType.Element);
                 base.Columns.Add(this.columnIndex);
+                this.columnCADPlatforms = new DataColumn("CADPlatforms", typeof(int), null, MappingType.Element);
+                base.Columns.Add(this.columnCADPlatforms);
+                this.columnListOfValues = new DataColumn("ListOfValues", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnListOfValues);
             }
             public ValueListValuesRow NewValueListValuesRow() { return ((ValueListValuesRow)(this.NewRow())); }
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new ValueListValuesRow(builder); }
@@ -2963,6 +2984,14 @@ namespace ElreRia {
                 get { try { return ((int)(this[this.tableValueListValues.IndexColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'Index\' in table \'ValueListValues\' is DBNull.", e); } }
                 set { this[this.tableValueListValues.IndexColumn] = value; }
             }
+            public int CADPlatforms {
+                get { try { return ((int)(this[this.tableValueListValues.CADPlatformsColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'CADPlatforms\' in table \'ValueListValues\' is DBNull.", e); } }
+                set { this[this.tableValueListValues.CADPlatformsColumn] = value; }
+            }
+            public string ListOfValues {
+                get { try { return ((string)(this[this.tableValueListValues.ListOfValuesColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'ListOfValues\' in table \'ValueListValues\' is DBNull.", e); } }
+                set { this[this.tableValueListValues.ListOfValuesColumn] = value; }
+            }
             public bool IsGUIDNull() { return this.IsNull(this.tableValueListValues.GUIDColumn); }
             public void SetGUIDNull() { this[this.tableValueListValues.GUIDColumn] = Convert.DBNull; }
             public bool IsValueListGUIDNull() { return this.IsNull(this.tableValueListValues.ValueListGUIDColumn); }
@@ -2981,6 +3010,10 @@ namespace ElreRia {
             public void SetImageFileGUIDNull() { this[this.tableValueListValues.ImageFileGUIDColumn] = Convert.DBNull; }
             public bool IsIndexNull() { return this.IsNull(this.tableValueListValues.IndexColumn); }
             public void SetIndexNull() { this[this.tableValueListValues.IndexColumn] = Convert.DBNull; }
+            public bool IsCADPlatformsNull() { return this.IsNull(this.tableValueListValues.CADPlatformsColumn); }
+            public void SetCADPlatformsNull() { this[this.tableValueListValues.CADPlatformsColumn] = Convert.DBNull; }
+            public bool IsListOfValuesNull() { return this.IsNull(this.tableValueListValues.ListOfValuesColumn); }
+            public void SetListOfValuesNull() { this[this.tableValueListValues.ListOfValuesColumn] = Convert.DBNull; }
         }
         
         public class ValueListValuesRowChangeEvent : EventArgs {
@@ -2995,7 +3028,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class SubItemsDataTable : DataTable, IEnumerable<SubItemsRow> {
+        public partial class SubItemsDataTable : TypedTableBase<SubItemsRow> {
             private DataColumn columnGUID;
             private DataColumn columnParentGUID;
             private DataColumn columnItemGUID;
@@ -3027,8 +3060,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public SubItemsRow this[int index] { get { return ((SubItemsRow)(this.Rows[index])); } }
-            public IEnumerator<SubItemsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((SubItemsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddSubItemsRow(SubItemsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 SubItemsDataTable cln = ((SubItemsDataTable)(base.Clone()));
@@ -3124,7 +3155,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class MaterialsDataTable : DataTable, IEnumerable<MaterialsRow> {
+        public partial class MaterialsDataTable : TypedTableBase<MaterialsRow> {
             private DataColumn columnGUID;
             private DataColumn columnColor;
             private DataColumn columnDensity;
@@ -3152,8 +3183,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public MaterialsRow this[int index] { get { return ((MaterialsRow)(this.Rows[index])); } }
-            public IEnumerator<MaterialsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((MaterialsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddMaterialsRow(MaterialsRow row) { this.Rows.Add(row); }
             public MaterialsRow FindByGUID(string GUID) { return ((MaterialsRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -3233,7 +3262,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class OverriddenSubItemsDataTable : DataTable, IEnumerable<OverriddenSubItemsRow> {
+        public partial class OverriddenSubItemsDataTable : TypedTableBase<OverriddenSubItemsRow> {
             private DataColumn columnParentCategoryOrItemGUID;
             private DataColumn columnSubItemGUID;
             private DataColumn columnOverriddenIndex;
@@ -3265,8 +3294,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public OverriddenSubItemsRow this[int index] { get { return ((OverriddenSubItemsRow)(this.Rows[index])); } }
-            public IEnumerator<OverriddenSubItemsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((OverriddenSubItemsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddOverriddenSubItemsRow(OverriddenSubItemsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 OverriddenSubItemsDataTable cln = ((OverriddenSubItemsDataTable)(base.Clone()));
@@ -3362,7 +3389,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class LocalizationsDataTable : DataTable, IEnumerable<LocalizationsRow> {
+        public partial class LocalizationsDataTable : TypedTableBase<LocalizationsRow> {
             private DataColumn columnGUID;
             private DataColumn columnName;
             private DataColumn columnIsNative;
@@ -3394,8 +3421,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public LocalizationsRow this[int index] { get { return ((LocalizationsRow)(this.Rows[index])); } }
-            public IEnumerator<LocalizationsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((LocalizationsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddLocalizationsRow(LocalizationsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 LocalizationsDataTable cln = ((LocalizationsDataTable)(base.Clone()));
@@ -3491,7 +3516,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class TranslationsDataTable : DataTable, IEnumerable<TranslationsRow> {
+        public partial class TranslationsDataTable : TypedTableBase<TranslationsRow> {
             private DataColumn columnGUID;
             private DataColumn columnWord;
             private DataColumn columnLocalizationName;
@@ -3521,8 +3546,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public TranslationsRow this[int index] { get { return ((TranslationsRow)(this.Rows[index])); } }
-            public IEnumerator<TranslationsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((TranslationsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddTranslationsRow(TranslationsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 TranslationsDataTable cln = ((TranslationsDataTable)(base.Clone()));
@@ -3609,7 +3632,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class WordsDataTable : DataTable, IEnumerable<WordsRow> {
+        public partial class WordsDataTable : TypedTableBase<WordsRow> {
             private DataColumn columnGUID;
             public event WordsRowChangeEventHandler WordsRowChanging;
             public event WordsRowChangeEventHandler WordsRowChanged;
@@ -3633,8 +3656,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public WordsRow this[int index] { get { return ((WordsRow)(this.Rows[index])); } }
-            public IEnumerator<WordsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((WordsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddWordsRow(WordsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 WordsDataTable cln = ((WordsDataTable)(base.Clone()));
@@ -3694,7 +3715,8 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class OpenAttachmentBlacklistDataTable : DataTable, IEnumerable<OpenAttachmentBlacklistRow> {
+        public partial class OpenAttachmentBlacklistDataTable : TypedTableBase<OpenAttachmentBlacklistRow> {
+            private DataColumn columnExtension;
             private DataColumn columnGUID;
             public event OpenAttachmentBlacklistRowChangeEventHandler OpenAttachmentBlacklistRowChanging;
             public event OpenAttachmentBlacklistRowChangeEventHandler OpenAttachmentBlacklistRowChanged;
@@ -3714,13 +3736,13 @@ namespace ElreRia {
                 this.Prefix = table.Prefix;
                 this.MinimumCapacity = table.MinimumCapacity;
             }
+            public DataColumn ExtensionColumn { get { return this.columnExtension; } }
             public DataColumn GUIDColumn { get { return this.columnGUID; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public OpenAttachmentBlacklistRow this[int index] { get { return ((OpenAttachmentBlacklistRow)(this.Rows[index])); } }
-            public IEnumerator<OpenAttachmentBlacklistRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((OpenAttachmentBlacklistRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddOpenAttachmentBlacklistRow(OpenAttachmentBlacklistRow row) { this.Rows.Add(row); }
+            public OpenAttachmentBlacklistRow FindByExtension(string Extension) { return ((OpenAttachmentBlacklistRow)(this.Rows.Find(new object[] { Extension }))); }
             public override DataTable Clone() {
                 OpenAttachmentBlacklistDataTable cln = ((OpenAttachmentBlacklistDataTable)(base.Clone()));
                 cln.InitVars();
@@ -3728,11 +3750,17 @@ namespace ElreRia {
             }
             protected override DataTable CreateInstance() { return new OpenAttachmentBlacklistDataTable(); }
             internal void InitVars() {
+                this.columnExtension = base.Columns["Extension"];
                 this.columnGUID = base.Columns["GUID"];
             }
             private void InitClass() {
+                this.columnExtension = new DataColumn("Extension", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnExtension);
                 this.columnGUID = new DataColumn("GUID", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnGUID);
+                this.Constraints.Add(new UniqueConstraint("Constraint1", new DataColumn[] { this.columnExtension }, true));
+                this.columnExtension.AllowDBNull = false;
+                this.columnExtension.Unique = true;
             }
             public OpenAttachmentBlacklistRow NewOpenAttachmentBlacklistRow() { return ((OpenAttachmentBlacklistRow)(this.NewRow())); }
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new OpenAttachmentBlacklistRow(builder); }
@@ -3759,6 +3787,10 @@ namespace ElreRia {
         public partial class OpenAttachmentBlacklistRow : DataRow {
             private OpenAttachmentBlacklistDataTable tableOpenAttachmentBlacklist;
             internal OpenAttachmentBlacklistRow(DataRowBuilder rb) : base(rb) { this.tableOpenAttachmentBlacklist = ((OpenAttachmentBlacklistDataTable)(this.Table)); }
+            public string Extension {
+                get { return ((string)(this[this.tableOpenAttachmentBlacklist.ExtensionColumn])); }
+                set { this[this.tableOpenAttachmentBlacklist.ExtensionColumn] = value; }
+            }
             public string GUID {
                 get { try { return ((string)(this[this.tableOpenAttachmentBlacklist.GUIDColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'GUID\' in table \'OpenAttachmentBlacklist\' is DBNull.", e); } }
                 set { this[this.tableOpenAttachmentBlacklist.GUIDColumn] = value; }
@@ -3779,7 +3811,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ProductImagesDataTable : DataTable, IEnumerable<ProductImagesRow> {
+        public partial class ProductImagesDataTable : TypedTableBase<ProductImagesRow> {
             private DataColumn columnGUID;
             private DataColumn columnParentGUID;
             private DataColumn columnImageFileGUID;
@@ -3823,8 +3855,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ProductImagesRow this[int index] { get { return ((ProductImagesRow)(this.Rows[index])); } }
-            public IEnumerator<ProductImagesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ProductImagesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddProductImagesRow(ProductImagesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ProductImagesDataTable cln = ((ProductImagesDataTable)(base.Clone()));
@@ -3974,7 +4004,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ItemExtensionsDataTable : DataTable, IEnumerable<ItemExtensionsRow> {
+        public partial class ItemExtensionsDataTable : TypedTableBase<ItemExtensionsRow> {
             private DataColumn columnGUID;
             public event ItemExtensionsRowChangeEventHandler ItemExtensionsRowChanging;
             public event ItemExtensionsRowChangeEventHandler ItemExtensionsRowChanged;
@@ -3998,8 +4028,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ItemExtensionsRow this[int index] { get { return ((ItemExtensionsRow)(this.Rows[index])); } }
-            public IEnumerator<ItemExtensionsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ItemExtensionsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddItemExtensionsRow(ItemExtensionsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ItemExtensionsDataTable cln = ((ItemExtensionsDataTable)(base.Clone()));
@@ -4059,13 +4087,14 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class PagesDataTable : DataTable, IEnumerable<PagesRow> {
+        public partial class PagesDataTable : TypedTableBase<PagesRow> {
             private DataColumn columnName;
             private DataColumn columnIndex;
             private DataColumn columnHTMLFileGUID;
             private DataColumn columnImageFileGUID;
             private DataColumn columnPlainBrowserInstance;
             private DataColumn columnPlainInstanceUrl;
+            private DataColumn columnPlainInstanceHandler;
             public event PagesRowChangeEventHandler PagesRowChanging;
             public event PagesRowChangeEventHandler PagesRowChanged;
             public event PagesRowChangeEventHandler PagesRowDeleting;
@@ -4090,11 +4119,10 @@ namespace ElreRia {
             public DataColumn ImageFileGUIDColumn { get { return this.columnImageFileGUID; } }
             public DataColumn PlainBrowserInstanceColumn { get { return this.columnPlainBrowserInstance; } }
             public DataColumn PlainInstanceUrlColumn { get { return this.columnPlainInstanceUrl; } }
+            public DataColumn PlainInstanceHandlerColumn { get { return this.columnPlainInstanceHandler; } }
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public PagesRow this[int index] { get { return ((PagesRow)(this.Rows[index])); } }
-            public IEnumerator<PagesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((PagesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddPagesRow(PagesRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 PagesDataTable cln = ((PagesDataTable)(base.Clone()));
@@ -4109,6 +4137,7 @@ namespace ElreRia {
                 this.columnImageFileGUID = base.Columns["ImageFileGUID"];
                 this.columnPlainBrowserInstance = base.Columns["PlainBrowserInstance"];
                 this.columnPlainInstanceUrl = base.Columns["PlainInstanceUrl"];
+                this.columnPlainInstanceHandler = base.Columns["PlainInstanceHandler"];
             }
             private void InitClass() {
                 this.columnName = new DataColumn("Name", typeof(string), null, MappingType.Element);
@@ -4123,6 +4152,8 @@ namespace ElreRia {
                 base.Columns.Add(this.columnPlainBrowserInstance);
                 this.columnPlainInstanceUrl = new DataColumn("PlainInstanceUrl", typeof(string), null, MappingType.Element);
                 base.Columns.Add(this.columnPlainInstanceUrl);
+                this.columnPlainInstanceHandler = new DataColumn("PlainInstanceHandler", typeof(string), null, MappingType.Element);
+                base.Columns.Add(this.columnPlainInstanceHandler);
             }
             public PagesRow NewPagesRow() { return ((PagesRow)(this.NewRow())); }
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new PagesRow(builder); }
@@ -4173,6 +4204,10 @@ namespace ElreRia {
                 get { try { return ((string)(this[this.tablePages.PlainInstanceUrlColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'PlainInstanceUrl\' in table \'Pages\' is DBNull.", e); } }
                 set { this[this.tablePages.PlainInstanceUrlColumn] = value; }
             }
+            public string PlainInstanceHandler {
+                get { try { return ((string)(this[this.tablePages.PlainInstanceHandlerColumn])); } catch (InvalidCastException e) { throw new StrongTypingException("The value for column \'PlainInstanceHandler\' in table \'Pages\' is DBNull.", e); } }
+                set { this[this.tablePages.PlainInstanceHandlerColumn] = value; }
+            }
             public bool IsNameNull() { return this.IsNull(this.tablePages.NameColumn); }
             public void SetNameNull() { this[this.tablePages.NameColumn] = Convert.DBNull; }
             public bool IsIndexNull() { return this.IsNull(this.tablePages.IndexColumn); }
@@ -4185,6 +4220,8 @@ namespace ElreRia {
             public void SetPlainBrowserInstanceNull() { this[this.tablePages.PlainBrowserInstanceColumn] = Convert.DBNull; }
             public bool IsPlainInstanceUrlNull() { return this.IsNull(this.tablePages.PlainInstanceUrlColumn); }
             public void SetPlainInstanceUrlNull() { this[this.tablePages.PlainInstanceUrlColumn] = Convert.DBNull; }
+            public bool IsPlainInstanceHandlerNull() { return this.IsNull(this.tablePages.PlainInstanceHandlerColumn); }
+            public void SetPlainInstanceHandlerNull() { this[this.tablePages.PlainInstanceHandlerColumn] = Convert.DBNull; }
         }
         
         public class PagesRowChangeEvent : EventArgs {
@@ -4199,7 +4236,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class VersionHistoryDataTable : DataTable, IEnumerable<VersionHistoryRow> {
+        public partial class VersionHistoryDataTable : TypedTableBase<VersionHistoryRow> {
             private DataColumn columnSupplierGUID;
             private DataColumn columnDate;
             private DataColumn columnNote;
@@ -4227,8 +4264,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public VersionHistoryRow this[int index] { get { return ((VersionHistoryRow)(this.Rows[index])); } }
-            public IEnumerator<VersionHistoryRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((VersionHistoryRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddVersionHistoryRow(VersionHistoryRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 VersionHistoryDataTable cln = ((VersionHistoryDataTable)(base.Clone()));
@@ -4306,7 +4341,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class CADExtensionsDataTable : DataTable, IEnumerable<CADExtensionsRow> {
+        public partial class CADExtensionsDataTable : TypedTableBase<CADExtensionsRow> {
             private DataColumn columnName;
             private DataColumn columnFileGUID;
             private DataColumn columnSoftwareVersion;
@@ -4334,8 +4369,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public CADExtensionsRow this[int index] { get { return ((CADExtensionsRow)(this.Rows[index])); } }
-            public IEnumerator<CADExtensionsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((CADExtensionsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddCADExtensionsRow(CADExtensionsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 CADExtensionsDataTable cln = ((CADExtensionsDataTable)(base.Clone()));
@@ -4413,7 +4446,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ClassificationBindingsDataTable : DataTable, IEnumerable<ClassificationBindingsRow> {
+        public partial class ClassificationBindingsDataTable : TypedTableBase<ClassificationBindingsRow> {
             private DataColumn columnGUID;
             public event ClassificationBindingsRowChangeEventHandler ClassificationBindingsRowChanging;
             public event ClassificationBindingsRowChangeEventHandler ClassificationBindingsRowChanged;
@@ -4437,8 +4470,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ClassificationBindingsRow this[int index] { get { return ((ClassificationBindingsRow)(this.Rows[index])); } }
-            public IEnumerator<ClassificationBindingsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ClassificationBindingsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddClassificationBindingsRow(ClassificationBindingsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ClassificationBindingsDataTable cln = ((ClassificationBindingsDataTable)(base.Clone()));
@@ -4498,7 +4529,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ContactsDataTable : DataTable, IEnumerable<ContactsRow> {
+        public partial class ContactsDataTable : TypedTableBase<ContactsRow> {
             private DataColumn columnGUID;
             public event ContactsRowChangeEventHandler ContactsRowChanging;
             public event ContactsRowChangeEventHandler ContactsRowChanged;
@@ -4522,8 +4553,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ContactsRow this[int index] { get { return ((ContactsRow)(this.Rows[index])); } }
-            public IEnumerator<ContactsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ContactsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddContactsRow(ContactsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ContactsDataTable cln = ((ContactsDataTable)(base.Clone()));
@@ -4583,7 +4612,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ContactFieldsDataTable : DataTable, IEnumerable<ContactFieldsRow> {
+        public partial class ContactFieldsDataTable : TypedTableBase<ContactFieldsRow> {
             private DataColumn columnGUID;
             public event ContactFieldsRowChangeEventHandler ContactFieldsRowChanging;
             public event ContactFieldsRowChangeEventHandler ContactFieldsRowChanged;
@@ -4607,8 +4636,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ContactFieldsRow this[int index] { get { return ((ContactFieldsRow)(this.Rows[index])); } }
-            public IEnumerator<ContactFieldsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ContactFieldsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddContactFieldsRow(ContactFieldsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ContactFieldsDataTable cln = ((ContactFieldsDataTable)(base.Clone()));
@@ -4668,7 +4695,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class ContactPageDataTable : DataTable, IEnumerable<ContactPageRow> {
+        public partial class ContactPageDataTable : TypedTableBase<ContactPageRow> {
             private DataColumn columnGUID;
             public event ContactPageRowChangeEventHandler ContactPageRowChanging;
             public event ContactPageRowChangeEventHandler ContactPageRowChanged;
@@ -4692,8 +4719,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public ContactPageRow this[int index] { get { return ((ContactPageRow)(this.Rows[index])); } }
-            public IEnumerator<ContactPageRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((ContactPageRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddContactPageRow(ContactPageRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 ContactPageDataTable cln = ((ContactPageDataTable)(base.Clone()));
@@ -4753,7 +4778,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class BindingValueListValueDataTable : DataTable, IEnumerable<BindingValueListValueRow> {
+        public partial class BindingValueListValueDataTable : TypedTableBase<BindingValueListValueRow> {
             private DataColumn columnGUID;
             public event BindingValueListValueRowChangeEventHandler BindingValueListValueRowChanging;
             public event BindingValueListValueRowChangeEventHandler BindingValueListValueRowChanged;
@@ -4777,8 +4802,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public BindingValueListValueRow this[int index] { get { return ((BindingValueListValueRow)(this.Rows[index])); } }
-            public IEnumerator<BindingValueListValueRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((BindingValueListValueRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddBindingValueListValueRow(BindingValueListValueRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 BindingValueListValueDataTable cln = ((BindingValueListValueDataTable)(base.Clone()));
@@ -4838,7 +4861,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class FilterBindingDataTable : DataTable, IEnumerable<FilterBindingRow> {
+        public partial class FilterBindingDataTable : TypedTableBase<FilterBindingRow> {
             private DataColumn columnTargetGUID;
             private DataColumn columnHashCode;
             public event FilterBindingRowChangeEventHandler FilterBindingRowChanging;
@@ -4864,8 +4887,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public FilterBindingRow this[int index] { get { return ((FilterBindingRow)(this.Rows[index])); } }
-            public IEnumerator<FilterBindingRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((FilterBindingRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddFilterBindingRow(FilterBindingRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 FilterBindingDataTable cln = ((FilterBindingDataTable)(base.Clone()));
@@ -4934,7 +4955,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class BindingValueListDataTable : DataTable, IEnumerable<BindingValueListRow> {
+        public partial class BindingValueListDataTable : TypedTableBase<BindingValueListRow> {
             private DataColumn columnGUID;
             public event BindingValueListRowChangeEventHandler BindingValueListRowChanging;
             public event BindingValueListRowChangeEventHandler BindingValueListRowChanged;
@@ -4958,8 +4979,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public BindingValueListRow this[int index] { get { return ((BindingValueListRow)(this.Rows[index])); } }
-            public IEnumerator<BindingValueListRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((BindingValueListRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddBindingValueListRow(BindingValueListRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 BindingValueListDataTable cln = ((BindingValueListDataTable)(base.Clone()));
@@ -5019,7 +5038,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class CustomPropertyGroupsDataTable : DataTable, IEnumerable<CustomPropertyGroupsRow> {
+        public partial class CustomPropertyGroupsDataTable : TypedTableBase<CustomPropertyGroupsRow> {
             private DataColumn columnGUID;
             public event CustomPropertyGroupsRowChangeEventHandler CustomPropertyGroupsRowChanging;
             public event CustomPropertyGroupsRowChangeEventHandler CustomPropertyGroupsRowChanged;
@@ -5043,8 +5062,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public CustomPropertyGroupsRow this[int index] { get { return ((CustomPropertyGroupsRow)(this.Rows[index])); } }
-            public IEnumerator<CustomPropertyGroupsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((CustomPropertyGroupsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddCustomPropertyGroupsRow(CustomPropertyGroupsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 CustomPropertyGroupsDataTable cln = ((CustomPropertyGroupsDataTable)(base.Clone()));

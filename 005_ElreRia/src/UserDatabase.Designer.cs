@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -118,7 +117,7 @@ namespace ElreRia {
         public delegate void AuthenticationRequestsRowChangeEventHandler(object sender, AuthenticationRequestsRowChangeEvent e);
         
         [Serializable()]
-        public partial class UsersDataTable : DataTable, IEnumerable<UsersRow> {
+        public partial class UsersDataTable : TypedTableBase<UsersRow> {
             private DataColumn columnGUID;
             private DataColumn columnEmail;
             public event UsersRowChangeEventHandler UsersRowChanging;
@@ -144,8 +143,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public UsersRow this[int index] { get { return ((UsersRow)(this.Rows[index])); } }
-            public IEnumerator<UsersRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((UsersRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddUsersRow(UsersRow row) { this.Rows.Add(row); }
             public UsersRow FindByGUID(string GUID) { return ((UsersRow)(this.Rows.Find(new object[] { GUID }))); }
             public override DataTable Clone() {
@@ -216,7 +213,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class CurrentUserDataTable : DataTable, IEnumerable<CurrentUserRow> {
+        public partial class CurrentUserDataTable : TypedTableBase<CurrentUserRow> {
             private DataColumn columnUserGUID;
             public event CurrentUserRowChangeEventHandler CurrentUserRowChanging;
             public event CurrentUserRowChangeEventHandler CurrentUserRowChanged;
@@ -240,8 +237,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public CurrentUserRow this[int index] { get { return ((CurrentUserRow)(this.Rows[index])); } }
-            public IEnumerator<CurrentUserRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((CurrentUserRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddCurrentUserRow(CurrentUserRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 CurrentUserDataTable cln = ((CurrentUserDataTable)(base.Clone()));
@@ -301,7 +296,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class AuthenticationRequestsDataTable : DataTable, IEnumerable<AuthenticationRequestsRow> {
+        public partial class AuthenticationRequestsDataTable : TypedTableBase<AuthenticationRequestsRow> {
             private DataColumn columnUserGUID;
             private DataColumn columnHostID;
             private DataColumn columnAuthenticationCode;
@@ -329,8 +324,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public AuthenticationRequestsRow this[int index] { get { return ((AuthenticationRequestsRow)(this.Rows[index])); } }
-            public IEnumerator<AuthenticationRequestsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((AuthenticationRequestsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddAuthenticationRequestsRow(AuthenticationRequestsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 AuthenticationRequestsDataTable cln = ((AuthenticationRequestsDataTable)(base.Clone()));

@@ -7,7 +7,6 @@
 #pragma warning disable 1591
 
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace ElreRia {
@@ -123,7 +122,7 @@ namespace ElreRia {
         public delegate void SupplierGUIDRowChangeEventHandler(object sender, SupplierGUIDRowChangeEvent e);
         
         [Serializable()]
-        public partial class SinglesDataTable : DataTable, IEnumerable<SinglesRow> {
+        public partial class SinglesDataTable : TypedTableBase<SinglesRow> {
             private DataColumn columnInformAboutSoftwareUpdatesAutomatically;
             private DataColumn columnInformAboutLibraryUpdatesAutomatically;
             private DataColumn columnUseProxy;
@@ -171,8 +170,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public SinglesRow this[int index] { get { return ((SinglesRow)(this.Rows[index])); } }
-            public IEnumerator<SinglesRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((SinglesRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddSinglesRow(SinglesRow row) { this.Rows.Add(row); }
             public SinglesRow AddSinglesRow(bool InformAboutSoftwareUpdatesAutomatically, bool InformAboutLibraryUpdatesAutomatically, bool UseProxy, string ProxyServerAndPort, string ProxyUsername, string ProxyPassword, bool ReOpenUIAfterInsert, bool ShowTutorial, bool ShowUpdateLibrariesPromptInLibraryManager2, bool ShowUpdateLibrariesPromptInLibraryManager, bool UseArchiCADLibraryPath, string ArchiCADLibraryPath, string Language) {
                 SinglesRow rowSinglesRow = ((SinglesRow)(this.NewRow()));
@@ -347,7 +344,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class GroupsDataTable : DataTable, IEnumerable<GroupsRow> {
+        public partial class GroupsDataTable : TypedTableBase<GroupsRow> {
             private DataColumn columnName;
             private DataColumn columnGroups_Id;
             public event GroupsRowChangeEventHandler GroupsRowChanging;
@@ -373,8 +370,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public GroupsRow this[int index] { get { return ((GroupsRow)(this.Rows[index])); } }
-            public IEnumerator<GroupsRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((GroupsRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddGroupsRow(GroupsRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 GroupsDataTable cln = ((GroupsDataTable)(base.Clone()));
@@ -450,7 +445,7 @@ namespace ElreRia {
         }
         
         [Serializable()]
-        public partial class SupplierGUIDDataTable : DataTable, IEnumerable<SupplierGUIDRow> {
+        public partial class SupplierGUIDDataTable : TypedTableBase<SupplierGUIDRow> {
             private DataColumn columnSupplierGUID_Column;
             private DataColumn columnGroups_Id;
             public event SupplierGUIDRowChangeEventHandler SupplierGUIDRowChanging;
@@ -476,8 +471,6 @@ namespace ElreRia {
             [System.ComponentModel.Browsable(false)]
             public int Count { get { return this.Rows.Count; } }
             public SupplierGUIDRow this[int index] { get { return ((SupplierGUIDRow)(this.Rows[index])); } }
-            public IEnumerator<SupplierGUIDRow> GetEnumerator() { foreach (DataRow row in this.Rows) yield return ((SupplierGUIDRow)(row)); }
-            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return this.GetEnumerator(); }
             public void AddSupplierGUIDRow(SupplierGUIDRow row) { this.Rows.Add(row); }
             public override DataTable Clone() {
                 SupplierGUIDDataTable cln = ((SupplierGUIDDataTable)(base.Clone()));

@@ -75,14 +75,14 @@ namespace UpdateChecker
                 if (webaddress == "")
                     return;
 
-                string savepath = FileHelpers.PathCombine(Helpers.GetPublicProdlibDataFolderPath(), "LatestSoftwareVersion.xml");
+                string savepath = FileHelpers.PathCombine(Helpers.GetPublicSolritiaDataFolderPath(), "LatestSoftwareVersion.xml");
 
                 string key = "prodlib";
                 // A 32-bit operating system gets its version info from a separate server folder.
                 if (!Environment.Is64BitOperatingSystem)
                     key = "prodlibx86";
 
-                FileDownloader fd = new FileDownloader(ProdLibVersion.GetVersionString());
+                FileDownloader fd = new FileDownloader(SolriTiaVersion.GetVersionString());
                 fd.DownloadFileDirectly(webaddress + "/" + key + "/versioninfo.xml", savepath);
             }
             catch { }
@@ -124,7 +124,7 @@ namespace UpdateChecker
 
                 bool updateDS = false;
 
-                string p = Helpers.GetProdLibDatasetPath();
+                string p = Helpers.GetSolriTiaDatasetPath();
                 // A missing dataset is always downloaded, with no hash request to the server.
                 if (!File.Exists(p))
                 {
@@ -148,7 +148,7 @@ namespace UpdateChecker
                     // place and nothing reports it.
                     for (int x = 0; x < 5; x++)
                     {
-                        Helpers.GetDatabaseFile("ProdLib", "ProdLib", startedinworkingfolder, usetempfolder, currentUser, null, "");
+                        Helpers.GetDatabaseFile("SolriTia", "ProdLib", startedinworkingfolder, usetempfolder, currentUser, null, "");
 
                         //Now make sure the tables file as no errors in it. sometimes the network is just not good enough, which causes errors
                         SolriTiaDataset tmp = new SolriTiaDataset();

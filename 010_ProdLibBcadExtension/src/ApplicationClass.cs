@@ -379,7 +379,7 @@ namespace ProdLib_BcadExtension
                     if (XDataHelper.GetXData(blockReference, out file, out owner, out landscape))
                     {
                         BcadTools.ReadBcadVersion(out decimal cadMajor, out decimal cadMinor);
-                        ProdLib.Logger.Logger.Log(owner, ConstsAndEnums.CADSoftware.Bricscad + " " + cadMinor.ToString(), landscape, ConstsAndEnums.StructuralTypes.Items, true);
+                        SolriTia.Logger.Logger.Log(owner, ConstsAndEnums.CADSoftware.Bricscad + " " + cadMinor.ToString(), landscape, ConstsAndEnums.StructuralTypes.Items, true);
                     }
                     return;
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using ElreRia;
 using ProdLib_Common;
@@ -22,7 +23,7 @@ namespace ProdLib_BcadExtension
 
         public IPCClientServerNamedPipe _server;
         public int _processId = 0;
-        public string _processName = "ProdLib Online";
+        public string _currentSoftware = "BricsCAD";
         public IntPtr _webLibHwnd = IntPtr.Zero;
 
         public WebLibCommandClass(IntPtr mainWindowHandle)
@@ -41,8 +42,8 @@ namespace ProdLib_BcadExtension
             }
 
             BcadTools.ReadBcadVersion(out decimal cadMajor, out decimal cadMinor);
-            string software = ConstsAndEnums.CADSoftware.BricsCAD.ToString();
-            string hash = (software + cadMinor).Replace(" ", "").ToLower() + "_" + Guid.NewGuid().ToString("N");
+            string version = cadMinor.ToString(CultureInfo.InvariantCulture);
+            string hash = (_currentSoftware + version).Replace(" ", "").ToLower() + "_" + Guid.NewGuid().ToString("N");
 
             _server?.StopServer();
             _server = new IPCClientServerNamedPipe(hash + "-client", hash);
@@ -59,7 +60,7 @@ namespace ProdLib_BcadExtension
             Process process = new Process();
             process.StartInfo.FileName = exePath;
             process.StartInfo.WorkingDirectory = directory;
-            process.StartInfo.Arguments = software + "*" + cadMinor + " " + hash;
+            process.StartInfo.Arguments = _currentSoftware + "*" + version + " " + hash;
             process.Start();
             _processId = process.Id;
 

@@ -1,5 +1,5 @@
-using SolriTia_Common;
-using SolriTia_Common.ClientDataBase;
+using ProdLib_Common;
+using ElreRia;
 using DaldeVo;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using ElreRia;
-using SolriTia_Common;
-using SolriTia_Common.ConstsAndEnums;
-using SolriTia_Common.SolriTia;
+using ProdLib_Common;
+using static ProdLib_Common.ConstsAndEnums;
 using DaldeVo;
 using System;
 using System.Collections.Generic;
@@ -251,7 +250,7 @@ namespace MelsaZa
                 InstalledSuppliersDataset customInstalledSupplierDataset = new InstalledSuppliersDataset();
 
                 // If a user set a network path then we must first check for the files at the network path:
-                SolriTia_Common.ClientSettings.ClientSettings clientSettings = new SolriTia_Common.ClientSettings.ClientSettings();
+                ProdLib_Common.ClientSettings.ClientSettings clientSettings = new ProdLib_Common.ClientSettings.ClientSettings();
                 if (File.Exists(Helpers.GetClientSettingsDatasetPath()))
                 {
                     clientSettings.SafeReadXml(Helpers.GetClientSettingsDatasetPath(), ReadXmlExtension.Mode.IgnoreSchema);

@@ -1,6 +1,6 @@
-using SolriTia_Common;
+using ProdLib_Common;
 using System.Windows.Media;
-using static SolriTia_Common.ConstsAndEnums;
+using static ProdLib_Common.ConstsAndEnums;
 
 namespace MelsaZa
 {

@@ -1,4 +1,4 @@
-using SolriTia_Common.ConstsAndEnums;
+using static ProdLib_Common.ConstsAndEnums;
 
 namespace MelsaZa
 {

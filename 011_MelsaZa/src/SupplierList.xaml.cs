@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using SolriTia_Common;
+using ProdLib_Common;
 using DaldeVo;
-using static SolriTia_Common.ConstsAndEnums;
+using static ProdLib_Common.ConstsAndEnums;
 
 namespace MelsaZa
 {

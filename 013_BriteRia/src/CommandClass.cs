@@ -3,7 +3,7 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using System.IO;
 using ElreRia;
-using IPCCommon;
+using SolriTia.IPCCommon;
 using System;
 using BIM.IFC.Export.UI;
 

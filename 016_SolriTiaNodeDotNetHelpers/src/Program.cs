@@ -6,6 +6,7 @@ using ProdLibHelpers = ElreRia.Helpers;
 using MyLibHelpers = MyLibrary.MyLib;
 using CommonHelpers = ProdLib_Common.CommonHelpers;
 using ElreRia;
+using ProdLib_Common;
 using System.Runtime.Remoting.Messaging;
 
 namespace SolriTia.NodeDotNetHelpers
@@ -21,7 +22,9 @@ namespace SolriTia.NodeDotNetHelpers
         [STAThread]
         static void Main()
         {
-            String commandline = Environment.CommandLine;
+            // Mono rebuilds Environment.CommandLine, quoting an argument that holds spaces and escaping its
+            // quotes; there the arguments joined with spaces give the line as the caller wrote it.
+            String commandline = Type.GetType("Mono.Runtime") != null ? String.Join(" ", Environment.GetCommandLineArgs()) : Environment.CommandLine;
             String[] args = Environment.GetCommandLineArgs();
 
             // At a minimum, we need 2 args: exe and command
@@ -162,7 +165,7 @@ namespace SolriTia.NodeDotNetHelpers
         {
             String filepath = ProdLibHelpers.GetInstalledSuppliersDatasetPath();
             String customfilepath = ProdLibHelpers.GetCustomInstalledSuppliersDatasetPath(disable_central_storage_override: true);
-            String custom2filepath = ProdLibHelpers.GetCustomProdLibDatasetPath(disable_central_storage_override: true);
+            String custom2filepath = ProdLibHelpers.GetCustomSolriTiaDatasetPath(disable_central_storage_override: true);
 
             InstalledSuppliersDataset isds = new InstalledSuppliersDataset();
             isds.SafeReadXml(filepath, ReadXmlExtension.Mode.RespectEnvironment);
@@ -211,7 +214,7 @@ namespace SolriTia.NodeDotNetHelpers
         private static String getMyLibs()
         {
             String customfilepath = ProdLibHelpers.GetCustomInstalledSuppliersDatasetPath(disable_central_storage_override: true);
-            String custom2filepath = ProdLibHelpers.GetCustomProdLibDatasetPath(disable_central_storage_override: true);
+            String custom2filepath = ProdLibHelpers.GetCustomSolriTiaDatasetPath(disable_central_storage_override: true);
 
             installeddataset = new InstalledSuppliersDataset();
             prodlibdataset = new SolriTiaDataset();
@@ -256,7 +259,7 @@ namespace SolriTia.NodeDotNetHelpers
                     && clientsettings.Singles[0].UseCentralizedDataPath)
                 {
                     String customfilepath2 = ProdLibHelpers.GetCustomInstalledSuppliersDatasetPath(disable_central_storage_override:false);
-                    String custom2filepath2 = ProdLibHelpers.GetCustomProdLibDatasetPath(disable_central_storage_override: false);
+                    String custom2filepath2 = ProdLibHelpers.GetCustomSolriTiaDatasetPath(disable_central_storage_override: false);
                     InstalledSuppliersDataset installeddataset2 = new InstalledSuppliersDataset();
                     SolriTiaDataset prodlibdataset2 = new SolriTiaDataset();
                     installeddataset2.SafeReadXml(customfilepath2, ReadXmlExtension.Mode.RespectEnvironment);

@@ -648,7 +648,7 @@ namespace ProdLib_PostInstaller
                         // are logged per item.
                         if (link.Target.Path.Contains("ProdLib_StandAlone.exe"))
                         {
-                            link.Path = (ElreRia.Helpers.AssemblyDirectory + "\\ProdLib.StandAlone.exe");
+                            link.Path = Path.Combine(ElreRia.Helpers.AssemblyDirectory, "ProdLib.StandAlone.exe");
                             link.Save(Type.Missing);
                         }
                     }
@@ -729,16 +729,12 @@ namespace ProdLib_PostInstaller
 
 
         /// <summary>
-        /// Joins with exactly one backslash. For example, "C:\a" and "\b" give "C:\a\b", and so do
-        /// "C:\a\" and "b". Only one leading backslash is stripped from the second part.
+        /// Joins with exactly one separator. For example, "C:\a" and "\b" give "C:\a\b", and so do
+        /// "C:\a\" and "b". Leading separators are stripped from the second part.
         /// </summary>
         public static string PathCombine(string path1, string path2)
         {
-            if (!path1.EndsWith(@"\"))
-                path1 += @"\";
-            if (path2.StartsWith(@"\"))
-                path2 = path2.Substring(1);
-            return path1 + path2;
+            return ProdLib_Common.FileHelpers.PathCombine(path1, path2);
         }
 
         private static void copyLibrariesToAppdata(string sourceappdatafolder)
@@ -956,8 +952,8 @@ namespace ProdLib_PostInstaller
                     foreach (var subKeyName in bcRegKey1.GetSubKeyNames())
                     {
                         // Only subkeys shaped like "V21x64" are handled. The major version comes
-                        // from the two characters after the "V".
-                        if (subKeyName.Substring(0, 1) != "V") continue;
+                        // from the two characters after the "V" (which Mono's registry gives in lower case).
+                        if (subKeyName.Substring(0, 1).ToUpper() != "V") continue;
                         if (subKeyName.Substring(subKeyName.Length - 3) != "x64") continue;
                         int version = 0;
                         if (int.TryParse(subKeyName.Substring(1, 2), out version))
@@ -1063,7 +1059,7 @@ namespace ProdLib_PostInstaller
                 {
                     foreach (var subKeyName in bcRegKey1.GetSubKeyNames())
                     {
-                        if (subKeyName.Substring(0, 1) != "V") continue;
+                        if (subKeyName.Substring(0, 1).ToUpper() != "V") continue;
                         if (subKeyName.Substring(subKeyName.Length - 3) != "x64") continue;
                         int version = 0;
                         if (int.TryParse(subKeyName.Substring(1, 2), out version))
@@ -1295,18 +1291,18 @@ namespace ProdLib_PostInstaller
             if (double.Parse(version, System.Globalization.CultureInfo.InvariantCulture) > 2021)
             {
                 string basedir = getTeklaDir(version, true);
-                plugindir = Path.Combine(basedir, version + "\\Environments\\common\\extensions");
+                plugindir = Path.Combine(basedir, version, "Environments", "common", "extensions");
                 // If the extensions folder is missing, it is created only when the "common" folder
                 // already exists. After that the path falls back to the same layout under the main
                 // directory.
                 if (!Directory.Exists(plugindir))
                 {
-                    if (Directory.Exists(Path.Combine(basedir, version + "\\Environments\\common")))
+                    if (Directory.Exists(Path.Combine(basedir, version, "Environments", "common")))
                     {
                         Directory.CreateDirectory(plugindir);
                     }
 
-                    plugindir = Path.Combine(getTeklaDir(version, false), version + "\\Environments\\common\\extensions");
+                    plugindir = Path.Combine(getTeklaDir(version, false), version, "Environments", "common", "extensions");
                 }
             }
             else
@@ -1315,7 +1311,7 @@ namespace ProdLib_PostInstaller
                 // A missing registry entry becomes an empty base, so the result is a relative
                 // path. That relative path then fails the existence check below.
                 if (basedir == null) basedir = "";
-                plugindir = Path.Combine(basedir, version + "\\nt\\bin\\plugins");
+                plugindir = Path.Combine(basedir, version, "nt", "bin", "plugins");
             }
             if (!Directory.Exists(plugindir))
             {
@@ -1352,7 +1348,7 @@ namespace ProdLib_PostInstaller
             }
             else
             {
-                bitmapdir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Trimble\\Tekla Structures\\" + version + "\\Bitmaps";
+                bitmapdir = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Trimble", "Tekla Structures", version, "Bitmaps");
             }
             return bitmapdir;
         }
@@ -1498,7 +1494,7 @@ namespace ProdLib_PostInstaller
                     sortlist.Add(kvp.Value);
                 }
                 sortlist.Sort(new DirectoryListComparer());
-                var ApsFile = sortlist.First().First().FullName + "\\ProdLib";
+                var ApsFile = Path.Combine(sortlist.First().First().FullName, "ProdLib");
 
                 if (!Directory.Exists(ApsFile))
                 {
@@ -1584,7 +1580,7 @@ namespace ProdLib_PostInstaller
                     sortlist.Add(kvp.Value);
                 }
                 sortlist.Sort(new DirectoryListComparer());
-                var ApsFile = sortlist.First().First().FullName + "\\ProdLib";
+                var ApsFile = Path.Combine(sortlist.First().First().FullName, "ProdLib");
 
                 if (!Directory.Exists(ApsFile))
                 {
@@ -1868,7 +1864,7 @@ namespace ProdLib_PostInstaller
             if (File.Exists(path) == false)
             {
                 var dataset = new ElreRia.UserSettings();
-                dataset.Singles.AddSinglesRow(true, true, false, "", "", "", true, true, true, true, false, ElreRia.Helpers.GetArchiCADProdLibFolderPath(),"");
+                dataset.Singles.AddSinglesRow(true, true, false, "", "", "", true, true, true, true, false, ElreRia.Helpers.GetArchiCADSolriTiaFolderPath(),"");
                 dataset.WriteXml(path);
             }
         }

@@ -32,10 +32,15 @@ namespace BcadExample
             var app = (IExtensionApplication)Activator.CreateInstance(attr.Type);
             _instances[attr.Type] = app;
 
-            foreach (var type in plugin.GetTypes())
+            Type[] types;
+            try { types = plugin.GetTypes(); }
+            catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+            foreach (var type in types)
                 foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
                 {
-                    var cm = m.GetCustomAttribute<CommandMethodAttribute>();
+                    CommandMethodAttribute cm = null;
+                    // A method whose signature names a type that cannot load here is no command.
+                    try { cm = m.GetCustomAttribute<CommandMethodAttribute>(); } catch (FileNotFoundException) { }
                     if (cm != null) _commands[cm.GlobalName] = m;
                 }
             Console.WriteLine("Commands: " + string.Join(", ", _commands.Keys));
@@ -53,8 +58,22 @@ namespace BcadExample
             }
 
             Run("Terminate", () => app.Terminate());
-            Console.WriteLine("Alerts: " + Application.Alerts.Count);
+            Report(doc);
             return 0;
+        }
+
+        /// <summary>What the plug-in left in the host: ribbon, menu, palette, the drawing's blocks.</summary>
+        static void Report(Document doc)
+        {
+            var tab = Bricscad.Windows.ComponentManager.Ribbon?.FindTab("ProdLib");
+            Console.WriteLine("Ribbon tab ProdLib: " + (tab == null ? "none" : string.Join(" | ", tab.Panels.Select(p =>
+                p.Source.Title + ": " + string.Join(", ", p.Source.Items.OfType<Bricscad.Windows.RibbonButton>().Select(b => b.Text.Replace("\n", " ")))))));
+            foreach (BricscadApp.AcadMenuGroup g in ((BricscadApp.AcadApplication)Application.AcadApplication).MenuGroups)
+                foreach (BricscadApp.AcadPopupMenu m in g.Menus)
+                    Console.WriteLine("Menu " + g.Name + ": " + string.Join(", ", m.Cast<BricscadApp.AcadPopupMenuItem>().Select(i => i.Label == "" ? "--" : i.Label.Replace("\n", " ") + " -> " + i.Macro.Trim())));
+            var bt = (Teigha.DatabaseServices.BlockTable)doc.Database.BlockTableId.GetObject(Teigha.DatabaseServices.OpenMode.ForRead);
+            Console.WriteLine("Blocks in " + doc.Name + ": " + bt.Count());
+            Console.WriteLine("Alerts: " + string.Join(" / ", Application.Alerts));
         }
 
         /// <summary>Reads command names from the command line and runs them while input is left.</summary>

@@ -133,13 +133,7 @@ namespace Bricscad.ApplicationServices
         /// <summary>The running command's name, "" when none runs (set by whoever drives the command line).</summary>
         public string CommandInProgress { get; set; } = "";
 
-        public int LockCount { get; private set; }
-
-        public DocumentLock LockDocument()
-        {
-            LockCount++;
-            return new DocumentLock(() => LockCount--);
-        }
+        public DocumentLock LockDocument() => new DocumentLock();
 
         /// <summary>Queues the string on the command line: it runs when the host next reads input.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
@@ -150,8 +144,7 @@ namespace Bricscad.ApplicationServices
 
     public class DocumentLock : IDisposable
     {
-        private Action _unlock;
-        internal DocumentLock(Action unlock) { _unlock = unlock; }
-        public void Dispose() { _unlock?.Invoke(); _unlock = null; }
+        internal DocumentLock() { }
+        public void Dispose() { }
     }
 }

@@ -128,8 +128,6 @@ namespace Bricscad.EditorInput
 
         public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
 
-        public void WriteMessage(string message) => Console.Write(message);
-
         public PromptResult GetString(PromptStringOptions options)
         {
             string token = ReadToken(options.Message, options.AllowSpaces);

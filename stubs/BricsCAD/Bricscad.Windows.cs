@@ -70,8 +70,6 @@ namespace Bricscad.Windows
         public event EventHandler Loaded;
 
         public RibbonTab FindTab(string id) => Tabs.FirstOrDefault(t => t.Id == id);
-
-        internal void RaiseLoaded() => Loaded?.Invoke(this, EventArgs.Empty);
     }
 
     public class RibbonTab

@@ -135,11 +135,6 @@ namespace Teigha.DatabaseServices
             return rb;
         }
 
-        public void Erase()
-        {
-            Database?.EraseObject(this);
-        }
-
         /// <summary>Ids of the objects this one owns (erased with it).</summary>
         internal virtual IEnumerable<ObjectId> OwnedIds => Enumerable.Empty<ObjectId>();
         internal virtual void RemoveOwned(ObjectId id) { }
@@ -352,10 +347,10 @@ namespace Teigha.DatabaseServices
         public string Tag { get; set; } = "";
         public bool IsMTextAttribute { get; set; }
 
+        /// <summary>Takes the definition's tag, style and placement under the block's transform; the text stays as set.</summary>
         public void SetAttributeFromBlock(AttributeDefinition definition, Matrix3d blockTransform)
         {
             Tag = definition.Tag;
-            TextString = definition.TextString;
             Height = definition.Height;
             Justify = definition.Justify;
             IsMTextAttribute = definition.IsMTextAttributeDefinition;

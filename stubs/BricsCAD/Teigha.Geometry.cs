@@ -59,12 +59,6 @@ namespace Teigha.Geometry
             return Displacement(new Vector3d(center.X, center.Y, center.Z)) * r * Displacement(new Vector3d(-center.X, -center.Y, -center.Z));
         }
 
-        public static Matrix3d Scaling(double factor, Point3d center)
-        {
-            var s = new Matrix3d(new double[] { factor, 0, 0, 0, 0, factor, 0, 0, 0, 0, factor, 0, 0, 0, 0, 1 });
-            return Displacement(new Vector3d(center.X, center.Y, center.Z)) * s * Displacement(new Vector3d(-center.X, -center.Y, -center.Z));
-        }
-
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
             var m = new double[16];

@@ -116,6 +116,12 @@ namespace CefSharp
         public int HttpStatusCode { get; }
     }
 
+    public class ConsoleMessageEventArgs : EventArgs
+    {
+        public ConsoleMessageEventArgs(string message) { Message = message; }
+        public string Message { get; }
+    }
+
     public class JavascriptResponse
     {
         public bool Success { get; set; }

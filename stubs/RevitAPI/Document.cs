@@ -143,7 +143,9 @@ namespace Autodesk.Revit.DB
             if (target == null) return null;
             bool overwrite = true;
             if (familyLoadOptions != null && !familyLoadOptions.OnFamilyFound(true, out overwrite)) return target;
-            targetDocument.CheckModifiable();
+            // Loading runs in a transaction of its own unless the caller has one open.
+            Transaction own = targetDocument.IsModifiable ? null : new Transaction(targetDocument, "Load family");
+            own?.Start();
             target.ParameterSpecs.Clear();
             foreach (FamilyParameter fp in FamilyManager.Parameters)
                 target.ParameterSpecs.Add(new FamilyParameterSpec(fp.Definition.Name, fp.StorageType, fp.IsInstance, FamilyManager.GetValue(fp)));
@@ -157,6 +159,7 @@ namespace Autodesk.Revit.DB
                     }
             }
             targetDocument.MarkModified(target);
+            own?.Commit();
             return target;
         }
 

@@ -168,7 +168,7 @@ namespace Autodesk.Revit.DB
     public class WallType : HostObjAttributes
     {
         /// <summary>Stand-in: a wall type as a project template holds it.</summary>
-        public WallType(string familyName, WallKind kind) { FamilyName = familyName; Kind = kind; }
+        public WallType(string familyName, WallKind kind) { FamilyName = familyName; Kind = kind; Category = new Category(BuiltInCategory.OST_Walls); }
         internal WallType() { }
         public WallKind Kind { get; internal set; }
         internal override void CopyTo(Element target) { base.CopyTo(target); ((WallType)target).Kind = Kind; }
@@ -176,19 +176,19 @@ namespace Autodesk.Revit.DB
 
     public class FloorType : HostObjAttributes
     {
-        public FloorType(string familyName) { FamilyName = familyName; }
+        public FloorType(string familyName) { FamilyName = familyName; Category = new Category(BuiltInCategory.OST_Floors); }
         internal FloorType() { }
     }
 
     public class RoofType : HostObjAttributes
     {
-        public RoofType(string familyName) { FamilyName = familyName; }
+        public RoofType(string familyName) { FamilyName = familyName; Category = new Category(BuiltInCategory.OST_Roofs); }
         internal RoofType() { }
     }
 
     public class CeilingType : HostObjAttributes
     {
-        public CeilingType(string familyName) { FamilyName = familyName; }
+        public CeilingType(string familyName) { FamilyName = familyName; Category = new Category(BuiltInCategory.OST_Ceilings); }
         internal CeilingType() { }
     }
 
@@ -385,4 +385,14 @@ namespace Autodesk.Revit.DB
             return c;
         }
     }
+}
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    public class Room : Element { }
+}
+
+namespace Autodesk.Revit.DB.Plumbing
+{
+    public class Pipe : Element { }
 }

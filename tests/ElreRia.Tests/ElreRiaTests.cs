@@ -138,6 +138,19 @@ namespace ElreRia.Tests
         }
 
         [Fact]
+        public void UserSettingsGroups_ListTheirSupplierGUIDs()
+        {
+            string path = Path.Combine(DataFolder.Path, "UserSettings.xml");
+            File.WriteAllText(path, "<UserSettings><Groups><Name>Doors</Name><SupplierGUID>S1</SupplierGUID><SupplierGUID>S2</SupplierGUID></Groups><Groups><Name>Empty</Name></Groups></UserSettings>");
+            UserSettings settings = new UserSettings();
+
+            Assert.True(settings.SafeReadXml(path, ReadXmlExtension.Mode.CATCH_SILENT));
+
+            Assert.Equal(new[] { "S1", "S2" }, settings.Groups[0].GetSupplierGUIDRows().Select(r => r.SupplierGUID_Column.ToString()));
+            Assert.Empty(settings.Groups[1].GetSupplierGUIDRows());
+        }
+
+        [Fact]
         public void AppSettings_AreReadFromWebUISettingsJson()
         {
             var features = ProdLibAppSettings.Get().features;

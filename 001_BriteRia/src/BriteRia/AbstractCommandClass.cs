@@ -11,7 +11,6 @@ using ProdLibExtensibleStorage;
 using ProdLib_Common;
 using DaldeVo;
 using ElreRia;
-using ProdLib.CommonUI;
 
 #region Namespace
 

@@ -1,7 +1,7 @@
 using Autodesk.Revit.UI;
 using SolriTia.IPCCommon;
 using ProdLib_Common;
-using ProdLib_Common.ConstsAndEnums;
+using static ProdLib_Common.ConstsAndEnums;
 using ElreRia;
 using BriteRia;
 using System;
@@ -127,7 +127,7 @@ namespace BriteRia
             window.SoftwareVersion = Convert.ToDecimal(ApplicationClass.CADVersion, CultureInfo.InvariantCulture);
 
 
-            string prodlibdatasetxmlPath = ElreRia.Helpers.GetProdLibDatasetPath();
+            string prodlibdatasetxmlPath = ElreRia.Helpers.GetSolriTiaDatasetPath();
             if (!File.Exists(prodlibdatasetxmlPath)) {
                 _currentSupplierGUID = "";
                 MessageBox.Show("Could not find ProdLib database");
@@ -136,10 +136,10 @@ namespace BriteRia
 
             // The non-centralized custom dataset path is tried first, then the centralized one. If
             // neither file exists the custom dataset is not loaded at all.
-            string customProdlibDatasetxmlPath = ElreRia.Helpers.GetCustomProdLibDatasetPath(false);
+            string customProdlibDatasetxmlPath = ElreRia.Helpers.GetCustomSolriTiaDatasetPath(false);
             if (!File.Exists(customProdlibDatasetxmlPath))
             {
-                customProdlibDatasetxmlPath = ElreRia.Helpers.GetCustomProdLibDatasetPath(true);
+                customProdlibDatasetxmlPath = ElreRia.Helpers.GetCustomSolriTiaDatasetPath(true);
                 if (!File.Exists(customProdlibDatasetxmlPath))
                 {
                     customProdlibDatasetxmlPath = "";
@@ -184,7 +184,7 @@ namespace BriteRia
                     if (useCustomForSuppliersDataset == true)
                     {
                         SolriTiaDataset prodlibdataset = new SolriTiaDataset();
-                        prodlibdataset.SafeReadXml(Helpers.GetCustomProdLibDatasetPath(true), ReadXmlExtension.Mode.Open);
+                        prodlibdataset.SafeReadXml(Helpers.GetCustomSolriTiaDatasetPath(true), ReadXmlExtension.Mode.Open);
 
                         suppliersrows = prodlibdataset.Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
                             .Where(row => row.GUID == _currentSupplierGUID);

@@ -5,6 +5,7 @@ using Autodesk.Revit.UI.Events;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,10 +18,10 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using Autodesk.Revit;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using SolriTia_Common;
-using SolriTia_Common.ClientSettings;
-using SolriTia_Common.ConstsAndEnums;
-using SolriTiaExtensibleStorage;
+using ProdLib_Common;
+using ProdLib_Common.ClientSettings;
+using static ProdLib_Common.ConstsAndEnums;
+using ProdLibExtensibleStorage;
 
 
 namespace BriteRia
@@ -36,7 +37,7 @@ namespace BriteRia
         private string _tabName = "SolriTia";
         public static string CADVersion = "";
         public static readonly bool EnableNewRevitFeatures = false;
-        public static IntPtr _mainWndHandle = 0;
+        public static IntPtr _mainWndHandle = IntPtr.Zero;
         public static bool _DockableManagerRegistered = false;
         public static ICollection<ElementId> _CreateSimilarSelection = null;
         public static UIApplication _uiapp;
@@ -93,7 +94,7 @@ namespace BriteRia
             CreateLibraryManagerButton(_ribbonPanel_LibraryManager, help);
             CreateDockableLibraryManagerButton(_ribbonPanel_LibraryManager, help);
 
-            if (SolriTiaAppSettings.Get().features.WebLibInCad.IsEnabled(CADSoftware.Revit))
+            if (ElreRia.ProdLibAppSettings.Get().features.WebLibInCad.IsEnabled(CADSoftware.Revit))
             {
                 CreateOnlineSearchButton(_ribbonPanel_LibraryManager, help);
             }
@@ -267,7 +268,7 @@ namespace BriteRia
 
         public static void CreateOnlineSearchButton(RibbonPanel panel, ContextualHelp help)
         {
-            var wlmButton = SolriTiaAppSettings.Get().features.WebLibInCad;
+            var wlmButton = ElreRia.ProdLibAppSettings.Get().features.WebLibInCad;
             var assemblyfile = AssemblyFile;
 
             PushButton button = panel.AddItem(new PushButtonData(wlmButton.name, wlmButton.name, assemblyfile, "BriteRia.WebLibCommandClass")) as PushButton;
@@ -966,21 +967,25 @@ namespace BriteRia
                             MainDockableWindow.RefreshContent(true);
                         }
                         break;
+                    case ActionInformation.Actions.InsertPosition: case ActionInformation.Actions.RedrawInsertPreview:
                     case ActionInformation.Actions.InsertInBackground:
                         if (AbstractCommandClass._currentCommandClassInstance != null)
                         {
                             AbstractCommandClass._currentCommandClassInstance.OnInsertRequested(action.InsertRequestEventArgs);
                         }
                         break;
+                    case ActionInformation.Actions.InsertObjectDWGWithoutLayerMapping:
                     case ActionInformation.Actions.CADextCall:
                         WebLibCommandClass.HandleRevitExtensionChange(action.InsertRequestEventArgs, revitApplication);
                         break;
+                    case ActionInformation.Actions.InsertEditStructuralObject:
                     case ActionInformation.Actions.WebLib_ShowEditWindow:
                         if (AbstractCommandClass._currentCommandClassInstance is EditCommandClass)
                         {
                             ((EditCommandClass)AbstractCommandClass._currentCommandClassInstance).window_OnEditRequested(null, action.InsertRequestEventArgs);
                         }
                         break;
+                    case ActionInformation.Actions.RestartUI:
                     case ActionInformation.Actions.RestartAndOpenUi:
                         try
                         {
@@ -1003,9 +1008,11 @@ namespace BriteRia
                         {
                         }
                         break;
+                    case ActionInformation.Actions.ProcessCADExtensionRequest:
                     case ActionInformation.Actions.CADEXTENSIONREQUEST:
                         AbstractCommandClass._currentCommandClassInstance.OnCADEXtensionRequested(null, action.CADRequestEventArgs);
                         break;
+                    case ActionInformation.Actions.TransferProdLibDataTypeInstance:
                     case ActionInformation.Actions.SetSchemaAfterPlacement:
                             
                         try

@@ -14,9 +14,9 @@ using SolriTia.IPCCommon;
 using DaldeVo;
 using System.Windows;
 using System.IO;
-using ProdLib.Logger;
+using SolriTia.Logger;
 using ProdLib_Common;
-using ProdLib.Common;
+using static ProdLib_Common.ConstsAndEnums;
 using System.Globalization;
 
 namespace BriteRia
@@ -56,7 +56,7 @@ namespace BriteRia
                         // Fallback display name taken from the GUID text, used when the product
                         // dataset or the supplier row cannot be found.
                         string supplierName = supplierGUID.Replace("Supplier_", "");
-                        var prodLibDataset = InsertEditTools.GetProdLibDataset();
+                        var prodLibDataset = InsertEditTools.GetSolriTiaDataset();
                         if (prodLibDataset != null)
                         {
                             SolriTiaDataset.SuppliersRow supplier = prodLibDataset.Suppliers.FindByGUID(supplierGUID);
@@ -225,7 +225,7 @@ namespace BriteRia
             ApplicationClass.ClearAddedElementsIds();
 
             Document doc = UIDoc.Document;
-            InsertEditTools editTools = new(UIDoc, CommandData, InsertEditTools.GetSupplierDataset(insertInfo.SupplierGUID), InsertEditTools.GetProdLibDataset());
+            InsertEditTools editTools = new(UIDoc, CommandData, InsertEditTools.GetSupplierDataset(insertInfo.SupplierGUID), InsertEditTools.GetSolriTiaDataset());
             foreach (ElementId elemId in _editedElementsIds)
             {
                 // The same argument object is reused and re-targeted for each selected element in

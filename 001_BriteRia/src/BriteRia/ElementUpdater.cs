@@ -8,6 +8,7 @@ namespace BriteRia
     using Autodesk.Revit.DB.Plumbing;
     using ElreRia;
     using ProdLib_Common;
+    using static ProdLib_Common.ConstsAndEnums;
     using ProdLibExtensibleStorage;
 
     /// <summary>
@@ -61,7 +62,7 @@ namespace BriteRia
                 if (ProdLibSchemaItemGUIDs.Count > 0)
                 {
                     // All library items placed in one change are logged together in a single call.
-                    ProdLib.Logger.Logger.Log(ProdLibSchemaItemGUIDs, $"{CADSoftware.Revit} {ApplicationClass.CADVersion}", "", StructuralTypes.Beams, true);
+                    SolriTia.Logger.Logger.Log(ProdLibSchemaItemGUIDs, $"{CADSoftware.Revit} {ApplicationClass.CADVersion}", "", StructuralTypes.Beams, true);
                 }
 
 

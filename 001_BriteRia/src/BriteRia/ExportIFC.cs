@@ -5,9 +5,11 @@ using System.IO;
 
 namespace BriteRia
 {
+#if false // the full IFCExportUIOverrideWrapper is built from 013_BriteRia/src/CommandClass.cs
     class IFCExportUIOverrideWrapper
     {
     }
+#endif
 
 	class IFCExportUIWrapper
 	{

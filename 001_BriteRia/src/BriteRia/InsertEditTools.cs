@@ -13,9 +13,9 @@ using ElementId = Autodesk.Revit.DB.ElementId;
 using Parameter = Autodesk.Revit.DB.Parameter;
 using Element = Autodesk.Revit.DB.Element;
 
-using SolriTia_Common;
-using SolriTiaExtensibleStorage;
-using static SolriTia_Common.ConstsAndEnums;
+using ProdLib_Common;
+using ProdLibExtensibleStorage;
+using static ProdLib_Common.ConstsAndEnums;
 
 using ElreRia;
 using RevitUtils;
@@ -241,12 +241,12 @@ namespace BriteRia
                 // whenever the symbol has them.
                 if (parameter.Definition.Name == "SolriTiaID")
                 {
-                    parameter.Set(insert.SolriTiaID);
+                    parameter.Set(insert.ProdLibID);
 
                 }
                 if (parameter.Definition.Name == "SolriTiaLink")
                 {
-                    parameter.Set(insert.SolriTiaLink);
+                    parameter.Set(insert.ProdLibLink);
                 }
             }
         }
@@ -423,7 +423,7 @@ namespace BriteRia
                 // Datasets are available only when the command is the supplier variant. Otherwise
                 // both are null.
                 var supplierdataset = (acc as AbstractCommandClassForSupplier) == null ? null : (acc as AbstractCommandClassForSupplier)._supplierDataset;
-                var solritiadataset = (acc as AbstractCommandClassForSupplier) == null ? null : (acc as AbstractCommandClassForSupplier)._solritiadataset;
+                var solritiadataset = (acc as AbstractCommandClassForSupplier) == null ? null : (acc as AbstractCommandClassForSupplier)._prodlibdataset;
 
                 if (uiDoc.ActiveGraphicalView is ViewSheet)
                 {
@@ -523,7 +523,7 @@ namespace BriteRia
                 Document doc = uiDoc.Document;
 
                 var supplierdataset = (acc as AbstractCommandClassForSupplier) == null ? null : (acc as AbstractCommandClassForSupplier)._supplierDataset;
-                var solritiadataset = (acc as AbstractCommandClassForSupplier) == null ? null : (acc as AbstractCommandClassForSupplier)._solritiadataset;
+                var solritiadataset = (acc as AbstractCommandClassForSupplier) == null ? null : (acc as AbstractCommandClassForSupplier)._prodlibdataset;
 
                 if (_instance == null)
                 {

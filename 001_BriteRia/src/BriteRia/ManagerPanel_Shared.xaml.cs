@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Media;
+using Color = System.Windows.Media.Color;
 using System.Windows.Controls;
 using System.Windows;
 
@@ -28,7 +29,7 @@ namespace BriteRia
     /// Static so the static event handlers and every tab built later use the same theme; it is set
     /// from the Revit theme whenever a panel is constructed.
     /// </summary>
-    public static PanelSettings.ThemeColors _currentTheme = PanelSettings.ThemeColors.Light;
+    public static PanelSettings.ThemeColors _currentTheme = PanelSettings.ThemeColors.kRevitLIGHT;
 
     #endregion
 
@@ -44,7 +45,7 @@ namespace BriteRia
       _uiApp = app;
       // The theme is read only here, so a Revit theme change shows in the panel only after a new
       // panel instance is created.
-      _currentTheme = Autodesk.Revit.UI.UIThemeManager.CurrentTheme == UITheme.Dark ? PanelSettings.ThemeColors.Dark : PanelSettings.ThemeColors.Light;
+      _currentTheme = Autodesk.Revit.UI.UIThemeManager.CurrentTheme == UITheme.Dark ? PanelSettings.ThemeColors.kRevitDARK : PanelSettings.ThemeColors.kRevitLIGHT;
       InitializeComponent();
     }
 
@@ -57,7 +58,7 @@ namespace BriteRia
     ///
     private void SetThemeColors()
     {
-      if (_currentTheme == PanelSettings.ThemeColors.Light)
+      if (_currentTheme == PanelSettings.ThemeColors.kRevitLIGHT)
       {
         Background = Brushes.White;
         Foreground = Brushes.Black;
@@ -246,7 +247,7 @@ namespace BriteRia
         // Active tab color
         if (tab == _tcSuppliersTab.SelectedItem)
         {
-          if (_currentTheme == PanelSettings.ThemeColors.Light)
+          if (_currentTheme == PanelSettings.ThemeColors.kRevitLIGHT)
           {
             tab.Background = Brushes.White;
             tab.Foreground = Brushes.Black;
@@ -260,7 +261,7 @@ namespace BriteRia
         }
         else
         {
-          if (_currentTheme == PanelSettings.ThemeColors.Light)
+          if (_currentTheme == PanelSettings.ThemeColors.kRevitLIGHT)
           {
             tab.Background = new SolidColorBrush(Color.FromRgb(217, 217, 217));
             tab.Foreground = Brushes.Black;

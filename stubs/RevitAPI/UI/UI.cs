@@ -110,8 +110,7 @@ namespace Autodesk.Revit.UI
 
         public DockablePane GetDockablePane(DockablePaneId id)
         {
-            if (id != null && _session.Panes.TryGetValue(id.Guid, out DockablePane pane)) return pane;
-            throw new Autodesk.Revit.Exceptions.InvalidOperationException("No dockable pane is registered under this id.");
+            return id != null && _session.Panes.TryGetValue(id.Guid, out DockablePane pane) ? pane : null;
         }
 
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)

@@ -67,7 +67,7 @@ namespace SvgNet.SvgGdi
         /// </summary>
         public void DrawString(string s, Font font, Brush brush, float x, float y)
         {
-            Add("<text x=\"" + N(x) + "\" y=\"" + N(y + font.Size) + "\" font-family=\"" + SecurityElement.Escape(font.Name) + "\" font-size=\"" + N(font.Size) + "\" fill=\"" + C(brush) + "\">" + SecurityElement.Escape(s) + "</text>");
+            Add("<text x=\"" + N(x) + "\" y=\"" + N(y + font.Size) + "\" font-family=\"" + SecurityElement.Escape(font.OriginalFontName ?? font.Name) + "\" font-size=\"" + N(font.Size) + "\" fill=\"" + C(brush) + "\">" + SecurityElement.Escape(s) + "</text>");
         }
 
         public string WriteSVGString()

@@ -1,0 +1,194 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+
+namespace BriteRia
+{
+    /// <summary>
+    /// Typed DataSet of the XML that a placed family instance keeps in its "ProdLibData" parameter:
+    /// the item and UI tab it is edited in (Singles), the user's property values (CustomPropertyValues)
+    /// and, per level index, which doors open (LevelOpenings).
+    /// </summary>
+    public class FamilyInstanceData : DataSet
+    {
+        public FamilyInstanceData()
+        {
+            DataSetName = "FamilyInstanceData";
+            Singles = new SinglesDataTable();
+            CustomPropertyValues = new CustomPropertyValuesDataTable();
+            LevelOpenings = new LevelOpeningsDataTable();
+            Tables.Add(Singles);
+            Tables.Add(CustomPropertyValues);
+            Tables.Add(LevelOpenings);
+        }
+
+        public SinglesDataTable Singles { get; }
+
+        public CustomPropertyValuesDataTable CustomPropertyValues { get; }
+
+        public LevelOpeningsDataTable LevelOpenings { get; }
+
+        public abstract class TypedTable<TRow> : DataTable, IEnumerable<TRow> where TRow : DataRow
+        {
+            protected TypedTable(string name)
+            {
+                TableName = name;
+            }
+
+            public int Count => Rows.Count;
+
+            public TRow this[int index] => (TRow)Rows[index];
+
+            protected void AddColumn(string name, Type type, object defaultValue = null)
+            {
+                DataColumn column = Columns.Add(name, type);
+                if (defaultValue != null)
+                    column.DefaultValue = defaultValue;
+            }
+
+            protected override Type GetRowType() => typeof(TRow);
+
+            public IEnumerator<TRow> GetEnumerator()
+            {
+                foreach (DataRow row in Rows)
+                    yield return (TRow)row;
+            }
+
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
+
+        public class SinglesDataTable : TypedTable<SinglesRow>
+        {
+            public SinglesDataTable() : base("Singles")
+            {
+                AddColumn("ItemGUID", typeof(string), "");
+                AddColumn("EditIn", typeof(string), "");
+            }
+
+            public SinglesRow AddSinglesRow(string itemGUID, string editIn)
+            {
+                SinglesRow row = (SinglesRow)NewRow();
+                row.ItemGUID = itemGUID;
+                row.EditIn = editIn;
+                Rows.Add(row);
+                return row;
+            }
+
+            protected override DataTable CreateInstance() => new SinglesDataTable();
+
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) => new SinglesRow(builder);
+        }
+
+        public class SinglesRow : DataRow
+        {
+            internal SinglesRow(DataRowBuilder builder) : base(builder) { }
+
+            public string ItemGUID
+            {
+                get => this["ItemGUID"] as string ?? "";
+                set => this["ItemGUID"] = value;
+            }
+
+            public string EditIn
+            {
+                get => this["EditIn"] as string ?? "";
+                set => this["EditIn"] = value;
+            }
+        }
+
+        public class CustomPropertyValuesDataTable : TypedTable<CustomPropertyValuesRow>
+        {
+            public CustomPropertyValuesDataTable() : base("CustomPropertyValues")
+            {
+                AddColumn("PropertyName", typeof(string), "");
+                AddColumn("Value", typeof(string));
+            }
+
+            public CustomPropertyValuesRow AddCustomPropertyValuesRow(string propertyName, string value)
+            {
+                CustomPropertyValuesRow row = (CustomPropertyValuesRow)NewRow();
+                row.PropertyName = propertyName;
+                if (value != null)
+                    row.Value = value;
+                Rows.Add(row);
+                return row;
+            }
+
+            protected override DataTable CreateInstance() => new CustomPropertyValuesDataTable();
+
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) => new CustomPropertyValuesRow(builder);
+        }
+
+        public class CustomPropertyValuesRow : DataRow
+        {
+            internal CustomPropertyValuesRow(DataRowBuilder builder) : base(builder) { }
+
+            public string PropertyName
+            {
+                get => this["PropertyName"] as string ?? "";
+                set => this["PropertyName"] = value;
+            }
+
+            /// <summary>
+            /// Throws StrongTypingException when null: check IsValueNull first.
+            /// </summary>
+            public string Value
+            {
+                get => IsValueNull() ? throw new StrongTypingException("The value for column 'Value' in table 'CustomPropertyValues' is DBNull.", null) : (string)this["Value"];
+                set => this["Value"] = value;
+            }
+
+            public bool IsValueNull() => IsNull("Value");
+
+            public void SetValueNull() => this["Value"] = DBNull.Value;
+        }
+
+        public class LevelOpeningsDataTable : TypedTable<LevelOpeningsRow>
+        {
+            public LevelOpeningsDataTable() : base("LevelOpenings")
+            {
+                AddColumn("Index", typeof(int), 0);
+                AddColumn("Front", typeof(bool), false);
+                AddColumn("Rear", typeof(bool), false);
+            }
+
+            public LevelOpeningsRow AddLevelOpeningsRow(int index, bool front, bool rear)
+            {
+                LevelOpeningsRow row = (LevelOpeningsRow)NewRow();
+                row.Index = index;
+                row.Front = front;
+                row.Rear = rear;
+                Rows.Add(row);
+                return row;
+            }
+
+            protected override DataTable CreateInstance() => new LevelOpeningsDataTable();
+
+            protected override DataRow NewRowFromBuilder(DataRowBuilder builder) => new LevelOpeningsRow(builder);
+        }
+
+        public class LevelOpeningsRow : DataRow
+        {
+            internal LevelOpeningsRow(DataRowBuilder builder) : base(builder) { }
+
+            public int Index
+            {
+                get => (int)this["Index"];
+                set => this["Index"] = value;
+            }
+
+            public bool Front
+            {
+                get => (bool)this["Front"];
+                set => this["Front"] = value;
+            }
+
+            public bool Rear
+            {
+                get => (bool)this["Rear"];
+                set => this["Rear"] = value;
+            }
+        }
+    }
+}

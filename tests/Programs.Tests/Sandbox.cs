@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.Win32;
+using ProdLib_Common;
+using Xunit;
+
+// The programs share Mono's machine registry folder of this run, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Programs.Tests
+{
+    /// <summary>
+    /// A user's machine for one test: a home folder (Mono keeps LocalApplicationData, ApplicationData,
+    /// Desktop and the user registry under it) whose LocalSettings.json points the data folder at
+    /// DataRoot, with an Addresses.xml that sends every web call to the web stand-in. The programs
+    /// run from build/ under mono, as a user starts them.
+    /// </summary>
+    public sealed class Sandbox : IDisposable
+    {
+        public static readonly string Build = Path.Combine(FindRepo(), "build");
+        static readonly string MachineRegistry = Path.Combine(Path.GetTempPath(), "ProgramsTests_registry_" + Process.GetCurrentProcess().Id);
+        static readonly Lazy<int> WebPort = new Lazy<int>(StartWebServer);
+        /// <summary>The folder the web stand-in serves.</summary>
+        public static readonly string Www = Path.Combine(Path.GetTempPath(), "ProgramsTests_www_" + Process.GetCurrentProcess().Id);
+
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "ProgramsTests_" + Guid.NewGuid().ToString("N"));
+        public string Home => Path.Combine(Root, "home");
+        public string DataRoot => Path.Combine(Root, "data");
+        /// <summary>The ProdLib data folder (GetDataFolderPath).</summary>
+        public string Data => Path.Combine(DataRoot, "ProdLib");
+
+        static Sandbox()
+        {
+            // Mono's registry emulation keeps the machine hives here, for this process and the programs.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", MachineRegistry);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(MachineRegistry, true); } catch { } };
+        }
+
+        public Sandbox(bool web = false)
+        {
+            Write(Path.Combine(Home, ".local", "share", "ProdLib", "LocalSettings.json"), JsonHelpers.Serialize(new CommonHelpers.LocalSettings { DataFolderPath = DataRoot }));
+            Directory.CreateDirectory(Path.Combine(Home, ".local", "share", "SolriTia"));
+            Directory.CreateDirectory(Path.Combine(Home, "Desktop"));
+            string server = "http://127.0.0.1:" + (web ? WebPort.Value : 9);
+            Write(Path.Combine(Data, "Addresses.xml"), "<addresses><GetDatabase>" + server + "/GetDatabase</GetDatabase><GetFile>" + server + "/GetFile</GetFile>"
+                + "<DownloadWebPage>" + server + "/GetFile</DownloadWebPage><GetLatestProdLibDatasetHash>" + server + "/GetDatasetHash</GetLatestProdLibDatasetHash>"
+                + "<GetLatestSoftwareVersions>" + server + "/software</GetLatestSoftwareVersions><StandaloneFileUpdaterWebPath>" + server + "</StandaloneFileUpdaterWebPath></addresses>");
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Root, true); } catch { }
+        }
+
+        public static string Write(string path, string text)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary>
+        /// Runs build/exe (or an exe copied elsewhere, finding its libraries in build/) under mono with
+        /// this sandbox's home and registry; returns the exit code and what it printed.
+        /// </summary>
+        public (int Code, string Output) Run(string exe, params string[] args)
+        {
+            var info = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(Build, exe) }.Concat(args).Select(a => "'" + a.Replace("'", "'\\''") + "'")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = Root,
+            };
+            foreach (string name in info.EnvironmentVariables.Keys.Cast<string>().Where(n => n.StartsWith("XDG_")).ToList())
+                info.EnvironmentVariables.Remove(name);
+            info.EnvironmentVariables["HOME"] = Home;
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = MachineRegistry;
+            info.EnvironmentVariables["MONO_PATH"] = Build;
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000), exe + " did not end");
+                return (process.ExitCode, output);
+            }
+        }
+
+        /// <summary>
+        /// Replaces a machine registry key (and its tree) by one with these values.
+        /// </summary>
+        public static void SetKey(RegistryKey hive, string key, params (string Name, object Value)[] values)
+        {
+            hive.DeleteSubKeyTree(key, false);
+            using (RegistryKey created = hive.CreateSubKey(key))
+                foreach (var value in values)
+                    created.SetValue(value.Name, value.Value);
+        }
+
+        static string FindRepo()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "ProdLib.sln")))
+                dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// The web stand-in (stubs/WebServer) on a free port, serving Www, for the whole run.
+        /// </summary>
+        static int StartWebServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string www = Www;
+            Directory.CreateDirectory(www);
+            var info = new ProcessStartInfo("mono", "'" + Path.Combine(Build, "WebServer.exe") + "' " + port + " '" + www + "'") { UseShellExecute = false, RedirectStandardOutput = true };
+            Process server = Process.Start(info);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); Directory.Delete(www, true); } catch { } };
+            Assert.StartsWith("Serving", server.StandardOutput.ReadLine());
+            server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+            return port;
+        }
+    }
+}
