@@ -11,7 +11,7 @@ namespace SolriTia.ClientUI
     /// The "dotNetInterface" object of the documents browser. The page's JavaScript calls it; each
     /// request that needs the window is queued as an ActionInformation for the owner supplier
     /// window and handled by MainWindow's action timer. Answers the window has for the page
-    /// (alternatives, a finished download, a ready node page) are kept here for the page to poll.
+    /// (alternatives, a finished download, a ready node page) are kept here.
     /// </summary>
     public class ObjectForScripting
     {
@@ -34,8 +34,7 @@ namespace SolriTia.ClientUI
         private HashSet<string> downloadedAttachmentGUIDs = new HashSet<string>();
 
         /// <summary>
-        /// Requests and responses are matched by id, as in TemplateNetScripting: while they differ,
-        /// pollAlternatives returns an empty string.
+        /// Requests and responses are matched by id, as in TemplateNetScripting.
         /// </summary>
         public int alternativeRequestId = -1;
         public int alternativeResponseId = -1;
@@ -68,29 +67,14 @@ namespace SolriTia.ClientUI
             this._ownerWindowGUID = sw.InstanceGUID;
         }
 
-        public string getSupplierGUID()
-        {
-            return this.supplierGUID;
-        }
-
         public void setPreselectedLocalization(string localization)
         {
             this.preselectedLocalization = localization;
         }
 
-        public string getPreselectedLocalization()
-        {
-            return this.preselectedLocalization;
-        }
-
         public void setPreselectedItemGuid(string itemGuid)
         {
             this.preselectedItemGuid = itemGuid;
-        }
-
-        public string getPreselectedItemGuid()
-        {
-            return this.preselectedItemGuid;
         }
 
         /// <summary>
@@ -135,11 +119,6 @@ namespace SolriTia.ClientUI
             this.readyNodePageGUID = nodeGUID;
         }
 
-        public bool isNodePageReady(string nodeGUID)
-        {
-            return this.readyNodePageGUID == nodeGUID;
-        }
-
         /// <summary>
         /// Called by the window when the files of an attachment have been downloaded.
         /// </summary>
@@ -148,45 +127,12 @@ namespace SolriTia.ClientUI
             this.downloadedAttachmentGUIDs.Add(attachmentGUID);
         }
 
-        public bool isAttachmentDownloaded(string attachmentGUID)
-        {
-            return this.downloadedAttachmentGUIDs.Contains(attachmentGUID);
-        }
-
         /// <summary>
         /// Opens a link or file with its default program.
         /// </summary>
         public string shellExecute(string linkaddress)
         {
             return Helpers.ShellExecute(linkaddress);
-        }
-
-        public void executeJavaScript(string script)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.JavaScript, script));
-        }
-
-        public void renderItemPage(string itemGUID)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.showAlternativesWorkaround, itemGUID));
-        }
-
-        public void setSelectedItem(string itemGUID)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.setSelectedItem, itemGUID));
-        }
-
-        public void setSelectedItemGUID(string itemGUID)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.setSelectedItemGUID, itemGUID));
-        }
-
-        /// <summary>
-        /// Selects the item at this index of the item table of the current page.
-        /// </summary>
-        public void renderItemFromResults(int index)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.renderItemFromResults, index.ToString()));
         }
 
         public void setPropertyValue(string propertyname, string value)
@@ -202,188 +148,12 @@ namespace SolriTia.ClientUI
             enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.UpdateSinglePropertyValue, index.ToString(), propertyname, value ?? ""));
         }
 
-        public void resetPropertyValues()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.ResetPropertyValues));
-        }
-
         /// <summary>
         /// Shows the selected item's alternatives again, filtered by this file name filter.
         /// </summary>
         public void reopen(string filenamefilter)
         {
             enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.reopen, filenamefilter ?? ""));
-        }
-
-        public void reopenWithFilenameFilter()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.reopenWithFilenameFilter));
-        }
-
-        public void showLoading()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.showLoading));
-        }
-
-        public void resizeUI()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.ResizeUI));
-        }
-
-        /// <summary>
-        /// Asks for the alternatives of the selected item and returns the request id; the page
-        /// polls pollAlternatives until the answer to this id is there.
-        /// </summary>
-        public int requestAlternatives(bool alwaysHideAlternatives, bool addBuildUpAlternatives, bool groupClean)
-        {
-            int requestid = ++alternativeRequestId;
-            Dictionary<string, object> dataDict = new Dictionary<string, object>();
-            dataDict.Add("requestId", requestid);
-            dataDict.Add("alwaysHideAlternatives", alwaysHideAlternatives);
-            if (addBuildUpAlternatives) dataDict.Add("addBuildUpAlternatives", true);
-            enqueue(new ActionInformation(_ownerWindowGUID, groupClean ? ActionInformation.Actions.CreateAlternativesGroupClean : ActionInformation.Actions.CreateAlternatives, dataDict));
-            return requestid;
-        }
-
-        public string pollAlternatives()
-        {
-            if (alternativeRequestId == alternativeResponseId)
-            {
-                return JsonHelpers.Serialize<List<Alternative>>(new List<Alternative>(alternatives));
-            }
-            return "";
-        }
-
-        /// <summary>
-        /// The alternative at this index of the last answered list, or null.
-        /// </summary>
-        private Alternative alternativeAt(int index)
-        {
-            return index >= 0 && index < alternatives.Count ? alternatives[index] : null;
-        }
-
-        public void openAlternative(int index)
-        {
-            Alternative alt = alternativeAt(index);
-            if (alt != null) enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.OpenAlternative, alt));
-        }
-
-        public void insertAlternative(int index)
-        {
-            Alternative alt = alternativeAt(index);
-            if (alt != null) enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.InsertAlternative, alt));
-        }
-
-        public void dragAlternative(int index)
-        {
-            Alternative alt = alternativeAt(index);
-            if (alt != null) enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.dragAlternative, alt));
-        }
-
-        public void downloadAttachment(int index)
-        {
-            Alternative alt = alternativeAt(index);
-            if (alt != null) enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.DownloadAttachment, alt));
-        }
-
-        public void activateConfigurator(string pageid, string url)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.ActivateConfigurator, pageid, url));
-        }
-
-        public void hideConfigurators(string currentpageid)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.HideConfigurators, currentpageid));
-        }
-
-        /// <summary>
-        /// The page's library settings form, as JSON of a LibrarySettingsData.
-        /// </summary>
-        public void submitConfiguration(string json)
-        {
-            LibrarySettingsData data = JsonHelpers.Deserialize<LibrarySettingsData>(json);
-            if (data != null) enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.OnConfigurationSubmitted, data));
-        }
-
-        /// <summary>
-        /// The page's software settings form, as JSON of a SoftwareSettingsData.
-        /// </summary>
-        public void submitSoftwareSettings(string json)
-        {
-            SoftwareSettingsData data = JsonHelpers.Deserialize<SoftwareSettingsData>(json);
-            if (data != null) enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.OnSoftwareSettingsSubmitted, data));
-        }
-
-        public void updateLibrary(string supplierguid)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.UpdateLibraryFinished, supplierguid));
-        }
-
-        public void autoUpdateSuppliers(string supplierguid)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.AutoUpdateSuppliers, supplierguid));
-        }
-
-        public void downloadUpdateManually()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.DownloadUpdateManually));
-        }
-
-        public void downloadAndInstallUpdate()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.DownloadAndInstallUpdate));
-        }
-
-        /// <summary>
-        /// Asks the CAD program to open the library again, loading this user configuration.
-        /// </summary>
-        public void restartUI(string userConfigurationToLoad)
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.CancelRestartUI, new RestartUIEventArgs() { SupplierGUID = supplierGUID, UserConfigurationToLoad = userConfigurationToLoad }));
-        }
-
-        public void showWindow()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.ShowWindow));
-        }
-
-        public void showAbout()
-        {
-            enqueue(new ActionInformation(_ownerWindowGUID, ActionInformation.Actions.ShowAbout));
-        }
-
-        /// <summary>
-        /// Calls the ICADExtension in this file of the supplier, in the CAD program's process or in
-        /// this one, and returns the request GUID; getExtensionCallResult gives the result once the
-        /// call has finished.
-        /// </summary>
-        public string callCADExtension(string fileGUID, string parameters, bool sameProcess)
-        {
-            SupplierDataset supplierdataset = GetSupplierDataset(supplierGUID);
-            if (supplierdataset == null) return "";
-            string requestGUID = Helpers.CreateGUID();
-            ThreadMessageHandler.ExtensionCallDatas[requestGUID] = new ExtensionCallData()
-            {
-                SupplierGuid = supplierGUID,
-                CADSoftware = _cadSoftware,
-                Parameters = parameters,
-                DllFilePath = Helpers.GetFullFilePathOnDisk(supplierdataset, fileGUID)
-            };
-            enqueue(new ActionInformation(_ownerWindowGUID, sameProcess ? ActionInformation.Actions.ShowExtensionDocumentSameProcess : ActionInformation.Actions.ShowExtensionDocument, requestGUID));
-            return requestGUID;
-        }
-
-        /// <summary>
-        /// Null until the call has finished.
-        /// </summary>
-        public string getExtensionCallResult(string requestGUID)
-        {
-            ExtensionCallData data;
-            if (ThreadMessageHandler.ExtensionCallDatas.TryGetValue(requestGUID, out data) && data.HasFinished)
-            {
-                return data.ResultValue;
-            }
-            return null;
         }
     }
 }

@@ -59,6 +59,8 @@ namespace BcadExample
 
             Run("Terminate", () => app.Terminate());
             Report(doc);
+            // Pipe threads of a catalogue that never answered must not keep the host alive.
+            Environment.Exit(0);
             return 0;
         }
 
@@ -97,18 +99,27 @@ namespace BcadExample
             }
         }
 
+        /// <summary>Runs one step; a step that waits on the catalogue (a WPF program, which Mono cannot show) is left after 30 s.</summary>
         static void Run(string what, Action action)
         {
-            try
+            string result = null;
+            var worker = new System.Threading.Thread(() =>
             {
-                action();
-                Console.WriteLine("  " + what + ": done");
-            }
-            catch (System.Exception ex)
-            {
-                var inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                Console.WriteLine("  " + what + ": stopped, " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0]);
-            }
+                try
+                {
+                    action();
+                    result = "done";
+                }
+                catch (System.Exception ex)
+                {
+                    var inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                    result = "stopped, " + inner.GetType().Name + ": " + inner.Message.Split('\n')[0];
+                }
+            }) { IsBackground = true };
+            worker.Start();
+            if (!worker.Join(TimeSpan.FromSeconds(30)))
+                result = "still waiting for the catalogue window after 30 s, left running";
+            Console.WriteLine("  " + what + ": " + result);
         }
     }
 }
