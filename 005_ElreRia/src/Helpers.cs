@@ -15,7 +15,7 @@ namespace ElreRia
 {
     public class Helpers
     {
-        public enum MaterialsPaths { MaterialsDataset, MaterialsFolder, HatchPatternsFolder, SolriTiaPATFile, AppearanceFolder, BrandsFolder, CategoriesFolder, Config = MaterialsFolder}
+        public enum MaterialsPaths { MaterialsDataset, MaterialsFolder, HatchPatternsFolder, SolriTiaPATFile, AppearanceFolder, BrandsFolder, CategoriesFolder, Config}
         public enum PageURLs { URLTroubleshooting, URLPrivacyPolicy, OnlineHelp};
         public enum IsParameterIEnableNullValuesEnum { ReadFromPropertyValue }
         public enum PropertyUIEditingModeEnum { HiddenOrReadOnly = 2 }
@@ -1205,6 +1205,9 @@ namespace ElreRia
                     break;
                 case MaterialsPaths.CategoriesFolder:
                     path = FileHelpers.PathCombine(materialsFolder, "Categories");
+                    break;
+                case MaterialsPaths.Config:
+                    path = FileHelpers.PathCombine(materialsFolder, "Config");
                     break;
             }
             return path;

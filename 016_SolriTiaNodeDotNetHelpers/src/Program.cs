@@ -24,7 +24,7 @@ namespace SolriTia.NodeDotNetHelpers
         {
             // Mono rebuilds Environment.CommandLine, quoting an argument that holds spaces and escaping its
             // quotes; there the arguments joined with spaces give the line as the caller wrote it.
-            String commandline = Environment.CommandLine;
+            String commandline = Type.GetType("Mono.Runtime") != null ? String.Join(" ", Environment.GetCommandLineArgs()) : Environment.CommandLine;
             String[] args = Environment.GetCommandLineArgs();
 
             // At a minimum, we need 2 args: exe and command

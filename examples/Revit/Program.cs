@@ -23,6 +23,14 @@ namespace RevitExample
             string className = addInXml.Element("FullClassName").Value;
             Console.WriteLine("Manifest " + manifest + ": " + className + " in " + assemblyPath);
 
+            // WPF does not run under Mono: the add-in's methods that merely name WPF types get the stand-in in stubs/WPF.
+            string wpf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "WPF", "bin");
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string file = Path.Combine(wpf, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
+
             var app = new Application("2025");
             var controlled = new UIControlledApplication(app, new AddInId(new Guid(addInXml.Element("AddInId").Value)));
             Assembly addInAssembly = Assembly.LoadFrom(assemblyPath);
@@ -48,17 +56,17 @@ namespace RevitExample
         }
 
         /// <summary>
-        /// The ribbon's buttons when OnStartup made them; otherwise each command class of the add-in, run
+        /// The ribbon's buttons, as the user sees them on the tabs, when OnStartup made them; otherwise each command class of the add-in, run
         /// as Revit would run it from its button.
         /// </summary>
         static IEnumerable<KeyValuePair<string, Func<object>>> Commands(UIControlledApplication controlled, Assembly addInAssembly)
         {
             UIApplication uiApp = controlled.UIApplication;
-            var buttons = Autodesk.Windows.ComponentManager.Ribbon.Tabs.Select(t => t.Id).Distinct().ToList()
-                .SelectMany(controlled.GetRibbonPanels).SelectMany(p => p.GetItems())
-                .SelectMany(i => i is SplitButton s ? s.GetItems().Cast<RibbonItem>() : new[] { i }).OfType<PushButton>().ToList();
+            var buttons = Autodesk.Windows.ComponentManager.Ribbon.Tabs.SelectMany(t => t.Panels).SelectMany(p => p.Source.Items)
+                .SelectMany(i => i is Autodesk.Windows.RibbonSplitButton s ? s.Items : (IEnumerable<Autodesk.Windows.RibbonItem>)new[] { i })
+                .Select(i => i.Tag).OfType<PushButton>().ToList();
             if (buttons.Count > 0)
-                return buttons.Select(b => new KeyValuePair<string, Func<object>>(b.Name + " (" + b.ClassName + ")", () => b.Click(uiApp)));
+                return buttons.Select(b => new KeyValuePair<string, Func<object>>(b.ItemText.Replace("\n", " ") + " (" + b.ClassName + ")", () => b.Click(uiApp)));
 
             Console.WriteLine("No ribbon buttons: running the add-in's command classes directly.");
             Type[] types;

@@ -17,9 +17,7 @@ namespace Autodesk.Revit.ApplicationServices
         public Application(string versionNumber) { VersionNumber = versionNumber; }
 
         public string VersionNumber { get; }
-        public string VersionName => "Revit " + VersionNumber;
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
-        public IList<Document> Documents => _documents.ToList();
         public string SharedParametersFilename
         {
             get => _sharedParametersFilename;

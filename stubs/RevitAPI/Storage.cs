@@ -18,7 +18,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal FieldBuilder(Field field) { Field = field; }
         internal Field Field { get; }
-        public FieldBuilder SetDocumentation(string documentation) => this;
     }
 
     public class Schema
@@ -38,10 +37,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public static Schema Lookup(Guid guid)
         {
             lock (_registry) return _registry.TryGetValue(guid, out Schema s) ? s : null;
-        }
-        public static IList<Schema> ListSchemas()
-        {
-            lock (_registry) return _registry.Values.ToList();
         }
         internal static void Register(Schema schema)
         {
@@ -64,8 +59,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public SchemaBuilder SetSchemaName(string schemaName) { _name = schemaName; return this; }
         public SchemaBuilder SetReadAccessLevel(AccessLevel readAccessLevel) { _read = readAccessLevel; return this; }
         public SchemaBuilder SetWriteAccessLevel(AccessLevel writeAccessLevel) { _write = writeAccessLevel; return this; }
-        public SchemaBuilder SetVendorId(string vendorId) => this;
-        public SchemaBuilder SetDocumentation(string documentation) => this;
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
         {
             if (_fields.Any(f => f.FieldName == fieldName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The field already exists.");
@@ -86,7 +79,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         public Entity() { }
         public Entity(Schema schema) { Schema = schema; }
-        public Entity(Guid schemaGuid) : this(Schema.Lookup(schemaGuid)) { }
         public Schema Schema { get; }
         public bool IsValid() => Schema != null;
         public void Set<T>(string fieldName, T value)
@@ -101,7 +93,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (f.ValueType != typeof(T)) throw new Autodesk.Revit.Exceptions.ArgumentException("The value type does not match the field " + fieldName + ".");
             return _values.TryGetValue(fieldName, out object v) ? (T)v : (typeof(T) == typeof(string) ? (T)(object)"" : default(T));
         }
-        public T Get<T>(Field field) => Get<T>(field.FieldName);
         Field CheckField(string fieldName)
         {
             if (Schema == null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The entity is not valid.");

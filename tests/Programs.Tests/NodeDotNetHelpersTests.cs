@@ -8,6 +8,7 @@ namespace Programs.Tests
     /// <summary>
     /// ProdLib.NodeDotNetHelpers.exe: each command with its JSON, one JSON reply (Status 0 = Success).
     /// </summary>
+    [Collection("Programs")]
     public class NodeDotNetHelpersTests
     {
         const string Exe = "ProdLib.NodeDotNetHelpers.exe";

@@ -9,6 +9,7 @@ namespace Programs.Tests
     /// ProdLib_PostInstaller.exe: each command that Main dispatches, on the sandbox's data folder,
     /// Mono's registry and the files the command names.
     /// </summary>
+    [Collection("Programs")]
     public class PostInstallerTests
     {
         const string Exe = "ProdLib_PostInstaller.exe";

@@ -9,11 +9,18 @@ using Microsoft.Win32;
 using ProdLib_Common;
 using Xunit;
 
-// The programs share Mono's machine registry folder of this run, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Programs.Tests
 {
+    /// <summary>
+    /// The programs share Mono's machine registry folder and the web stand-in of this run, so the tests
+    /// run one at a time, in this collection, which ends both afterwards.
+    /// </summary>
+    [CollectionDefinition("Programs")]
+    public sealed class ProgramsRun : ICollectionFixture<ProgramsRun>, IDisposable
+    {
+        public void Dispose() => Sandbox.EndRun();
+    }
+
     /// <summary>
     /// A user's machine for one test: a home folder (Mono keeps LocalApplicationData, ApplicationData,
     /// Desktop and the user registry under it) whose LocalSettings.json points the data folder at
@@ -38,7 +45,15 @@ namespace Programs.Tests
         {
             // Mono's registry emulation keeps the machine hives here, for this process and the programs.
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", MachineRegistry);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(MachineRegistry, true); } catch { } };
+        }
+
+        static Process _server;
+
+        public static void EndRun()
+        {
+            try { _server?.Kill(); } catch { }
+            foreach (string folder in new[] { MachineRegistry, Www })
+                try { Directory.Delete(folder, true); } catch { }
         }
 
         public Sandbox(bool web = false)
@@ -120,10 +135,9 @@ namespace Programs.Tests
             string www = Www;
             Directory.CreateDirectory(www);
             var info = new ProcessStartInfo("mono", "'" + Path.Combine(Build, "WebServer.exe") + "' " + port + " '" + www + "'") { UseShellExecute = false, RedirectStandardOutput = true };
-            Process server = Process.Start(info);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); Directory.Delete(www, true); } catch { } };
-            Assert.StartsWith("Serving", server.StandardOutput.ReadLine());
-            server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+            _server = Process.Start(info);
+            Assert.StartsWith("Serving", _server.StandardOutput.ReadLine());
+            _server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
             return port;
         }
     }

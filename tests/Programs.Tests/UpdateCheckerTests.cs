@@ -7,6 +7,7 @@ namespace Programs.Tests
     /// <summary>
     /// UpdateChecker.exe software | libraries | datafiles, against the web stand-in.
     /// </summary>
+    [Collection("Programs")]
     public class UpdateCheckerTests
     {
         const string Exe = "UpdateChecker.exe";

@@ -16,7 +16,7 @@ namespace Services.Tests
 {
     public class StatisticsTests
     {
-        static readonly string BinFolder = Path.GetDirectoryName(typeof(StatisticsTests).Assembly.Location);
+        static readonly string BinFolder = Path.GetDirectoryName(new Uri(typeof(StatisticsTests).Assembly.CodeBase).LocalPath);
 
         internal static Process StartProgram(string exe, string arguments)
         {

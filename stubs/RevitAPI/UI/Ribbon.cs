@@ -76,6 +76,7 @@ namespace Autodesk.Revit.UI
             LongDescription = data.LongDescription;
             Help = data.Help;
             AdItem = adItem;
+            adItem.Tag = this;
         }
         internal RibbonPanel Panel { get; }
         internal Autodesk.Windows.RibbonItem AdItem { get; }

@@ -122,13 +122,6 @@ namespace Autodesk.Revit.UI
             _session.Panes[id.Guid] = new DockablePane(id, title, data);
         }
 
-        /// <summary>Stand-in: the user changes the selection.</summary>
-        public void RaiseSelectionChanged(ICollection<ElementId> ids)
-        {
-            ActiveUIDocument?.Selection.SetElementIds(ids);
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(ActiveUIDocument?.Document, ids));
-        }
-
         internal UISession Session => _session;
     }
 

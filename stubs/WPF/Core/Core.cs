@@ -1,0 +1,52 @@
+// Stand-in for WPF's PresentationCore under Mono (tests and examples only): the visual and image types that non-WPF jobs of the Revit add-in name.
+using System;
+using System.IO;
+
+namespace System.Windows
+{
+    public class Visual : DependencyObject { }
+
+    public class UIElement : Visual { }
+}
+
+namespace System.Windows.Media
+{
+    /// <summary>An image handed to the ribbon; the stand-in keeps no pixels.</summary>
+    public abstract class ImageSource : DependencyObject
+    {
+        public bool IsFrozen { get; private set; }
+        public void Freeze() { IsFrozen = true; }
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public enum BitmapCacheOption { Default, OnDemand, OnLoad, None }
+
+    [Flags]
+    public enum BitmapCreateOptions { None = 0, PreservePixelFormat = 1, DelayCreation = 2, IgnoreColorProfile = 4, IgnoreImageCache = 8 }
+
+    public abstract class BitmapSource : ImageSource { }
+
+    /// <summary>Reads the stream it is given at EndInit and keeps its length.</summary>
+    public class BitmapImage : BitmapSource
+    {
+        bool _initializing;
+        public BitmapImage() { }
+        public BitmapImage(Uri uriSource) { UriSource = uriSource; EndInit(); }
+        public Stream StreamSource { get; set; }
+        public Uri UriSource { get; set; }
+        public BitmapCacheOption CacheOption { get; set; }
+        public BitmapCreateOptions CreateOptions { get; set; }
+        public long Length { get; private set; }
+        public void BeginInit() { _initializing = true; }
+        public void EndInit()
+        {
+            _initializing = false;
+            if (StreamSource != null)
+                Length = StreamSource.Length;
+            else if (UriSource != null && UriSource.IsFile && File.Exists(UriSource.LocalPath))
+                Length = new FileInfo(UriSource.LocalPath).Length;
+        }
+    }
+}
