@@ -23,6 +23,14 @@ namespace BcadExample
         {
             string dll = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProdLib_BcadExtension.dll");
             string supplierGuid = args.Length > 1 ? args[1] : "";
+            // WPF does not run under Mono: the plug-in's methods that merely name WPF types get the stand-in in stubs/WPF.
+            string wpf = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "WPF", "bin");
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string file = Path.Combine(wpf, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
+
             Console.WriteLine("NETLOAD " + dll);
             Assembly plugin = Assembly.LoadFrom(Path.GetFullPath(dll));
 
@@ -40,7 +48,7 @@ namespace BcadExample
                 {
                     CommandMethodAttribute cm = null;
                     // A method whose signature names a type that cannot load here is no command.
-                    try { cm = m.GetCustomAttribute<CommandMethodAttribute>(); } catch (FileNotFoundException) { }
+                    try { cm = m.GetCustomAttribute<CommandMethodAttribute>(); } catch (System.Exception) { }
                     if (cm != null) _commands[cm.GlobalName] = m;
                 }
             Console.WriteLine("Commands: " + string.Join(", ", _commands.Keys));

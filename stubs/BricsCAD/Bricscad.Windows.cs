@@ -65,6 +65,13 @@ namespace Bricscad.Windows
 
     public class RibbonControl
     {
+        /// <summary>The host's own tab is there and active from the start.</summary>
+        internal RibbonControl()
+        {
+            Tabs.Add(new RibbonTab { Title = "Home", Id = "ID_HOME" });
+            ActiveTab = Tabs[0];
+        }
+
         public Collection<RibbonTab> Tabs { get; } = new Collection<RibbonTab>();
         public RibbonTab ActiveTab { get; set; }
         public event EventHandler Loaded;

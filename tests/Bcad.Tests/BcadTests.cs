@@ -30,6 +30,20 @@ namespace Bcad.Tests
             // WebLib in CAD enabled for the AutoCAD platform (bit 1), which the plug-in asks for.
             File.WriteAllText(Path.Combine(Helpers.GetSolriTiaWebUIFolderPath(), "Settings.json"),
                 "{\"features\":{\"WebLibInCad\":{\"platforms\":1,\"name\":\"Online search\",\"description\":\"Online search\"}}}");
+            // Suppliers for this platform have bit 1 of CADPlatforms; a pre-installed one needs no installation.
+            File.WriteAllText(Helpers.GetSolriTiaDatasetPath(),
+                "<SolriTiaDataset>" +
+                "<Suppliers><GUID>SUP_B</GUID><Name>Beta Steel Works</Name><CADPlatforms>1</CADPlatforms><PreInstalled>false</PreInstalled></Suppliers>" +
+                "<Suppliers><GUID>SUP_A</GUID><Name>Alpha</Name><CADPlatforms>5</CADPlatforms></Suppliers>" +
+                "<Suppliers><GUID>SUP_P</GUID><Name>Pre</Name><CADPlatforms>1</CADPlatforms><PreInstalled>true</PreInstalled></Suppliers>" +
+                "<Suppliers><GUID>SUP_R</GUID><Name>Revit only</Name><CADPlatforms>4</CADPlatforms></Suppliers>" +
+                "</SolriTiaDataset>");
+            File.WriteAllText(Helpers.GetInstalledSuppliersDatasetPath(),
+                "<InstalledSuppliersDataset>" +
+                "<InstalledSuppliers><GUID>1</GUID><SupplierGUID>SUP_B</SupplierGUID></InstalledSuppliers>" +
+                "<InstalledSuppliers><GUID>2</GUID><SupplierGUID>SUP_A</SupplierGUID></InstalledSuppliers>" +
+                "<InstalledSuppliers><GUID>3</GUID><SupplierGUID>SUP_R</SupplierGUID></InstalledSuppliers>" +
+                "</InstalledSuppliersDataset>");
         }
 
         static Document NewDrawing() => Application.DocumentManager.Add("");
@@ -72,22 +86,24 @@ namespace Bcad.Tests
         }
 
         [Fact]
-        public void Load_PartialMenu_IsSavedAndLoadedAsAMenuGroup()
+        public void Load_BuildsTheRibbonAndThePartialMenu_FromTheSuppliersForThisPlatform()
         {
-            var creator = new PartialCUICreator(Path.Combine(Helpers.GetPublicDMDFolderPath(), "ProdLib.cui"));
-            creator.CreateMenuGroup("ProdLib");
-            creator.AddMenuItem("Manage", ApplicationClass.COMMAND_PRODLIB_LIBRARY_MANAGER, "Install, update and remove libraries", "gears.png");
-            creator.AddSeparator();
-            creator.AddMenuItem("Beta\nSteel Works", ApplicationClass.COMMAND_PRODLIB_SHOWUI + "SUP_B ", "Launch Beta Steel Works User Interface", "");
-            creator.Save();
+            new ApplicationClass().Initialize();
 
-            var menuGroups = ((AcadApplication)Application.AcadApplication).MenuGroups;
-            menuGroups.Load(creator._path);
+            var tab = Bricscad.Windows.ComponentManager.Ribbon.FindTab("ProdLib");
+            Assert.Equal("ID_HOME", Bricscad.Windows.ComponentManager.Ribbon.ActiveTab.Id);
+            var buttons = tab.Panels.Select(p => p.Source.Title + ": " + string.Join(", ",
+                p.Source.Items.OfType<Bricscad.Windows.RibbonButton>().Select(b => b.Text.Replace("\n", " ") + "=" + b.CommandParameter)));
+            Assert.Equal(new[] {
+                "Prodlib: Manage=PRODLIB_LIBRARY_MANAGER , Libraries=PRODLIB_SHOW_HIDE_PRODLIB, Online search=PRODLIB_WEB_LIB , Pre=PRODLIB_SHOWUI SUP_P ",
+                "Libraries: Alpha=PRODLIB_SHOWUI SUP_A , Beta Steel Works=PRODLIB_SHOWUI SUP_B " }, buttons);
 
-            var items = menuGroups.Cast<AcadMenuGroup>().Single(g => g.Name == "ProdLib").Menus.Item(0).Cast<AcadPopupMenuItem>().ToList();
-            Assert.Equal("acMenuItem acMenuSeparator acMenuItem", string.Join(" ", items.Select(i => i.Type)));
-            Assert.Equal("Beta\nSteel Works", items[2].Label);
-            Assert.Equal("PRODLIB_SHOWUI SUP_B ", items[2].Macro);
+            var group = ((AcadApplication)Application.AcadApplication).MenuGroups.Cast<AcadMenuGroup>().Single(g => g.Name == "ProdLib");
+            var items = group.Menus.Item(0).Cast<AcadPopupMenuItem>().ToList();
+            Assert.Equal(new[] { "Manage", "Libraries", "WebLib", "Pre", "", "Alpha", "Beta\nSteel Works" }, items.Select(i => i.Label));
+            Assert.Equal("PRODLIB_SHOWUI SUP_B ", items[6].Macro);
+            Assert.Equal("Launch Beta Steel Works User Interface", items[6].HelpString);
+            Assert.Equal(Path.Combine(Helpers.GetPublicDMDFolderPath(), "ProdLib.cui"), group.MenuFileName);
         }
 
         [Fact]

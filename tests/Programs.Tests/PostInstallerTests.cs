@@ -181,6 +181,45 @@ namespace Programs.Tests
             }
         }
 
+        /// <summary>A supplier whose dataset is on the web stand-in with one file, and whose older dataset is installed.</summary>
+        static string Supplier(Sandbox box, string guid)
+        {
+            string file = Sandbox.Write(Path.Combine(Sandbox.Www, "suppliers", guid, "files", "docs", "manual.pdf"), "manual of " + guid);
+            Sandbox.Write(Path.Combine(Sandbox.Www, "suppliers", guid, "SupplierData.xml"), "<SupplierDataset><Supplier><GUID>" + guid + "</GUID><Name>Acme</Name></Supplier><Folders><GUID>d1</GUID><Name>docs</Name></Folders>"
+                + "<Files><GUID>f1</GUID><Filename>manual.pdf</Filename><FolderGUID>d1</FolderGUID><MD5Hash>" + ProdLib_Common.FileHelpers.GetMD5HashFromFile(file) + "</MD5Hash></Files></SupplierDataset>");
+            Sandbox.Write(Path.Combine(box.Data, "Suppliers", guid, "SupplierData.xml"), "<SupplierDataset><Supplier><GUID>" + guid + "</GUID><Name>Acme</Name></Supplier></SupplierDataset>");
+            return Path.Combine(box.Data, "Suppliers", guid, "Files", "docs", "manual.pdf");
+        }
+
+        [Fact]
+        public void UpdateSupplier_DownloadsTheDatasetAndItsChangedFiles()
+        {
+            using (var box = new Sandbox(web: true) { Display = true })
+            {
+                string manual = Supplier(box, "s9");
+                box.Run(Exe, "/updatesupplier", "x", "s9");
+                Assert.Equal("manual of s9", File.ReadAllText(manual));
+                Assert.Contains("<Files>", File.ReadAllText(Path.Combine(box.Data, "Suppliers", "s9", "SupplierData.xml")));
+                Assert.Contains("<SupplierGUID>s9</SupplierGUID>", File.ReadAllText(Path.Combine(box.Data, "InstalledSuppliersData.xml")));
+            }
+        }
+
+        [Fact]
+        public void UpdateBuildUp_UpdatesBuildUpOnlyWhenItIsInstalled()
+        {
+            using (var box = new Sandbox(web: true) { Display = true })
+            {
+                string manual = Supplier(box, "Supplier_BuildUp");
+                Directory.Delete(Path.Combine(box.Data, "Suppliers"), true);
+                box.Run(Exe, "/updatebuildup");
+                Assert.False(Directory.Exists(Path.Combine(box.Data, "Suppliers")));
+
+                Supplier(box, "Supplier_BuildUp");
+                box.Run(Exe, "/updatebuildup");
+                Assert.Equal("manual of Supplier_BuildUp", File.ReadAllText(manual));
+            }
+        }
+
         [Fact]
         public void PredefinedSupplier_ListsTheSuppliersNamedByTheInstaller()
         {

@@ -56,6 +56,9 @@ namespace Programs.Tests
                 try { Directory.Delete(folder, true); } catch { }
         }
 
+        /// <summary>Whether the program shows a WinForms window.</summary>
+        public bool Display;
+
         public Sandbox(bool web = false)
         {
             Write(Path.Combine(Home, ".local", "share", "ProdLib", "LocalSettings.json"), JsonHelpers.Serialize(new CommonHelpers.LocalSettings { DataFolderPath = DataRoot }));
@@ -85,7 +88,10 @@ namespace Programs.Tests
         /// </summary>
         public (int Code, string Output) Run(string exe, params string[] args)
         {
-            var info = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(Build, exe) }.Concat(args).Select(a => "'" + a.Replace("'", "'\\''") + "'")))
+            string arguments = string.Join(" ", new[] { Path.Combine(Build, exe) }.Concat(args).Select(a => "'" + a.Replace("'", "'\\''") + "'"));
+            // A WinForms window needs a display: CI gives one, else xvfb-run starts one for the program.
+            bool xvfb = Display && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"));
+            var info = new ProcessStartInfo(xvfb ? "xvfb-run" : "mono", (xvfb ? "-a mono " : "") + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -95,7 +101,8 @@ namespace Programs.Tests
                 info.EnvironmentVariables.Remove(name);
             info.EnvironmentVariables["HOME"] = Home;
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = MachineRegistry;
-            info.EnvironmentVariables["MONO_PATH"] = Build;
+            // The libraries from build/, and the WPF runtime stand-in for the jobs whose methods name WPF types.
+            info.EnvironmentVariables["MONO_PATH"] = Build + Path.PathSeparator + Path.GetFullPath(Path.Combine(Build, "..", "stubs", "WPF", "bin"));
             using (Process process = Process.Start(info))
             {
                 string output = process.StandardOutput.ReadToEnd();

@@ -47,7 +47,7 @@ namespace Programs.Tests
             {
                 Sandbox.Write(Path.Combine(Sandbox.Www, "standalone_file_updater_version", "webUI", "index.html"), "<html>new</html>");
                 Sandbox.Write(Path.Combine(Sandbox.Www, "standalone_classifications_updater", "ClassificationData.xml"), "<ClassificationDataset />");
-                Sandbox.Write(Path.Combine(Sandbox.Www, "standalone_materials_updater_version", "Materials", "MaterialsData.xml"), "<MaterialsDataset />");
+                Sandbox.Write(Path.Combine(Sandbox.Www, "standalone_materials_updater_version", "MaterialsData.xml"), "<MaterialsDataset />");
                 Sandbox.Write(Path.Combine(box.Data, "webUI", "index.html"), "<html>old</html>");
 
                 var (code, output) = box.Run(Exe, "datafiles");

@@ -43,7 +43,7 @@ namespace Services.Tests
             int port = FreePort();
             File.WriteAllText(Path.Combine(tmp, "data", "ProdLib", "Addresses.xml"), "<addresses><LOG_V2>http://127.0.0.1:" + port + "</LOG_V2></addresses>");
             // The programs find their data folder through ClientSettings.xml beside ProdLib_Common.dll.
-            File.WriteAllText(Path.Combine(BinFolder, "ClientSettings.xml"), "<ClientSettings><Singles><UseCentralizedDataPath>true</UseCentralizedDataPath><CentralizedDataPath>" + Path.Combine(tmp, "data") + "</CentralizedDataPath></Singles></ClientSettings>");
+            File.WriteAllText(Path.Combine(BinFolder, "ClientSettings.xml"), "<ClientSettings xmlns=\"http://tempuri.org/ClientSettings.xsd\"><Singles><UseCentralizedDataPath>true</UseCentralizedDataPath><CentralizedDataPath>" + Path.Combine(tmp, "data") + "</CentralizedDataPath></Singles></ClientSettings>");
 
             string logFolder = Helpers.GetLogFolder();
             if (Directory.Exists(logFolder))
