@@ -291,7 +291,7 @@ namespace SolriTia.IPCCommon
             // call keeps re-checking.
             if (!ra._clientServer.IsServerRunning())
             {
-                if (appId == "WebLib")
+                if (appId == IPCWrapper_WebLib.AppId)
                 {
                     ra._clientServer.RunServer(IPCWrapper_WebLib.Instance);
                 }
@@ -666,7 +666,7 @@ namespace SolriTia.IPCCommon
                 catch (Exception e)
                 {
                     IPCManager.WritePerfLog($"IPC: Invoke exception: {request.Call.Member}: {e.Message}");
-                    MessageBox.Show(e.Message, "Operation failed");
+                    System.Windows.Forms.MessageBox.Show(e.Message, "Operation failed");
                     IPCRetVal = new IPCResponse(IPCResponse.StatusCode.Failure, null, e.Message);
                 }
                 // Responses are kept only for calls sent with a Guid. At most 1000 are kept; the
@@ -781,7 +781,7 @@ namespace SolriTia.IPCCommon
                     catch (Exception e)
                     {
                         if (continueAfterError)
-                            MessageBox.Show(e.Message, "Pipe receiving error", MessageBoxButton.OK, MessageBoxImage.Error);
+                            System.Windows.Forms.MessageBox.Show(e.Message, "Pipe receiving error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                         else
                             throw e;
                     }
@@ -795,7 +795,7 @@ namespace SolriTia.IPCCommon
                         catch (Exception e)
                         {
                             if (continueAfterError)
-                                MessageBox.Show(e.Message, "Pipe sending response error", MessageBoxButton.OK, MessageBoxImage.Error);
+                                System.Windows.Forms.MessageBox.Show(e.Message, "Pipe sending response error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                             else
                                 throw e;
                         }
@@ -808,7 +808,7 @@ namespace SolriTia.IPCCommon
             {
                 FinilizeServer();
                 CommonHelpers.WriteLogLine(e.Message, true, "", false);
-                MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                System.Windows.Forms.MessageBox.Show(e.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
         }
 
@@ -890,7 +890,7 @@ namespace SolriTia.IPCCommon
         const uint WM_SYSCOMMAND = 0x0112;
         const int SC_CLOSE = 0xF060;
 
-        string _exeFilePath = @"SolriTia.IPCProcess\bin\SolriTia.IPCProcess.exe";
+        string _exeFilePath = Path.Combine("SolriTia.IPCProcess", "bin", "SolriTia.IPCProcess.exe");
 
         /// <summary>
         /// Candidate locations are tried in order: beside this assembly, one folder up, then

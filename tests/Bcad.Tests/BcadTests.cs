@@ -27,6 +27,8 @@ namespace Bcad.Tests
             CommonHelpers.ForceDataFolderPath(Data);
             CommonHelpers.ForceDataFolderPath(Path.Combine(Data, "DMD"), CommonHelpers.EDataFolder.DF_DMD);
             Directory.CreateDirectory(Helpers.GetSolriTiaWebUIFolderPath());
+            // PRODLIB_LOAD watches the user's settings folder, which an installation creates.
+            Directory.CreateDirectory(Path.GetDirectoryName(Helpers.GetUserSettingsDatasetPath()));
             // WebLib in CAD enabled for the AutoCAD platform (bit 1), which the plug-in asks for.
             File.WriteAllText(Path.Combine(Helpers.GetSolriTiaWebUIFolderPath(), "Settings.json"),
                 "{\"features\":{\"WebLibInCad\":{\"platforms\":1,\"name\":\"Online search\",\"description\":\"Online search\"}}}");

@@ -37,11 +37,29 @@ namespace System.Windows
     {
         public static void LoadComponent(object component, Uri resourceLocator) { }
     }
+
+    /// <summary>Nobody answers a dialog here: it closes at once without a result.</summary>
+    public class Window : System.Windows.Controls.ContentControl
+    {
+        public bool? ShowDialog() => false;
+    }
 }
 
 namespace System.Windows.Controls
 {
     public class Control : FrameworkElement { }
+
+    public class ContentControl : Control { }
+
+    public class UserControl : ContentControl { }
+
+    public class Button : ContentControl { }
+
+    public class RichTextBox : Control { }
+
+    public class Image : FrameworkElement { }
+
+    public class TextBlock : FrameworkElement { }
 
     public class Page : FrameworkElement { }
 
@@ -52,5 +70,14 @@ namespace System.Windows.Controls
     public class TabControl : Control
     {
         public event SelectionChangedEventHandler SelectionChanged;
+    }
+}
+
+// Added for the BricsCAD plug-in's tests (010): the types that loading MelsaZa.SupplierList names.
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
     }
 }
