@@ -666,7 +666,7 @@ namespace SolriTia.IPCCommon
                 catch (Exception e)
                 {
                     IPCManager.WritePerfLog($"IPC: Invoke exception: {request.Call.Member}: {e.Message}");
-                    System.Windows.Forms.MessageBox.Show(e.Message, "Operation failed");
+                    MessageBox.Show(e.Message, "Operation failed");
                     IPCRetVal = new IPCResponse(IPCResponse.StatusCode.Failure, null, e.Message);
                 }
                 // Responses are kept only for calls sent with a Guid. At most 1000 are kept; the
@@ -781,7 +781,7 @@ namespace SolriTia.IPCCommon
                     catch (Exception e)
                     {
                         if (continueAfterError)
-                            System.Windows.Forms.MessageBox.Show(e.Message, "Pipe receiving error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                            MessageBox.Show(e.Message, "Pipe receiving error", MessageBoxButton.OK, MessageBoxImage.Error);
                         else
                             throw e;
                     }
@@ -795,7 +795,7 @@ namespace SolriTia.IPCCommon
                         catch (Exception e)
                         {
                             if (continueAfterError)
-                                System.Windows.Forms.MessageBox.Show(e.Message, "Pipe sending response error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                                MessageBox.Show(e.Message, "Pipe sending response error", MessageBoxButton.OK, MessageBoxImage.Error);
                             else
                                 throw e;
                         }
@@ -808,7 +808,7 @@ namespace SolriTia.IPCCommon
             {
                 FinilizeServer();
                 CommonHelpers.WriteLogLine(e.Message, true, "", false);
-                System.Windows.Forms.MessageBox.Show(e.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -3,7 +3,7 @@ using System;
 namespace MelsaZa
 {
     /// <summary>
-    /// A command the palette asks the CAD program to run, e.g. "SOLRITIA_SHOWUI &lt;supplier guid&gt;".
+    /// A command the palette asks the CAD program to run, e.g. "PRODLIB_SHOWUI &lt;supplier guid&gt;".
     /// </summary>
     public class CADCommandCalledEventArgs : EventArgs
     {

@@ -194,7 +194,7 @@ namespace MelsaZa
                 {
                     // AutoCAD runs a command line with the GUID as argument, while Revit gets the
                     // bare GUID.
-                    commandId = "SOLRITIA_SHOWUI " + supplier.GUID;
+                    commandId = "PRODLIB_SHOWUI " + supplier.GUID;
                 }
                 else if (cadSoft == CADSoftware.Revit)
                 {
@@ -311,7 +311,7 @@ namespace MelsaZa
                                     string commandId = "";
                                     if (cadSoft == CADSoftware.AutoCAD)
                                     {
-                                        commandId = "SOLRITIA_SHOWUI " + row.SupplierGUID;
+                                        commandId = "PRODLIB_SHOWUI " + row.SupplierGUID;
                                     }
                                     else if (cadSoft == CADSoftware.Revit)
                                     {

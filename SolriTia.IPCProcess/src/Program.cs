@@ -40,6 +40,7 @@ namespace SolriTia.IPCProcess
             var clientServer = new IPCClientServerNamedPipe(arg("ServerPipe"), arg("ClientPipe"));
             var invoker = new IPCGenericInvoker();
             clientServer.RunServer(invoker);
+            Console.WriteLine("SolriTia.IPCProcess: serving " + app + " on pipe " + arg("ClientPipe") + ", answering on " + arg("ServerPipe"));
             try
             {
                 RunMainWindow(clientServer, invoker);
@@ -86,7 +87,12 @@ namespace SolriTia.IPCProcess
             {
                 try
                 {
-                    Process.GetProcessById(id).WaitForExit();
+                    // Polled: Mono's WaitForExit returns at once for a process that is not a child.
+                    Process client = Process.GetProcessById(id);
+                    while (!client.HasExited)
+                    {
+                        Thread.Sleep(1000);
+                    }
                 }
                 catch (ArgumentException)
                 {
