@@ -178,8 +178,8 @@ namespace ClientUI.Tests
                 _fx.Served["/standalone_classifications_updater/getclassificationhash.php"] = "{\"path\":\"\",\"hash\":\"" + sha256("<classes/>") + "\"}";
                 _fx.Served["/standalone_classifications_updater/getclassifications.php"] = "<classes/>";
                 _fx.Served["/standalone_materials_updater_version/getmaterialsinfo.php"] =
-                    "{\"masterHash\":\"m\",\"files\":[{\"path\":\"solritia\\\\Materials\\\\MaterialsData.xml\",\"hash\":\"" + sha256("<m/>") + "\"}]}";
-                _fx.Served["/standalone_materials_updater_version/getfile.php?filepath=solritia\\Materials\\MaterialsData.xml"] = "<m/>";
+                    "{\"masterHash\":\"m\",\"files\":[{\"path\":\"Materials\\\\MaterialsData.xml\",\"hash\":\"" + sha256("<m/>") + "\"}]}";
+                _fx.Served["/standalone_materials_updater_version/getfile.php?filepath=Materials\\MaterialsData.xml"] = "<m/>";
             }
 
             Assert.True(UpdateManager.updateDataFiles());
