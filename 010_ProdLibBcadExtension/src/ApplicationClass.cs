@@ -933,7 +933,7 @@ namespace ProdLib_BcadExtension
         {
             AcadApplication app = Application.AcadApplication as AcadApplication;
 
-            GetSuppliers(out List<SolriTiaDataset.SuppliersRow> preinstalled_, out List<SolriTiaDataset.SuppliersRow> suppliers_, out List<SolriTiaDataset.SuppliersRow> customSuppliers_);
+            GetSuppliers(out List<ProdLibDataset.SuppliersRow> preinstalled_, out List<ProdLibDataset.SuppliersRow> suppliers_, out List<ProdLibDataset.SuppliersRow> customSuppliers_);
 
             bool createMenu = true;
 
@@ -967,9 +967,9 @@ namespace ProdLib_BcadExtension
                         // the end is a stale entry.
                         for (int i = 0; i < 3 && !mod; ++i)
                         {
-                            List<SolriTiaDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
+                            List<ProdLibDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
 
-                            foreach (SolriTiaDataset.SuppliersRow sup in main_supp)
+                            foreach (ProdLibDataset.SuppliersRow sup in main_supp)
                             {
                                 string name = FixName(sup.Name);
                                 if (items.Contains(name))
@@ -1001,9 +1001,9 @@ namespace ProdLib_BcadExtension
 
                             for (int i = 0; i < 3 && !mod; ++i)
                             {
-                                List<SolriTiaDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
+                                List<ProdLibDataset.SuppliersRow> main_supp = i == 0 ? preinstalled_ : i == 1 ? suppliers_ : customSuppliers_;
 
-                                foreach (SolriTiaDataset.SuppliersRow sup in main_supp)
+                                foreach (ProdLibDataset.SuppliersRow sup in main_supp)
                                 {
                                     string name = FixName(sup.Name);
                                     if (items.Contains(name))
@@ -1053,7 +1053,7 @@ namespace ProdLib_BcadExtension
                     creator.AddMenuItem(_webLibLabel, COMMAND_PRODLIB_WEB_LIB, weblib.name, logo);
                 }
 
-                foreach (SolriTiaDataset.SuppliersRow sup in preinstalled_)
+                foreach (ProdLibDataset.SuppliersRow sup in preinstalled_)
                 {
                     creator.AddMenuItem(sup);
                 }
@@ -1079,7 +1079,7 @@ namespace ProdLib_BcadExtension
 
                             if (currentRows != null && currentRows.Count > 0)
                             {
-                                List<SolriTiaDataset.SuppliersRow> tempsr = new List<SolriTiaDataset.SuppliersRow>();
+                                List<ProdLibDataset.SuppliersRow> tempsr = new List<ProdLibDataset.SuppliersRow>();
 
                                 foreach (var supplierRow in currentRows)
                                 {
@@ -1096,11 +1096,11 @@ namespace ProdLib_BcadExtension
 
                                 if (tempsr.Count > 0)
                                 {
-                                    tempsr.Sort(delegate (SolriTiaDataset.SuppliersRow emp1, SolriTiaDataset.SuppliersRow emp2)
+                                    tempsr.Sort(delegate (ProdLibDataset.SuppliersRow emp1, ProdLibDataset.SuppliersRow emp2)
                                     {
                                         return emp1.Name.CompareTo(emp2.Name);
                                     });
-                                    tempsr.ForEach(delegate (SolriTiaDataset.SuppliersRow row)
+                                    tempsr.ForEach(delegate (ProdLibDataset.SuppliersRow row)
                                     {
                                         creator.AddMenuItem(row);
                                     });
@@ -1127,7 +1127,7 @@ namespace ProdLib_BcadExtension
                     if (allSuppliers.Count > 0)
                         creator.AddSeparator();
 
-                    foreach (SolriTiaDataset.SuppliersRow sup in customSuppliers_)
+                    foreach (ProdLibDataset.SuppliersRow sup in customSuppliers_)
                     {
                         creator.AddMenuItem(sup);
                     }
@@ -1257,9 +1257,9 @@ namespace ProdLib_BcadExtension
                 };
                 tab.Panels.Add(panel2);
 
-                GetSuppliers(out List<SolriTiaDataset.SuppliersRow> preinstalled_, out List<SolriTiaDataset.SuppliersRow> suppliers_, out List<SolriTiaDataset.SuppliersRow> customSuppliers_);
+                GetSuppliers(out List<ProdLibDataset.SuppliersRow> preinstalled_, out List<ProdLibDataset.SuppliersRow> suppliers_, out List<ProdLibDataset.SuppliersRow> customSuppliers_);
 
-                foreach (SolriTiaDataset.SuppliersRow row in suppliers_)
+                foreach (ProdLibDataset.SuppliersRow row in suppliers_)
                 {
                     RibbonPanelSource ribbonPanelSource = null; // Panel used depending on the panel it is assigned to
                     bool addNewRow = false;
@@ -1306,7 +1306,7 @@ namespace ProdLib_BcadExtension
                 if (ribbonPanelSource1.Items.Count == 0)
                     tab.Panels.RemoveAt(tab.Panels.Count - 1);
 
-                foreach (SolriTiaDataset.SuppliersRow row in preinstalled_)
+                foreach (ProdLibDataset.SuppliersRow row in preinstalled_)
                 {
                     string logoPath = GetLogoImagePath(row.Name, Helpers.GetSupplierSmallLogoImage(row.GUID));
                     CreateOrUpdateRibbonButton(panelsource1, COMMAND_PRODLIB_SHOWUI + row.GUID + " ", FixName(row.Name), string.Format("Launch {0} User Interface", row.Name), logoPath);
@@ -1321,7 +1321,7 @@ namespace ProdLib_BcadExtension
                     };
                     tab.Panels.Add(rp);
 
-                    foreach (SolriTiaDataset.SuppliersRow row in customSuppliers_)
+                    foreach (ProdLibDataset.SuppliersRow row in customSuppliers_)
                     {
                         string logoPath = GetLogoImagePath(row.Name, Helpers.GetSupplierSmallLogoImage(row.GUID));
                         CreateOrUpdateRibbonButton(ribbonPanelSourceGroup, COMMAND_PRODLIB_SHOWUI + row.GUID + " ", FixName(row.Name), string.Format("Launch {0} User Interface", row.Name), logoPath);
@@ -1365,11 +1365,11 @@ namespace ProdLib_BcadExtension
 
         }
 
-        private void GetSuppliers(out List<SolriTiaDataset.SuppliersRow> preinstalled_, out List<SolriTiaDataset.SuppliersRow> suppliers_, out List<SolriTiaDataset.SuppliersRow> customSuppliers_)
+        private void GetSuppliers(out List<ProdLibDataset.SuppliersRow> preinstalled_, out List<ProdLibDataset.SuppliersRow> suppliers_, out List<ProdLibDataset.SuppliersRow> customSuppliers_)
         {
-            preinstalled_ = new List<SolriTiaDataset.SuppliersRow>();
-            suppliers_ = new List<SolriTiaDataset.SuppliersRow>();
-            customSuppliers_ = new List<SolriTiaDataset.SuppliersRow>();
+            preinstalled_ = new List<ProdLibDataset.SuppliersRow>();
+            suppliers_ = new List<ProdLibDataset.SuppliersRow>();
+            customSuppliers_ = new List<ProdLibDataset.SuppliersRow>();
             try
             {
                 string datasetPath = Helpers.GetInstalledSuppliersDatasetPath();
@@ -1378,7 +1378,7 @@ namespace ProdLib_BcadExtension
                 installedDS.SafeReadXml(datasetPath, ReadXmlExtension.Mode.Standard);
 
                 string path = Helpers.GetSolriTiaDatasetPath();
-                SolriTiaDataset ds = new SolriTiaDataset();
+                ProdLibDataset ds = new ProdLibDataset();
                 if (System.IO.File.Exists(path))
                 {
                     // When the dataset cannot be read, all three lists stay empty for the standard
@@ -1388,7 +1388,7 @@ namespace ProdLib_BcadExtension
 
                     foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in installedDS.InstalledSuppliers)
                     {
-                        foreach (SolriTiaDataset.SuppliersRow row2 in ds.Suppliers)
+                        foreach (ProdLibDataset.SuppliersRow row2 in ds.Suppliers)
                         {
                             if (row2.GUID == row.SupplierGUID)
                             {
@@ -1405,7 +1405,7 @@ namespace ProdLib_BcadExtension
                         }
                     }
 
-                    foreach (SolriTiaDataset.SuppliersRow row2 in ds.Suppliers)
+                    foreach (ProdLibDataset.SuppliersRow row2 in ds.Suppliers)
                     {
                         if (!row2.IsPreInstalledNull() && row2.PreInstalled == true)
                         {
@@ -1416,12 +1416,12 @@ namespace ProdLib_BcadExtension
                         }
                     }
 
-                    preinstalled_.Sort(delegate (SolriTiaDataset.SuppliersRow emp1, SolriTiaDataset.SuppliersRow emp2)
+                    preinstalled_.Sort(delegate (ProdLibDataset.SuppliersRow emp1, ProdLibDataset.SuppliersRow emp2)
                     {
                         return emp1.Name.CompareTo(emp2.Name);
                     });
 
-                    suppliers_.Sort(delegate (SolriTiaDataset.SuppliersRow emp1, SolriTiaDataset.SuppliersRow emp2)
+                    suppliers_.Sort(delegate (ProdLibDataset.SuppliersRow emp1, ProdLibDataset.SuppliersRow emp2)
                     {
                         return emp1.Name.CompareTo(emp2.Name);
                     });
@@ -1467,13 +1467,13 @@ namespace ProdLib_BcadExtension
                     List<InstalledSuppliersDataset.InstalledSuppliersRow> rows = customInstalledDS.InstalledSuppliers.ToList();
                     rows.Sort(new ElreRia.InstalledSuppliersRowIndexComparer());
 
-                    SolriTiaDataset customDS = new SolriTiaDataset();
+                    ProdLibDataset customDS = new ProdLibDataset();
                     if (System.IO.File.Exists(customProdLibDatasetPath))
                     {
                         customDS.SafeReadXml(customProdLibDatasetPath, ReadXmlExtension.Mode.Custom);
                         foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in rows)
                         {
-                            var tempRows = customDS.Suppliers.Cast<SolriTiaDataset.SuppliersRow>().Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
+                            var tempRows = customDS.Suppliers.Cast<ProdLibDataset.SuppliersRow>().Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
                             if (tempRows.Count() > 0)
                             {
                                 var tempSupplierRow = tempRows.First();
