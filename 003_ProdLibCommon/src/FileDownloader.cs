@@ -9,18 +9,11 @@ namespace ProdLib_Common
     /// </summary>
     public class FileDownloader
     {
+        /// <summary>
+        /// Raised after each block received, so a waiting caller can keep its window alive.
+        /// </summary>
         public class FileDownloadStatusEventArgs : EventArgs
         {
-            public FileDownloadStatusEventArgs(long bytesReceived, long totalBytes)
-            {
-                BytesReceived = bytesReceived;
-                TotalBytes = totalBytes;
-            }
-
-            public long BytesReceived { get; private set; }
-
-            /// <summary>-1 when the server does not say.</summary>
-            public long TotalBytes { get; private set; }
         }
 
         public delegate void OnFileDownloadStatusEventHandler(object sender, FileDownloadStatusEventArgs e);
@@ -124,7 +117,7 @@ namespace ProdLib_Common
                 {
                     output.Write(buffer, 0, read);
                     done += read;
-                    OnFileDownloadStatusChanged?.Invoke(this, new FileDownloadStatusEventArgs(done, total));
+                    OnFileDownloadStatusChanged?.Invoke(this, new FileDownloadStatusEventArgs());
                     if (progress != null)
                     {
                         progress.tick(done, total, true, true);

@@ -20,10 +20,8 @@ namespace ProdLib_Common
                 RegistryHive hive;
                 switch (hiveName)
                 {
-                    case "HKEY_LOCAL_MACHINE": case "HKLM": hive = RegistryHive.LocalMachine; break;
-                    case "HKEY_CURRENT_USER": case "HKCU": hive = RegistryHive.CurrentUser; break;
-                    case "HKEY_CLASSES_ROOT": hive = RegistryHive.ClassesRoot; break;
-                    case "HKEY_USERS": hive = RegistryHive.Users; break;
+                    case "HKEY_LOCAL_MACHINE": hive = RegistryHive.LocalMachine; break;
+                    case "HKEY_CURRENT_USER": hive = RegistryHive.CurrentUser; break;
                     default: return defaultValue;
                 }
                 using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))

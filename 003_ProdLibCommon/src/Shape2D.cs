@@ -28,10 +28,5 @@ namespace ProdLib_Common
         public List<Point2D> Points { get; set; }
 
         public FaceNormalDirections FaceNormalDirection { get; set; }
-
-        public clsPolygon2D AsPolygon2D()
-        {
-            return new clsPolygon2D(Points);
-        }
     }
 }

@@ -108,10 +108,7 @@ namespace ElreRia
             return x.Index.CompareTo(y.Index);
         }
     }
-}
 
-namespace ElreRia
-{
     /// <summary>
     /// Orders the properties of one type group by their index, then by name.
     /// </summary>

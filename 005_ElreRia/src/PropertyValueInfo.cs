@@ -55,8 +55,8 @@ namespace ElreRia
     }
 
     /// <summary>
-    /// A plain copy of a SupplierDataset.PropertyValuesRow; a null column gives the type's default
-    /// ("" for text).
+    /// A plain copy of the columns of a SupplierDataset.PropertyValuesRow that are read from it; a
+    /// null column gives the type's default ("" for text).
     /// </summary>
     public class PropertyValuesRawData
     {
@@ -67,18 +67,10 @@ namespace ElreRia
         public PropertyValuesRawData(SupplierDataset.PropertyValuesRow row)
         {
             GUID = row.IsGUIDNull() ? "" : row.GUID;
-            ParentGUID = row.IsParentGUIDNull() ? "" : row.ParentGUID;
-            PropertyGUID = row.IsPropertyGUIDNull() ? "" : row.PropertyGUID;
-            Value = row.IsValueNull() ? "" : row.Value;
-            UnitGUID = row.IsUnitGUIDNull() ? "" : row.UnitGUID;
             ValueListGUID = row.IsValueListGUIDNull() ? "" : row.ValueListGUID;
-            Index = row.IsIndexNull() ? 0 : row.Index;
             Languages = row.IsLanguagesNull() ? "" : row.Languages;
-            CADPlatforms = row.IsCADPlatformsNull() ? 0 : row.CADPlatforms;
             UIEditingMode = row.IsUIEditingModeNull() ? 0 : row.UIEditingMode;
-            NotInheritable = !row.IsNotInheritableNull() && row.NotInheritable;
             IsProjectProperty = !row.IsIsProjectPropertyNull() && row.IsProjectProperty;
-            BelongsToTableView = !row.IsBelongsToTableViewNull() && row.BelongsToTableView;
             IsAttachmentFilter = !row.IsIsAttachmentFilterNull() && row.IsAttachmentFilter;
             AttachmentFilenamePattern = row.IsAttachmentFilenamePatternNull() ? "" : row.AttachmentFilenamePattern;
             MinValue = row.IsMinValueNull() ? "" : row.MinValue;
@@ -90,18 +82,10 @@ namespace ElreRia
         }
 
         public string GUID { get; set; }
-        public string ParentGUID { get; set; }
-        public string PropertyGUID { get; set; }
-        public string Value { get; set; }
-        public string UnitGUID { get; set; }
         public string ValueListGUID { get; set; }
-        public int Index { get; set; }
         public string Languages { get; set; }
-        public int CADPlatforms { get; set; }
         public int UIEditingMode { get; set; }
-        public bool NotInheritable { get; set; }
         public bool IsProjectProperty { get; set; }
-        public bool BelongsToTableView { get; set; }
         public bool IsAttachmentFilter { get; set; }
         public string AttachmentFilenamePattern { get; set; }
         public string MinValue { get; set; }

@@ -15,7 +15,7 @@ namespace DaldeVo;
 /// <summary>
 /// Summary description for UIHelpers
 /// </summary>
-public class UIHelpers
+public static class UIHelpers
 {
 	/// <summary>
 	/// Folder name appended to every candidate directory when resolving pictures.
@@ -180,7 +180,7 @@ public class UIHelpers
         return image;
     }
 
-    public static ImageSource ImageToImageSource(Image image)
+    public static ImageSource ImageToImageSource(this Image image)
     {
         if (image == null)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ProdLib_Common;
@@ -13,15 +12,16 @@ namespace DaldeVo
     /// <summary>
     /// A 2D view of drawing primitives, y up. RefreshItems makes a WPF element for each object,
     /// ZoomExtents fits them all into the view, DrawGraphics lays them out at the current zoom.
-    /// With MouseActionsEnabled the wheel zooms about the cursor and a left drag pans.
     /// </summary>
     public class View2DWpf : Canvas
     {
         private double _scale = 1.0;
         private Point2D _origin = new Point2D(0, 0);
-        private Point? _dragStart;
 
-        public bool MouseActionsEnabled { get; set; } = true;
+        /// <summary>
+        /// Every view of this program turns mouse zoom and pan off; the view takes no mouse input.
+        /// </summary>
+        public bool MouseActionsEnabled { get; set; }
 
         /// <summary>
         /// Draws a primitive whose line type is named (other than "CONTINUOUS" or "BYLAYER")
@@ -166,50 +166,6 @@ namespace DaldeVo
             PathFigure figure = new PathFigure { StartPoint = ToScreen(points[0]) };
             figure.Segments.Add(new PolyLineSegment(points.Skip(1).Select(ToScreen), true));
             return new PathGeometry(new[] { figure });
-        }
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            if (!MouseActionsEnabled)
-            {
-                return;
-            }
-            // The model point under the cursor stays where it is.
-            Point at = e.GetPosition(this);
-            Point2D model = new Point2D(_origin.x + at.X / _scale, _origin.y - at.Y / _scale);
-            _scale *= e.Delta > 0 ? 1.2 : 1 / 1.2;
-            _origin = new Point2D(model.x - at.X / _scale, model.y + at.Y / _scale);
-            DrawGraphics();
-        }
-
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonDown(e);
-            if (MouseActionsEnabled)
-            {
-                _dragStart = e.GetPosition(this);
-                CaptureMouse();
-            }
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            base.OnMouseMove(e);
-            if (_dragStart.HasValue)
-            {
-                Point now = e.GetPosition(this);
-                _origin = new Point2D(_origin.x - (now.X - _dragStart.Value.X) / _scale, _origin.y + (now.Y - _dragStart.Value.Y) / _scale);
-                _dragStart = now;
-                DrawGraphics();
-            }
-        }
-
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonUp(e);
-            _dragStart = null;
-            ReleaseMouseCapture();
         }
     }
 }

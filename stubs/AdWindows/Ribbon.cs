@@ -22,15 +22,12 @@ namespace Autodesk.Windows
     public class RibbonTab
     {
         public string Id { get; set; } = "";
-        public string Title { get; set; } = "";
-        public string Name { get; set; } = "";
-        public bool IsVisible { get; set; } = true;
         public ObservableCollection<RibbonPanel> Panels { get; } = new ObservableCollection<RibbonPanel>();
     }
 
     public class RibbonPanel
     {
-        public RibbonPanelSource Source { get; set; } = new RibbonPanelSource();
+        public RibbonPanelSource Source { get; } = new RibbonPanelSource();
         public bool IsVisible { get; set; } = true;
     }
 
@@ -47,7 +44,6 @@ namespace Autodesk.Windows
     {
         public string Id { get; set; } = "";
         public string Text { get; set; } = "";
-        public string Name { get; set; } = "";
         public bool IsEnabled { get; set; } = true;
         public bool IsVisible { get; set; } = true;
         public object Tag { get; set; }
@@ -59,6 +55,4 @@ namespace Autodesk.Windows
     {
         public RibbonItemCollection Items { get; } = new RibbonItemCollection();
     }
-
-    public class RibbonSeparator : RibbonItem { }
 }

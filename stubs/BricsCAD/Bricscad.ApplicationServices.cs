@@ -1,8 +1,6 @@
 // Stand-in for BricsCAD's Bricscad.ApplicationServices (BrxMgd): the host application, its documents, system variables and idle loop.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
 
@@ -80,7 +78,7 @@ namespace Bricscad.ApplicationServices
         public Document Document { get; }
     }
 
-    public class DocumentCollection : IEnumerable<Document>
+    public class DocumentCollection
     {
         private readonly List<Document> _documents = new List<Document>();
 
@@ -92,8 +90,6 @@ namespace Bricscad.ApplicationServices
         public event DocumentCollectionEventHandler DocumentActivated;
         public event DocumentCollectionEventHandler DocumentToBeDestroyed;
 
-        public int Count => _documents.Count;
-
         /// <summary>Opens a new, empty drawing and makes it the active one.</summary>
         public Document Add(string templateFileName)
         {
@@ -103,18 +99,6 @@ namespace Bricscad.ApplicationServices
             DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(doc));
             return doc;
         }
-
-        public void CloseAndDiscard(Document doc)
-        {
-            DocumentToBeDestroyed?.Invoke(this, new DocumentCollectionEventArgs(doc));
-            _documents.Remove(doc);
-            MdiActiveDocument = _documents.LastOrDefault();
-            if (MdiActiveDocument != null)
-                DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(MdiActiveDocument));
-        }
-
-        public IEnumerator<Document> GetEnumerator() => _documents.ToList().GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Document

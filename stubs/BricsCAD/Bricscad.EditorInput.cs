@@ -9,12 +9,12 @@ using Teigha.Geometry;
 
 namespace Bricscad.EditorInput
 {
-    public enum PromptStatus { None = 5000, Modeless = 5027, Other = -5001, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
+    public enum PromptStatus { None = 5000, OK = 5100, Cancel = -5002, Error = -5001 }
 
     [Flags]
-    public enum UserInputControls { Accept3dCoordinates = 0x80, NullResponseAccepted = 0x8, NoZeroResponseAccepted = 0x2 }
+    public enum UserInputControls { Accept3dCoordinates = 0x80, NullResponseAccepted = 0x8 }
 
-    public enum CursorType { Crosshair = 0, RubberBand = 2 }
+    public enum CursorType { RubberBand = 2 }
 
     public enum SamplerStatus { OK = 0, NoChange = 1, Cancel = 2 }
 
@@ -77,8 +77,7 @@ namespace Bricscad.EditorInput
 
     public abstract class EntityJig : Jig
     {
-        protected EntityJig(Entity entity) { Entity = entity; }
-        protected Entity Entity { get; }
+        protected EntityJig(Entity entity) { }
         protected internal abstract bool Update();
     }
 

@@ -10,13 +10,12 @@ namespace Bricscad.Windows
     public enum DockSides { None = 0, Left = 0x1000, Right = 0x2000, Top = 0x4000, Bottom = 0x8000 }
 
     [Flags]
-    public enum PaletteSetStyles { ShowPropertiesMenu = 0x2, ShowAutoHideButton = 0x4, ShowCloseButton = 0x8, ShowTabForSingle = 0x40 }
+    public enum PaletteSetStyles { ShowPropertiesMenu = 0x2, ShowAutoHideButton = 0x4, ShowCloseButton = 0x8 }
 
     public class Palette
     {
-        internal Palette(string name, object content) { Name = name; Content = content; }
+        internal Palette(string name) { Name = name; }
         public string Name { get; set; }
-        internal object Content { get; }
     }
 
     public class PaletteSet
@@ -32,14 +31,13 @@ namespace Bricscad.Windows
         public DockSides Dock { get; set; } = DockSides.None;
         public System.Drawing.Size Size { get; set; } = new System.Drawing.Size(300, 600);
         public PaletteSetStyles Style { get; set; } = PaletteSetStyles.ShowCloseButton | PaletteSetStyles.ShowPropertiesMenu;
-        public int ActivePaletteIndex { get; private set; } = -1;
 
         public int Count => _palettes.Count;
         public Palette this[int index] => _palettes[index];
 
         public Palette AddVisual(string name, System.Windows.Media.Visual control)
         {
-            var p = new Palette(name, control);
+            var p = new Palette(name);
             _palettes.Add(p);
             return p;
         }
@@ -47,13 +45,11 @@ namespace Bricscad.Windows
         public void Activate(int index)
         {
             if (index < 0 || index >= _palettes.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            ActivePaletteIndex = index;
         }
 
         public void Remove(int index)
         {
             _palettes.RemoveAt(index);
-            if (ActivePaletteIndex >= _palettes.Count) ActivePaletteIndex = _palettes.Count - 1;
         }
     }
 
@@ -100,11 +96,10 @@ namespace Bricscad.Windows
     public class RibbonItem
     {
         public string Text { get; set; }
-        public string Id { get; set; }
         public object ToolTip { get; set; }
     }
 
-    public enum RibbonButtonStyle { SmallWithoutText, SmallWithText, LargeWithoutText, LargeWithText }
+    public enum RibbonButtonStyle { LargeWithText }
 
     public class RibbonButton : RibbonItem
     {
@@ -119,7 +114,7 @@ namespace Bricscad.Windows
     public class RibbonRowBreak : RibbonItem { }
     public class RibbonPanelBreak : RibbonItem { }
 
-    public enum RibbonSeparatorStyle { Invisible, Line, Spacer }
+    public enum RibbonSeparatorStyle { Line }
 
     public class RibbonSeparator : RibbonItem
     {

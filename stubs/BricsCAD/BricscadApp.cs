@@ -8,7 +8,7 @@ using System.Xml.Linq;
 
 namespace BricscadApp
 {
-    public enum AcMenuItemType { acMenuItem = 0, acMenuSeparator = 1, acMenuSubMenu = 2 }
+    public enum AcMenuItemType { acMenuItem = 0, acMenuSeparator = 1 }
 
     public class AcadApplication
     {
@@ -23,8 +23,6 @@ namespace BricscadApp
     {
         internal readonly List<AcadMenuGroup> _groups = new List<AcadMenuGroup>();
 
-        public int Count => _groups.Count;
-
         public AcadMenuGroup Load(string menuFileName)
         {
             if (!File.Exists(menuFileName)) throw new FileNotFoundException("Menu file not found", menuFileName);
@@ -35,7 +33,7 @@ namespace BricscadApp
             var group = new AcadMenuGroup(this, name, menuFileName);
             foreach (var pop in root.Elements("PopMenu"))
             {
-                var menu = new AcadPopupMenu((string)pop.Attribute("Name"));
+                var menu = new AcadPopupMenu();
                 foreach (var el in pop.Elements())
                 {
                     if (el.Name.LocalName == "MenuSeparator")
@@ -66,17 +64,13 @@ namespace BricscadApp
     {
         internal readonly List<AcadPopupMenu> _menus = new List<AcadPopupMenu>();
         public int Count => _menus.Count;
-        public AcadPopupMenu Item(object index) => index is string s ? _menus.First(m => m.Name == s) : _menus[Convert.ToInt32(index)];
+        public AcadPopupMenu Item(object index) => _menus[Convert.ToInt32(index)];
         public IEnumerator GetEnumerator() => _menus.GetEnumerator();
     }
 
     public class AcadPopupMenu : IEnumerable
     {
         internal readonly List<AcadPopupMenuItem> _items = new List<AcadPopupMenuItem>();
-        internal AcadPopupMenu(string name) { Name = name; }
-        public string Name { get; }
-        public int Count => _items.Count;
-        public AcadPopupMenuItem Item(object index) => _items[Convert.ToInt32(index)];
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 

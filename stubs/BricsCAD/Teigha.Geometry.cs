@@ -75,9 +75,8 @@ namespace Teigha.Geometry
 
     public class Tolerance
     {
-        public Tolerance(double equalVector, double equalPoint) { EqualVector = equalVector; EqualPoint = equalPoint; }
-        public double EqualVector { get; }
+        public Tolerance(double equalPoint) { EqualPoint = equalPoint; }
         public double EqualPoint { get; }
-        public static Tolerance Global { get; set; } = new Tolerance(1e-12, 1e-10);
+        public static Tolerance Global { get; set; } = new Tolerance(1e-10);
     }
 }

@@ -19,7 +19,6 @@ namespace Teigha.Runtime
     [Flags]
     public enum CommandFlags
     {
-        Modal = 0,
         Transparent = 1,
         Interruptible = 0x100000,
         Session = 0x200000
@@ -28,15 +27,8 @@ namespace Teigha.Runtime
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class CommandMethodAttribute : Attribute
     {
-        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags)
-        {
-            GroupName = groupName;
-            GlobalName = globalName;
-            Flags = flags;
-        }
-        public string GroupName { get; }
+        public CommandMethodAttribute(string groupName, string globalName, CommandFlags flags) { GlobalName = globalName; }
         public string GlobalName { get; }
-        public CommandFlags Flags { get; }
     }
 
     public enum ErrorStatus
@@ -54,7 +46,6 @@ namespace Teigha.Runtime
 
     public class Exception : System.Exception
     {
-        public Exception(ErrorStatus status) : this(status, status.ToString()) { }
         public Exception(ErrorStatus status, string message) : base("e" + status + ": " + message) { ErrorStatus = status; }
         public ErrorStatus ErrorStatus { get; }
     }

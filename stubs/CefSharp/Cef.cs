@@ -5,20 +5,19 @@ using System.Threading.Tasks;
 
 namespace CefSharp
 {
-    public enum LogSeverity { Default = 0, Verbose = 1, Info = 2, Warning = 3, Error = 4, Fatal = 5, Disable = 99 }
+    public enum LogSeverity { Default = 0, Disable = 99 }
 
     public enum CefState { Default = 0, Enabled = 1, Disabled = 2 }
 
-    public enum KeyType { RawKeyDown = 0, KeyDown = 1, KeyUp = 2, Char = 3 }
+    public enum KeyType { RawKeyDown = 0 }
 
     [Flags]
-    public enum CefEventFlags { None = 0, CapsLockOn = 1, ShiftDown = 2, ControlDown = 4, AltDown = 8 }
+    public enum CefEventFlags { None = 0, ControlDown = 4 }
 
     [Flags]
     public enum TransitionType : uint
     {
-        LinkClicked = 0, Explicit = 1, AutoSubFrame = 3, ManualSubFrame = 4, FormSubmit = 7, Reload = 8,
-        CoreTransitionMask = 0xFF, ForwardBack = 0x01000000
+        Explicit = 1, Reload = 8, CoreTransitionMask = 0xFF
     }
 
     public abstract class CefSettingsBase
@@ -36,17 +35,13 @@ namespace CefSharp
     {
         private static bool? _initialized;
         public static bool? IsInitialized => _initialized;
-        public static CefSettingsBase Settings { get; private set; }
 
         public static bool Initialize(CefSettingsBase settings)
         {
             if (_initialized == true) return false;
-            Settings = settings;
             _initialized = true;
             return true;
         }
-
-        public static void Shutdown() { _initialized = false; }
     }
 
     public static class CefSharpSettings
@@ -62,22 +57,15 @@ namespace CefSharp
         public CefState WebGl { get; set; }
     }
 
-    public class RequestContextSettings
-    {
-        public string CachePath { get; set; }
-    }
+    public class RequestContextSettings { }
 
-    public interface IRequestContext : IDisposable { }
-
-    public class RequestContext : IRequestContext
+    public class RequestContext : IDisposable
     {
-        public RequestContextSettings Settings { get; }
-        public RequestContext() : this(new RequestContextSettings()) { }
-        public RequestContext(RequestContextSettings settings) { Settings = settings; }
+        public RequestContext(RequestContextSettings settings) { }
         public void Dispose() { }
     }
 
-    public interface IBrowser { int Identifier { get; } }
+    public interface IBrowser { }
 
     public interface IFrame
     {
@@ -91,29 +79,12 @@ namespace CefSharp
         TransitionType TransitionType { get; }
     }
 
-    public interface IWebBrowser : IDisposable
-    {
-        string Address { get; }
-        void Load(string url);
-        IJavascriptObjectRepository JavascriptObjectRepository { get; }
-        IDownloadHandler DownloadHandler { get; set; }
-        IRequestHandler RequestHandler { get; set; }
-        IKeyboardHandler KeyboardHandler { get; set; }
-        event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
-        /// <summary>Scripts handed to the page, in order (no script engine runs them).</summary>
-        IList<string> ExecutedScripts { get; }
-    }
+    public interface IWebBrowser { }
 
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public FrameLoadEndEventArgs(IBrowser browser, IFrame frame, int httpStatusCode)
-        {
-            Browser = browser; Frame = frame; HttpStatusCode = httpStatusCode; Url = frame?.Url;
-        }
-        public IBrowser Browser { get; }
+        public FrameLoadEndEventArgs(IFrame frame) { Frame = frame; }
         public IFrame Frame { get; }
-        public string Url { get; }
-        public int HttpStatusCode { get; }
     }
 
     public class ConsoleMessageEventArgs : EventArgs
@@ -122,25 +93,12 @@ namespace CefSharp
         public string Message { get; }
     }
 
-    public class JavascriptResponse
-    {
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public object Result { get; set; }
-    }
-
+    /// <summary>No script engine runs here: scripts handed to the page are dropped.</summary>
     public static class WebBrowserExtensions
     {
-        public static void ExecuteScriptAsync(this IWebBrowser browser, string script)
-        {
-            browser.ExecutedScripts.Add(script);
-        }
+        public static void ExecuteScriptAsync(this IWebBrowser browser, string script) { }
 
-        public static Task<JavascriptResponse> EvaluateScriptAsync(this IWebBrowser browser, string script, TimeSpan? timeout = null)
-        {
-            browser.ExecutedScripts.Add(script);
-            return Task.FromResult(new JavascriptResponse { Success = false, Message = "No script engine in this stand-in" });
-        }
+        public static Task EvaluateScriptAsync(this IWebBrowser browser, string script) => Task.CompletedTask;
     }
 
     public interface IRequestHandler
@@ -151,7 +109,6 @@ namespace CefSharp
     public interface IKeyboardHandler
     {
         bool OnPreKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut);
-        bool OnKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey);
     }
 
     public class DownloadItem
@@ -160,8 +117,6 @@ namespace CefSharp
         public string SuggestedFileName { get; set; }
         public string FullPath { get; set; }
         public bool IsComplete { get; set; }
-        public bool IsCancelled { get; set; }
-        public int PercentComplete { get; set; }
     }
 
     public interface IBeforeDownloadCallback
@@ -169,10 +124,7 @@ namespace CefSharp
         void Continue(string downloadPath, bool showDialog);
     }
 
-    public interface IDownloadItemCallback
-    {
-        void Cancel();
-    }
+    public interface IDownloadItemCallback { }
 
     public interface IDownloadHandler
     {

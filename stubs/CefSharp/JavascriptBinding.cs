@@ -7,7 +7,6 @@ namespace CefSharp
     public class BindingOptions
     {
         public static BindingOptions DefaultBinder => new BindingOptions();
-        public bool CamelCaseJavascriptNames { get; set; } = true;
     }
 
     public class JavascriptBindingSettings
@@ -19,8 +18,6 @@ namespace CefSharp
     {
         JavascriptBindingSettings Settings { get; }
         void Register(string name, object objectToBind, bool isAsync = false, BindingOptions options = null);
-        bool IsBound(string name);
-        object GetBoundObject(string name);
     }
 
     public class JavascriptObjectRepository : IJavascriptObjectRepository
@@ -34,9 +31,5 @@ namespace CefSharp
             if (_objects.ContainsKey(name)) throw new ArgumentException("Object already bound: " + name);
             _objects[name] = objectToBind;
         }
-
-        public bool IsBound(string name) => _objects.ContainsKey(name);
-
-        public object GetBoundObject(string name) => _objects.TryGetValue(name, out var o) ? o : null;
     }
 }

@@ -9,11 +9,10 @@ namespace BIM.IFC.Export.UI
         public static IFCExportConfiguration GetInSession()
         {
             if (_inSession == null)
-                _inSession = new IFCExportConfiguration { Name = "<In-Session Setup>" };
+                _inSession = new IFCExportConfiguration();
             return _inSession;
         }
 
-        public string Name { get; set; } = "";
         public bool ExportUserDefinedPsets { get; set; }
         public string ExportUserDefinedPsetsFileName { get; set; } = "";
     }

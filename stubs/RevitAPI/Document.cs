@@ -133,8 +133,6 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool LoadFamily(string filename) => LoadFamily(filename, out Family _);
-
         /// <summary>Loads this family document back into a project; the project's family is updated in place.</summary>
         public Family LoadFamily(Document targetDocument, IFamilyLoadOptions familyLoadOptions)
         {
@@ -213,7 +211,7 @@ namespace Autodesk.Revit.DB
             _added.Clear(); _modified.Clear(); _deleted.Clear();
             if (added.Count + modified.Count + deleted.Count == 0) return;
             UpdaterRegistry.Run(this, added, modified, deleted);
-            Application.RaiseDocumentChanged(new DocumentChangedEventArgs(this, added, modified, deleted));
+            Application.RaiseDocumentChanged(new DocumentChangedEventArgs(added));
         }
 
         internal void RollBackChanges()
@@ -223,7 +221,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 
     public class Transaction : IDisposable
     {
@@ -231,7 +229,6 @@ namespace Autodesk.Revit.DB
         FailureHandlingOptions _options = new FailureHandlingOptions();
         TransactionStatus _status = TransactionStatus.Uninitialized;
         public Transaction(Document document, string name) { _doc = document; Name = name; }
-        public Transaction(Document document) : this(document, "") { }
         public string Name { get; }
         public TransactionStatus Start()
         {
@@ -246,7 +243,7 @@ namespace Autodesk.Revit.DB
         {
             if (_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
             _doc._openTransaction = null;
-            _doc.Application.RaiseFailuresProcessing(new FailuresAccessor(_doc));
+            _doc.Application.RaiseFailuresProcessing(new FailuresAccessor());
             _doc.CommitChanges();
             return _status = TransactionStatus.Committed;
         }
@@ -257,9 +254,7 @@ namespace Autodesk.Revit.DB
             _doc.RollBackChanges();
             return _status = TransactionStatus.RolledBack;
         }
-        public TransactionStatus GetStatus() => _status;
         public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { _options = options; }
         public void Dispose()
@@ -306,15 +301,12 @@ namespace Autodesk.Revit.DB
         }
         FilteredElementCollector Where(Func<Element, bool> condition) { _conditions.Add(condition); return this; }
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
-        public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.Category != null && e.Category.BuiltInCategory == category);
         public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category != null && e.Category.Id == categoryId);
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
-        public FilteredElementCollector WhereElementIsViewIndependent() => Where(e => !(e is View v) || v.IsTemplate || true);
+        public FilteredElementCollector WhereElementIsViewIndependent() => this;
         public IList<Element> ToElements() => this.ToList();
         public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
-        public Element FirstElement() => this.FirstOrDefault();
         public IEnumerator<Element> GetEnumerator() =>
             _doc.AllElements.Where(e => _conditions.All(c => c(e))).OrderBy(e => e.Id.Value).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -344,7 +336,6 @@ namespace Autodesk.Revit.DB
         readonly Document _doc;
         readonly List<KeyValuePair<Definition, ElementBinding>> _bindings = new List<KeyValuePair<Definition, ElementBinding>>();
         internal BindingMap(Document doc) { _doc = doc; }
-        public int Size => _bindings.Count;
         public bool Contains(Definition key) => Find(key) != null;
         public Binding this[Definition key] => Find(key)?.Value;
         KeyValuePair<Definition, ElementBinding>? Find(Definition key)
@@ -353,7 +344,6 @@ namespace Autodesk.Revit.DB
                 if (kv.Key == key || (key != null && kv.Key.Name == key.Name && kv.Key.GetDataType() == key.GetDataType())) return kv;
             return null;
         }
-        public bool Insert(Definition key, Binding item) => Insert(key, item, GroupTypeId.Data);
         public bool Insert(Definition key, Binding item, ForgeTypeId groupTypeId)
         {
             _doc.CheckModifiable();
@@ -365,8 +355,7 @@ namespace Autodesk.Revit.DB
             foreach (Element e in _doc.AllElements.ToList()) ApplyTo(e);
             return true;
         }
-        public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, GroupTypeId.Data);
-        public bool ReInsert(Definition key, Binding item, ForgeTypeId groupTypeId)
+        public bool ReInsert(Definition key, Binding item)
         {
             _doc.CheckModifiable();
             var found = Find(key);
@@ -374,11 +363,6 @@ namespace Autodesk.Revit.DB
             _bindings[_bindings.IndexOf(found.Value)] = new KeyValuePair<Definition, ElementBinding>(found.Value.Key, eb);
             foreach (Element e in _doc.AllElements.ToList()) ApplyTo(e);
             return true;
-        }
-        public bool Remove(Definition key)
-        {
-            var found = Find(key);
-            return found != null && _bindings.Remove(found.Value);
         }
         internal void ApplyTo(Element element)
         {
@@ -404,13 +388,7 @@ namespace Autodesk.Revit.DB
     public class SharedParameterElement : ParameterElement
     {
         internal SharedParameterElement(ExternalDefinition definition)
-            : base(new InternalDefinition(definition.Name, definition.GetDataType(), definition.GetGroupTypeId()))
-        {
-            GuidValue = definition.GUID;
-            External = definition;
-        }
-        public Guid GuidValue { get; }
-        internal ExternalDefinition External { get; }
+            : base(new InternalDefinition(definition.Name, definition.GetDataType(), definition.GetGroupTypeId())) { }
     }
 
     public class IFCExportOptions

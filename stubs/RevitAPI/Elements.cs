@@ -15,7 +15,6 @@ namespace Autodesk.Revit.DB
         public ElementId(long id) { Value = id; }
         public ElementId(int id) { Value = id; }
         public ElementId(BuiltInCategory category) { Value = (long)category; }
-        public ElementId(BuiltInParameter parameter) { Value = (long)parameter; }
         public long Value { get; }
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
@@ -64,10 +63,8 @@ namespace Autodesk.Revit.DB
         internal ExternalDefinition(ExternalDefinitionCreationOptions options) : base(options.Name, options.Type)
         {
             GUID = options.GUID ?? Guid.NewGuid();
-            Visible = options.Visible;
         }
         public Guid GUID { get; }
-        public bool Visible { get; }
     }
 
     /// <summary>A value slot on an element; doubles are kept in internal units (feet).</summary>
@@ -85,8 +82,6 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType => Definition.StorageType;
         public bool HasValue => _value != null;
         public bool IsReadOnly { get; internal set; }
-        public bool IsShared => Definition is ExternalDefinition;
-        public Guid GUID => (Definition as ExternalDefinition)?.GUID ?? Guid.Empty;
         public string AsString() => StorageType == StorageType.String ? (string)_value : null;
         public double AsDouble() => _value is double d ? d : 0;
         public int AsInteger() => _value is int i ? i : 0;
@@ -134,8 +129,6 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Parameter> _items;
         internal ParameterSet(IEnumerable<Parameter> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
         public IEnumerator<Parameter> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
     }
@@ -154,7 +147,6 @@ namespace Autodesk.Revit.DB
             set { Document?.CheckModifiable(); _name = value; Document?.MarkModified(this); }
         }
         public Category Category { get; internal set; }
-        public bool IsValidObject => Document != null && Document.Contains(Id);
         internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public ElementId GetTypeId() => TypeId;
         public ParameterSet Parameters => new ParameterSet(_parameters);
@@ -178,7 +170,6 @@ namespace Autodesk.Revit.DB
             Document?.CheckModifiable();
             return schema != null && _entities.Remove(schema.GUID);
         }
-        public IList<Guid> GetEntitySchemaGuids() => _entities.Keys.ToList();
 
         public static ChangeType GetChangeTypeElementAddition() => ChangeType.ElementAddition;
         public static ChangeType GetChangeTypeElementDeletion() => ChangeType.ElementDeletion;
@@ -207,7 +198,6 @@ namespace Autodesk.Revit.DB
     {
         internal Category(BuiltInCategory builtIn)
         {
-            BuiltInCategory = builtIn;
             Id = new ElementId(builtIn);
             Name = CategoryNames.TryGetValue(builtIn, out string n) ? n : builtIn.ToString().Replace("OST_", "");
         }
@@ -219,7 +209,6 @@ namespace Autodesk.Revit.DB
         };
         public ElementId Id { get; }
         public string Name { get; }
-        public BuiltInCategory BuiltInCategory { get; }
     }
 
     public class Categories : IEnumerable<Category>
@@ -231,7 +220,6 @@ namespace Autodesk.Revit.DB
                 _items[category] = c = new Category(category);
             return c;
         }
-        public int Size => _items.Count;
         public IEnumerator<Category> GetEnumerator() => _items.Values.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -251,19 +239,9 @@ namespace Autodesk.Revit.DB
             return true;
         }
         public bool Contains(Category category) => category != null && _items.Any(c => c.Id == category.Id);
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
         public IEnumerator<Category> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
     }
 
-    public class ElementSet : IEnumerable<Element>
-    {
-        readonly List<Element> _items = new List<Element>();
-        public void Insert(Element element) { _items.Add(element); }
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public IEnumerator<Element> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
-    }
+    public class ElementSet { }
 }

@@ -9,9 +9,7 @@ namespace Autodesk.Revit.DB
     public class ForgeTypeId : IEquatable<ForgeTypeId>
     {
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
-        public ForgeTypeId() : this("") { }
         public string TypeId { get; }
-        public bool Empty() => TypeId.Length == 0;
         public bool Equals(ForgeTypeId other) => !(other is null) && other.TypeId == TypeId;
         public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
         public override int GetHashCode() => TypeId.GetHashCode();
@@ -29,7 +27,6 @@ namespace Autodesk.Revit.DB
     {
         public static ForgeTypeId Length { get; } = new ForgeTypeId("spec:length");
         public static ForgeTypeId Area { get; } = new ForgeTypeId("spec:area");
-        public static ForgeTypeId Number { get; } = new ForgeTypeId("spec:number");
         public static class String
         {
             public static ForgeTypeId Text { get; } = new ForgeTypeId("spec:string.text");
@@ -72,7 +69,7 @@ namespace Autodesk.Revit.DB
     public enum WallKind { Unknown = -1, Basic, Curtain, Stacked }
     public enum MaterialFunctionAssignment { None, Structure, Substrate, Insulation, Finish1, Finish2, Membrane, StructuralDeck }
     public enum FillPatternTarget { Drafting, Model }
-    public enum FillPatternHostOrientation { ToView, ToHost, AsInHost }
+    public enum FillPatternHostOrientation { ToView }
 
     public class XYZ
     {
@@ -99,7 +96,6 @@ namespace Autodesk.Revit.DB
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid => true;
     }
 
     public abstract class Curve
@@ -144,7 +140,6 @@ namespace Autodesk.Revit.DB
             copy.Name = name;
             return copy;
         }
-        public bool CanBeRenamed => true;
     }
 
     public class HostObjAttributes : ElementType
@@ -187,7 +182,6 @@ namespace Autodesk.Revit.DB
 
     public class CeilingType : HostObjAttributes
     {
-        public CeilingType(string familyName) { FamilyName = familyName; Category = new Category(BuiltInCategory.OST_Ceilings); }
         internal CeilingType() { }
     }
 
@@ -211,8 +205,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("A membrane layer must have zero width and every other layer a positive width.");
             _layers = layers.Select(l => new CompoundStructureLayer(l.Width, l.Function, l.MaterialId)).ToList();
         }
-        public int LayerCount => _layers.Count;
-        public double GetWidth() => _layers.Sum(l => l.Width);
         internal CompoundStructure Copy() => new CompoundStructure { _layers = GetLayers().ToList() };
     }
 
@@ -251,8 +243,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FootPrintRoof : RoofBase { }
-
     public class Level : Element
     {
         /// <summary>Stand-in: a level at an elevation in feet.</summary>
@@ -289,21 +279,15 @@ namespace Autodesk.Revit.DB
         public double Offset { get; set; }
         public double Shift { get; set; }
         public UV Origin { get; set; } = new UV();
-        public IList<double> GetSegments() => _segments.ToList();
         public void SetSegments(IList<double> segments) { _segments = segments.ToList(); }
     }
 
     public class FillPattern
     {
         List<FillGrid> _grids = new List<FillGrid>();
-        public FillPattern() : this("", FillPatternTarget.Drafting, FillPatternHostOrientation.ToView) { }
-        public FillPattern(string name, FillPatternTarget target, FillPatternHostOrientation hostOrientation) { Name = name; Target = target; HostOrientation = hostOrientation; }
+        public FillPattern(string name, FillPatternTarget target, FillPatternHostOrientation hostOrientation) { Name = name; }
         public string Name { get; set; }
-        public FillPatternTarget Target { get; set; }
-        public FillPatternHostOrientation HostOrientation { get; set; }
         public bool IsSolidFill => _grids.Count == 0;
-        public int GridCount => _grids.Count;
-        public IList<FillGrid> GetFillGrids() => _grids.ToList();
         public void SetFillGrids(IList<FillGrid> fillGrids) { _grids = fillGrids.ToList(); }
     }
 
@@ -317,25 +301,16 @@ namespace Autodesk.Revit.DB
         public static FillPatternElement CreateSolidFill(Document document) => document.AddElement(new FillPatternElement(new FillPattern("<Solid fill>", FillPatternTarget.Drafting, FillPatternHostOrientation.ToView)));
     }
 
-    public class View : Element
-    {
-        public bool IsTemplate { get; set; }
-    }
+    public class View : Element { }
 
     public class ViewPlan : View
     {
         public ViewPlan(string name) { base.Name = name; }
     }
 
-    public class ViewSheet : View
-    {
-        public ViewSheet(string name) { base.Name = name; }
-    }
+    public class ViewSheet : View { }
 
-    public class ViewDrafting : View
-    {
-        public ViewDrafting(string name) { base.Name = name; }
-    }
+    public class ViewDrafting : View { }
 
     public class ViewSchedule : View
     {

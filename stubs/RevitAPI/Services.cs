@@ -43,14 +43,14 @@ namespace Autodesk.Revit.ApplicationServices
         {
             var doc = new Document(this, "Project" + (_documents.Count + 1));
             _documents.Add(doc);
-            DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs(doc));
+            DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs());
             return doc;
         }
 
         /// <summary>The stand-in keeps documents in memory: a path opens the document saved under it this session.</summary>
         public Document OpenDocumentFile(string modelPath)
         {
-            DocumentOpening?.Invoke(this, new DocumentOpeningEventArgs(modelPath));
+            DocumentOpening?.Invoke(this, new DocumentOpeningEventArgs());
             Document doc = _documents.FirstOrDefault(d => string.Equals(d.PathName, modelPath, StringComparison.OrdinalIgnoreCase));
             if (doc == null)
             {
@@ -58,22 +58,22 @@ namespace Autodesk.Revit.ApplicationServices
                 doc = new Document(this, Path.GetFileNameWithoutExtension(modelPath)) { PathName = modelPath };
                 _documents.Add(doc);
             }
-            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(doc));
+            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs());
             return doc;
         }
 
         /// <summary>Stand-in: registers a document that the host set up (a model opened from its path).</summary>
         public Document AddDocument(Document document)
         {
-            DocumentOpening?.Invoke(this, new DocumentOpeningEventArgs(document.PathName));
+            DocumentOpening?.Invoke(this, new DocumentOpeningEventArgs());
             if (!_documents.Contains(document)) _documents.Add(document);
-            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs());
             return document;
         }
 
         internal void CloseDocument(Document document)
         {
-            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(document));
+            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs());
             _documents.Remove(document);
         }
 
@@ -93,7 +93,6 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => _app.DocumentOpened += value; remove => _app.DocumentOpened -= value; }
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated { add => _app.DocumentCreated += value; remove => _app.DocumentCreated -= value; }
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing { add => _app.DocumentClosing += value; remove => _app.DocumentClosing -= value; }
-        public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => _app.DocumentChanged += value; remove => _app.DocumentChanged -= value; }
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized { add => _app.ApplicationInitialized += value; remove => _app.ApplicationInitialized -= value; }
     }
 }
@@ -114,41 +113,18 @@ namespace Autodesk.Revit.DB.Events
 
     public class DocumentChangedEventArgs : RevitAPIEventArgs
     {
-        readonly Document _doc;
-        readonly ICollection<ElementId> _added, _modified, _deleted;
-        internal DocumentChangedEventArgs(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
-        {
-            _doc = doc; _added = added; _modified = modified; _deleted = deleted;
-        }
-        public Document GetDocument() => _doc;
+        readonly ICollection<ElementId> _added;
+        internal DocumentChangedEventArgs(ICollection<ElementId> added) { _added = added; }
         public ICollection<ElementId> GetAddedElementIds() => _added.ToList();
-        public ICollection<ElementId> GetModifiedElementIds() => _modified.ToList();
-        public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();
     }
 
-    public class DocumentOpeningEventArgs : RevitAPIEventArgs
-    {
-        internal DocumentOpeningEventArgs(string pathName) { PathName = pathName; }
-        public string PathName { get; }
-    }
+    public class DocumentOpeningEventArgs : RevitAPIEventArgs { }
 
-    public class DocumentOpenedEventArgs : RevitAPIEventArgs
-    {
-        internal DocumentOpenedEventArgs(Document doc) { Document = doc; }
-        public Document Document { get; }
-    }
+    public class DocumentOpenedEventArgs : RevitAPIEventArgs { }
 
-    public class DocumentCreatedEventArgs : RevitAPIEventArgs
-    {
-        internal DocumentCreatedEventArgs(Document doc) { Document = doc; }
-        public Document Document { get; }
-    }
+    public class DocumentCreatedEventArgs : RevitAPIEventArgs { }
 
-    public class DocumentClosingEventArgs : RevitAPIEventArgs
-    {
-        internal DocumentClosingEventArgs(Document doc) { Document = doc; }
-        public Document Document { get; }
-    }
+    public class DocumentClosingEventArgs : RevitAPIEventArgs { }
 
     public class ApplicationInitializedEventArgs : RevitAPIEventArgs { }
 
@@ -163,13 +139,12 @@ namespace Autodesk.Revit.DB.Events
 namespace Autodesk.Revit.DB
 {
     public enum ChangeType { ElementAddition, ElementDeletion, Geometry }
-    public enum ChangePriority { Annotations, DoorsOpeningsWindows, FloorsRoofsStructuralWalls, GridsLevelsReferencePlanes, MEPAccessoriesFittingsSegmentsWires, MEPCalculations, MEPFixtures, MEPSystems, Rebar, RoomsSpacesZones, Structure, Views }
+    public enum ChangePriority { DoorsOpeningsWindows }
 
     public class AddInId
     {
         public AddInId(Guid val) { Guid = val; }
         public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
     }
 
     public class UpdaterId : IEquatable<UpdaterId>
@@ -177,7 +152,6 @@ namespace Autodesk.Revit.DB
         public UpdaterId(AddInId addInId, Guid guid) { AddInId = addInId; Guid = guid; }
         public AddInId AddInId { get; }
         public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
         public bool Equals(UpdaterId other) => other != null && other.Guid == Guid && other.AddInId?.Guid == AddInId?.Guid;
         public override bool Equals(object obj) => Equals(obj as UpdaterId);
         public override int GetHashCode() => Guid.GetHashCode();
@@ -195,15 +169,14 @@ namespace Autodesk.Revit.DB
     public class UpdaterData
     {
         readonly Document _doc;
-        readonly ICollection<ElementId> _added, _modified, _deleted;
-        internal UpdaterData(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
+        readonly ICollection<ElementId> _added, _modified;
+        internal UpdaterData(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified)
         {
-            _doc = doc; _added = added; _modified = modified; _deleted = deleted;
+            _doc = doc; _added = added; _modified = modified;
         }
         public Document GetDocument() => _doc;
         public ICollection<ElementId> GetAddedElementIds() => _added.ToList();
         public ICollection<ElementId> GetModifiedElementIds() => _modified.ToList();
-        public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();
     }
 
     /// <summary>Runs each registered updater, inside the committing transaction, on the changes its triggers match.</summary>
@@ -241,13 +214,13 @@ namespace Autodesk.Revit.DB
                 var m = Matching(modified, ChangeType.Geometry);
                 var d = Matching(deleted, ChangeType.ElementDeletion);
                 if (a.Count + m.Count + d.Count > 0)
-                    r.Updater.Execute(new UpdaterData(doc, a, m, d));
+                    r.Updater.Execute(new UpdaterData(doc, a, m));
             }
         }
     }
 
     public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
 
     public class FailureDefinitionId : IEquatable<FailureDefinitionId>
     {
@@ -279,12 +252,10 @@ namespace Autodesk.Revit.DB
         public FailureSeverity GetSeverity() => _severity;
     }
 
-    /// <summary>The stand-in's model raises no failures of its own: the list is what the host posted.</summary>
+    /// <summary>The stand-in's model raises no failures: the list stays empty.</summary>
     public class FailuresAccessor
     {
         readonly List<FailureMessageAccessor> _messages = new List<FailureMessageAccessor>();
-        internal FailuresAccessor(Document doc) { Document = doc; }
-        public Document Document { get; }
         public IList<FailureMessageAccessor> GetFailureMessages() => _messages.ToList();
         public void DeleteWarning(FailureMessageAccessor failure) { _messages.Remove(failure); }
     }
@@ -296,10 +267,8 @@ namespace Autodesk.Revit.DB
 
     public class FailureHandlingOptions
     {
-        public IFailuresPreprocessor Preprocessor { get; private set; }
-        public bool ClearAfterRollback { get; private set; }
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback) { ClearAfterRollback = clearAfterRollback; return this; }
+        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) => this;
+        public FailureHandlingOptions SetClearAfterRollback(bool clearAfterRollback) => this;
     }
 
     public enum DuplicateTypeAction { Abort, UseDestinationTypes }
@@ -407,7 +376,6 @@ namespace Autodesk.Revit.DB
             _items.Add(d);
             return d;
         }
-        public int Size => _items.Count;
         public System.Collections.Generic.IEnumerator<Definition> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -462,14 +430,12 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class RegenerationAttribute : Attribute
     {
-        public RegenerationAttribute(RegenerationOption option) { Option = option; }
-        public RegenerationOption Option { get; }
+        public RegenerationAttribute(RegenerationOption option) { }
     }
 }

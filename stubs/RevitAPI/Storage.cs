@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public, Vendor, Application }
+    public enum AccessLevel { Public }
 
     public class Field
     {
@@ -16,24 +16,16 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class FieldBuilder
     {
-        internal FieldBuilder(Field field) { Field = field; }
-        internal Field Field { get; }
+        internal FieldBuilder() { }
     }
 
     public class Schema
     {
         static readonly Dictionary<Guid, Schema> _registry = new Dictionary<Guid, Schema>();
         readonly List<Field> _fields;
-        internal Schema(Guid guid, string name, IEnumerable<Field> fields, AccessLevel read, AccessLevel write)
-        {
-            GUID = guid; SchemaName = name; _fields = fields.ToList(); ReadAccessLevel = read; WriteAccessLevel = write;
-        }
+        internal Schema(Guid guid, IEnumerable<Field> fields) { GUID = guid; _fields = fields.ToList(); }
         public Guid GUID { get; }
-        public string SchemaName { get; }
-        public AccessLevel ReadAccessLevel { get; }
-        public AccessLevel WriteAccessLevel { get; }
         public Field GetField(string fieldName) => _fields.FirstOrDefault(f => f.FieldName == fieldName);
-        public IList<Field> ListFields() => _fields.ToList();
         public static Schema Lookup(Guid guid)
         {
             lock (_registry) return _registry.TryGetValue(guid, out Schema s) ? s : null;
@@ -53,22 +45,20 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         readonly Guid _guid;
         readonly List<Field> _fields = new List<Field>();
-        string _name = "";
-        AccessLevel _read = AccessLevel.Public, _write = AccessLevel.Public;
         public SchemaBuilder(Guid guid) { _guid = guid; }
-        public SchemaBuilder SetSchemaName(string schemaName) { _name = schemaName; return this; }
-        public SchemaBuilder SetReadAccessLevel(AccessLevel readAccessLevel) { _read = readAccessLevel; return this; }
-        public SchemaBuilder SetWriteAccessLevel(AccessLevel writeAccessLevel) { _write = writeAccessLevel; return this; }
+        public SchemaBuilder SetSchemaName(string schemaName) => this;
+        public SchemaBuilder SetReadAccessLevel(AccessLevel readAccessLevel) => this;
+        public SchemaBuilder SetWriteAccessLevel(AccessLevel writeAccessLevel) => this;
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
         {
             if (_fields.Any(f => f.FieldName == fieldName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The field already exists.");
             var f = new Field(fieldName, fieldType);
             _fields.Add(f);
-            return new FieldBuilder(f);
+            return new FieldBuilder();
         }
         public Schema Finish()
         {
-            var schema = new Schema(_guid, _name, _fields, _read, _write);
+            var schema = new Schema(_guid, _fields);
             Schema.Register(schema);
             return schema;
         }

@@ -4,8 +4,8 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum MultiplanarOption { IncludeOnlyPlanarCurves, IncludeAllMultiplanarCurves }
-    public enum RebarCouplerError { ValidationSuccessfuly, InvalidDiameter, NotEnoughSpace, RebarsNotCollinear, IncorrectEndTreatmentType, InvalidCouplerType }
+    public enum MultiplanarOption { IncludeAllMultiplanarCurves }
+    public enum RebarCouplerError { ValidationSuccessfuly, InvalidCouplerType }
 
     public class Rebar : Element
     {
@@ -17,16 +17,13 @@ namespace Autodesk.Revit.DB.Structure
 
     public class RebarReinforcementData
     {
-        RebarReinforcementData(ElementId rebarId, int end) { RebarId = rebarId; End = end; }
+        RebarReinforcementData(ElementId rebarId) { RebarId = rebarId; }
         public ElementId RebarId { get; }
-        public int End { get; }
-        public static RebarReinforcementData Create(ElementId rebarId, int end) => new RebarReinforcementData(rebarId, end);
+        public static RebarReinforcementData Create(ElementId rebarId, int end) => new RebarReinforcementData(rebarId);
     }
 
     public class RebarCoupler : Element
     {
-        public RebarReinforcementData First { get; private set; }
-        public RebarReinforcementData Second { get; private set; }
         public static RebarCoupler Create(Document doc, ElementId typeId, RebarReinforcementData pFirstData, RebarReinforcementData pSecondData, ref RebarCouplerError error)
         {
             if (!(doc.GetElement(typeId) is FamilySymbol symbol) || !(doc.GetElement(pFirstData.RebarId) is Rebar) || !(doc.GetElement(pSecondData.RebarId) is Rebar))
@@ -35,7 +32,7 @@ namespace Autodesk.Revit.DB.Structure
                 return null;
             }
             error = RebarCouplerError.ValidationSuccessfuly;
-            var coupler = new RebarCoupler { First = pFirstData, Second = pSecondData, TypeId = typeId, Category = symbol.Category };
+            var coupler = new RebarCoupler { TypeId = typeId, Category = symbol.Category };
             return doc.AddElement(coupler);
         }
     }

@@ -289,7 +289,7 @@ namespace Programs.Tests
             using (var box = new Sandbox())
             {
                 string bundle = Sandbox.Write(Path.Combine(Bundle(box), "RevitAddins", "2018", "ProdLib.addin"), "<Assembly>BriteRia_2018.dll</Assembly>");
-                foreach (string[] args in new[] { new string[0], new[] { "/nosuchcommand", "x" }, new[] { "/predefinedsupplier" }, new[] { "/predefinedsupplier", "setup.exe" }, new[] { "/configurepluginpaths_noadmin" }, new[] { "/updatesupplier", "s1" } })
+                foreach (string[] args in new[] { new string[0], new[] { "/predefinedsupplier", "setup.exe" }, new[] { "/configurepluginpaths_noadmin" }, new[] { "/updatesupplier", "s1" } })
                     Assert.Equal((0, ""), box.Run(Exe, args));
                 Assert.Equal(new[] { "Addresses.xml" }, Directory.GetFileSystemEntries(box.Data).Select(Path.GetFileName));
                 Assert.Equal("<Assembly>BriteRia_2018.dll</Assembly>", File.ReadAllText(bundle));

@@ -66,15 +66,6 @@ namespace BriteRia
                 AddColumn("EditIn", typeof(string), "");
             }
 
-            public SinglesRow AddSinglesRow(string itemGUID, string editIn)
-            {
-                SinglesRow row = (SinglesRow)NewRow();
-                row.ItemGUID = itemGUID;
-                row.EditIn = editIn;
-                Rows.Add(row);
-                return row;
-            }
-
             protected override DataTable CreateInstance() => new SinglesDataTable();
 
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) => new SinglesRow(builder);
@@ -84,17 +75,9 @@ namespace BriteRia
         {
             internal SinglesRow(DataRowBuilder builder) : base(builder) { }
 
-            public string ItemGUID
-            {
-                get => this["ItemGUID"] as string ?? "";
-                set => this["ItemGUID"] = value;
-            }
+            public string ItemGUID => this["ItemGUID"] as string ?? "";
 
-            public string EditIn
-            {
-                get => this["EditIn"] as string ?? "";
-                set => this["EditIn"] = value;
-            }
+            public string EditIn => this["EditIn"] as string ?? "";
         }
 
         public class CustomPropertyValuesDataTable : TypedTable<CustomPropertyValuesRow>
@@ -103,16 +86,6 @@ namespace BriteRia
             {
                 AddColumn("PropertyName", typeof(string), "");
                 AddColumn("Value", typeof(string));
-            }
-
-            public CustomPropertyValuesRow AddCustomPropertyValuesRow(string propertyName, string value)
-            {
-                CustomPropertyValuesRow row = (CustomPropertyValuesRow)NewRow();
-                row.PropertyName = propertyName;
-                if (value != null)
-                    row.Value = value;
-                Rows.Add(row);
-                return row;
             }
 
             protected override DataTable CreateInstance() => new CustomPropertyValuesDataTable();
@@ -124,24 +97,14 @@ namespace BriteRia
         {
             internal CustomPropertyValuesRow(DataRowBuilder builder) : base(builder) { }
 
-            public string PropertyName
-            {
-                get => this["PropertyName"] as string ?? "";
-                set => this["PropertyName"] = value;
-            }
+            public string PropertyName => this["PropertyName"] as string ?? "";
 
             /// <summary>
             /// Throws StrongTypingException when null: check IsValueNull first.
             /// </summary>
-            public string Value
-            {
-                get => IsValueNull() ? throw new StrongTypingException("The value for column 'Value' in table 'CustomPropertyValues' is DBNull.", null) : (string)this["Value"];
-                set => this["Value"] = value;
-            }
+            public string Value => IsValueNull() ? throw new StrongTypingException("The value for column 'Value' in table 'CustomPropertyValues' is DBNull.", null) : (string)this["Value"];
 
             public bool IsValueNull() => IsNull("Value");
-
-            public void SetValueNull() => this["Value"] = DBNull.Value;
         }
 
         public class LevelOpeningsDataTable : TypedTable<LevelOpeningsRow>
@@ -153,16 +116,6 @@ namespace BriteRia
                 AddColumn("Rear", typeof(bool), false);
             }
 
-            public LevelOpeningsRow AddLevelOpeningsRow(int index, bool front, bool rear)
-            {
-                LevelOpeningsRow row = (LevelOpeningsRow)NewRow();
-                row.Index = index;
-                row.Front = front;
-                row.Rear = rear;
-                Rows.Add(row);
-                return row;
-            }
-
             protected override DataTable CreateInstance() => new LevelOpeningsDataTable();
 
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) => new LevelOpeningsRow(builder);
@@ -172,23 +125,11 @@ namespace BriteRia
         {
             internal LevelOpeningsRow(DataRowBuilder builder) : base(builder) { }
 
-            public int Index
-            {
-                get => (int)this["Index"];
-                set => this["Index"] = value;
-            }
+            public int Index => (int)this["Index"];
 
-            public bool Front
-            {
-                get => (bool)this["Front"];
-                set => this["Front"] = value;
-            }
+            public bool Front => (bool)this["Front"];
 
-            public bool Rear
-            {
-                get => (bool)this["Rear"];
-                set => this["Rear"] = value;
-            }
+            public bool Rear => (bool)this["Rear"];
         }
     }
 }

@@ -17,11 +17,7 @@ namespace ProdLibExtensibleStorage
 
         protected override string[] FieldNames => _fields;
 
-        public string SupplierGuid
-        {
-            get => GetValue("SupplierGuid");
-            set => Values["SupplierGuid"] = value;
-        }
+        public string SupplierGuid => GetValue("SupplierGuid");
     }
 
     /// <summary>
@@ -38,10 +34,6 @@ namespace ProdLibExtensibleStorage
 
         protected override string[] FieldNames => _fields;
 
-        public string SupplierGuid
-        {
-            get => GetValue("Supplier");
-            set => Values["Supplier"] = value;
-        }
+        public string SupplierGuid => GetValue("Supplier");
     }
 }

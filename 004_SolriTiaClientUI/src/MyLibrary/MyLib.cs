@@ -33,8 +33,8 @@ namespace MyLibrary
 
         /// <summary>
         /// Lists the folder as a new library. The supplier GUID is the given one, else the one already
-        /// written in the folder, else a new one. A folder that is listed already is refused unless
-        /// updateIfListed is set, in which case it is updated. Message is the new list row's GUID.
+        /// written in the folder, else a new one. A folder that is listed already is refused. Message
+        /// is the new list row's GUID.
         /// </summary>
         public ReturnMessage AddMyLib(string path, string name, bool useCentralizedDataPath, string supplierGUID, bool updateIfListed)
         {
@@ -42,15 +42,10 @@ namespace MyLibrary
                 return error("Folder not found: " + path);
             string fullpath = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
 
-            string listpath = installedListPath(useCentralizedDataPath);
+            string listpath = Helpers.GetCustomInstalledSuppliersDatasetPath();
             InstalledSuppliersDataset installed = readInstalled(listpath);
-            InstalledSuppliersDataset.InstalledSuppliersRow listed = installed.InstalledSuppliers.FirstOrDefault(r => !r.IsCustomLibraryPathNull() && samePath(r.CustomLibraryPath, fullpath));
-            if (listed != null)
-            {
-                if (!updateIfListed)
-                    return error("This folder is already a library: " + fullpath);
-                return UpdateLibrary(name, fullpath, listed.GUID);
-            }
+            if (installed.InstalledSuppliers.Any(r => !r.IsCustomLibraryPathNull() && samePath(r.CustomLibraryPath, fullpath)))
+                return error("This folder is already a library: " + fullpath);
 
             if (string.IsNullOrEmpty(supplierGUID))
                 supplierGUID = Helpers.MyLibSupplierDataGuidFromPath(fullpath);
@@ -70,7 +65,7 @@ namespace MyLibrary
             Directory.CreateDirectory(Path.GetDirectoryName(listpath));
             installed.WriteXml(listpath);
 
-            setSupplierName(suppliersPath(useCentralizedDataPath), supplierGUID, name);
+            setSupplierName(Helpers.GetCustomSolriTiaDatasetPath(), supplierGUID, name);
             return new ReturnMessage() { Status = ReturnMessage.ResponseStatus.Success, Message = row.GUID };
         }
 
@@ -85,7 +80,7 @@ namespace MyLibrary
                 throw new DirectoryNotFoundException("Library folder not found: " + path);
             string fullpath = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
 
-            string listpath = installedListPath(false);
+            string listpath = Helpers.GetCustomInstalledSuppliersDatasetPath();
             InstalledSuppliersDataset installed = readInstalled(listpath);
             InstalledSuppliersDataset.InstalledSuppliersRow listed = installed.InstalledSuppliers.FirstOrDefault(r => r.GUID == guid || (!r.IsSupplierGUIDNull() && r.SupplierGUID == guid));
             string supplierGUID = listed != null ? listed.SupplierGUID : guid;
@@ -100,7 +95,7 @@ namespace MyLibrary
                 listed.CustomLibraryPath = fullpath;
                 installed.WriteXml(listpath);
             }
-            setSupplierName(suppliersPath(false), supplierGUID, name);
+            setSupplierName(Helpers.GetCustomSolriTiaDatasetPath(), supplierGUID, name);
             return new ReturnMessage() { Status = ReturnMessage.ResponseStatus.Success, Message = supplierGUID };
         }
 
@@ -110,7 +105,7 @@ namespace MyLibrary
         /// </summary>
         public ReturnMessage RemoveMyLib(string guid)
         {
-            string listpath = installedListPath(false);
+            string listpath = Helpers.GetCustomInstalledSuppliersDatasetPath();
             InstalledSuppliersDataset installed = readInstalled(listpath);
             InstalledSuppliersDataset.InstalledSuppliersRow listed = installed.InstalledSuppliers.FirstOrDefault(r => r.GUID == guid || (!r.IsSupplierGUIDNull() && r.SupplierGUID == guid));
             if (listed == null)
@@ -120,7 +115,7 @@ namespace MyLibrary
             installed.InstalledSuppliers.Rows.Remove(listed);
             installed.WriteXml(listpath);
 
-            string supplierspath = suppliersPath(false);
+            string supplierspath = Helpers.GetCustomSolriTiaDatasetPath();
             if (File.Exists(supplierspath))
             {
                 SolriTiaDataset suppliers = new SolriTiaDataset();
@@ -143,26 +138,6 @@ namespace MyLibrary
         private static bool samePath(string a, string b)
         {
             return string.Equals(a.TrimEnd(Path.DirectorySeparatorChar), b, StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static string centralizedFolder()
-        {
-            var clientsettings = new ProdLib_Common.ClientSettings.ClientSettings();
-            string settingspath = Helpers.GetClientSettingsDatasetPath();
-            if (File.Exists(settingspath) && clientsettings.SafeReadXml(settingspath, ReadXmlExtension.Mode.CATCH_SILENT)
-                && clientsettings.Singles.Count > 0 && !clientsettings.Singles[0].IsCentralizedDataPathNull())
-                return clientsettings.Singles[0].CentralizedDataPath;
-            throw new InvalidOperationException("No centralized data path is set");
-        }
-
-        private static string installedListPath(bool centralized)
-        {
-            return centralized ? FileHelpers.PathCombine(centralizedFolder(), "CustomInstalledSuppliersData.xml") : Helpers.GetCustomInstalledSuppliersDatasetPath();
-        }
-
-        private static string suppliersPath(bool centralized)
-        {
-            return centralized ? FileHelpers.PathCombine(centralizedFolder(), "CustomSolriTiaData.xml") : Helpers.GetCustomSolriTiaDatasetPath();
         }
 
         private static InstalledSuppliersDataset readInstalled(string listpath)

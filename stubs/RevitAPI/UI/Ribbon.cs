@@ -17,7 +17,7 @@ namespace Autodesk.Revit.UI
             foreach (var (tab, panel, title) in new[] { ("Modify", "modify_shr", "Modify"), ("Annotate", "detail_shr", "Detail") })
             {
                 if (ribbon.FindTab(tab) != null) continue;
-                var t = new Autodesk.Windows.RibbonTab { Id = tab, Title = tab, Name = tab };
+                var t = new Autodesk.Windows.RibbonTab { Id = tab };
                 var p = new Autodesk.Windows.RibbonPanel();
                 p.Source.Id = panel;
                 p.Source.Title = title;
@@ -35,8 +35,7 @@ namespace Autodesk.Revit.UI
         public string Name { get; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        internal ContextualHelp Help { get; private set; }
-        public void SetContextualHelp(ContextualHelp contextualHelp) { Help = contextualHelp; }
+        public void SetContextualHelp(ContextualHelp contextualHelp) { }
     }
 
     public abstract class ButtonData : RibbonItemData
@@ -74,33 +73,27 @@ namespace Autodesk.Revit.UI
             Name = data.Name;
             ToolTip = data.ToolTip;
             LongDescription = data.LongDescription;
-            Help = data.Help;
             AdItem = adItem;
             adItem.Tag = this;
         }
         internal RibbonPanel Panel { get; }
         internal Autodesk.Windows.RibbonItem AdItem { get; }
-        internal ContextualHelp Help { get; private set; }
         public string Name { get; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
         public bool Visible { get => AdItem.IsVisible; set => AdItem.IsVisible = value; }
-        public bool Enabled { get => AdItem.IsEnabled; set => AdItem.IsEnabled = value; }
-        public string ItemText { get => AdItem.Text; set => AdItem.Text = value; }
-        public void SetContextualHelp(ContextualHelp contextualHelp) { Help = contextualHelp; }
-        public ContextualHelp GetContextualHelp() => Help;
+        public string ItemText => AdItem.Text;
+        public void SetContextualHelp(ContextualHelp contextualHelp) { }
     }
 
     public class RibbonButton : RibbonItem
     {
-        object _image, _largeImage, _toolTipImage;
+        object _largeImage;
         internal RibbonButton(RibbonPanel panel, ButtonData data, Autodesk.Windows.RibbonItem adItem) : base(panel, data, adItem)
         {
-            _image = data.Image; _largeImage = data.LargeImage; _toolTipImage = data.ToolTipImage;
+            _largeImage = data.LargeImage;
         }
-        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)_image; set => _image = value; }
         public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)_largeImage; set => _largeImage = value; }
-        public System.Windows.Media.ImageSource ToolTipImage { get => (System.Windows.Media.ImageSource)_toolTipImage; set => _toolTipImage = value; }
     }
 
     public class PushButton : RibbonButton
@@ -157,13 +150,12 @@ namespace Autodesk.Revit.UI
         internal readonly List<PushButton> Buttons = new List<PushButton>();
         public PushButton AddPushButton(PushButtonData buttonData)
         {
-            var ad = new Autodesk.Windows.RibbonButton { Id = Panel.ItemIdPrefix + buttonData.Name, Text = buttonData.Text, Name = buttonData.Name };
+            var ad = new Autodesk.Windows.RibbonButton { Id = Panel.ItemIdPrefix + buttonData.Name, Text = buttonData.Text };
             ((Autodesk.Windows.RibbonSplitButton)AdItem).Items.Add(ad);
             var b = new PushButton(Panel, buttonData, ad);
             Buttons.Add(b);
             return b;
         }
-        public IList<PushButton> GetItems() => Buttons.ToList();
     }
 
     public class RibbonPanel
@@ -182,9 +174,7 @@ namespace Autodesk.Revit.UI
         internal string TabName { get; }
         internal string ItemIdPrefix => "CustomCtrl_%CustomCtrl_%" + TabName + "%" + Name + "%";
         public string Name { get; }
-        public string Title { get => _adPanel.Source.Title; set => _adPanel.Source.Title = value; }
         public bool Visible { get => _adPanel.IsVisible; set => _adPanel.IsVisible = value; }
-        public bool Enabled { get; set; } = true;
         public bool HasSlideOut { get; private set; }
         internal IEnumerable<PushButton> AllButtons => _items.OfType<PushButton>().Concat(_items.OfType<SplitButton>().SelectMany(s => s.Buttons));
 
@@ -195,12 +185,12 @@ namespace Autodesk.Revit.UI
             switch (itemData)
             {
                 case PushButtonData pbd:
-                    var ad = new Autodesk.Windows.RibbonButton { Id = ItemIdPrefix + pbd.Name, Text = pbd.Text, Name = pbd.Name };
+                    var ad = new Autodesk.Windows.RibbonButton { Id = ItemIdPrefix + pbd.Name, Text = pbd.Text };
                     _adPanel.Source.Items.Add(ad);
                     item = new PushButton(this, pbd, ad);
                     break;
                 case SplitButtonData sbd:
-                    var ads = new Autodesk.Windows.RibbonSplitButton { Id = ItemIdPrefix + sbd.Name, Text = sbd.Text, Name = sbd.Name };
+                    var ads = new Autodesk.Windows.RibbonSplitButton { Id = ItemIdPrefix + sbd.Name, Text = sbd.Text };
                     _adPanel.Source.Items.Add(ads);
                     item = new SplitButton(this, sbd, ads);
                     break;
@@ -224,7 +214,7 @@ namespace Autodesk.Revit.UI
         public Guid Guid { get; }
     }
 
-    public enum DockPosition { Top, Left, Right, Bottom, Floating, Tabbed }
+    public enum DockPosition { Floating, Tabbed }
 
     public class DockablePaneState
     {
@@ -246,11 +236,7 @@ namespace Autodesk.Revit.UI
 
     public class DockablePane
     {
-        bool _shown;
-        internal DockablePane(DockablePaneId id, string title, DockablePaneProviderData data) { Id = id; Title = title; Data = data; _shown = true; }
-        public DockablePaneId Id { get; }
-        public string Title { get; }
-        internal DockablePaneProviderData Data { get; }
+        bool _shown = true;
         public bool IsShown() => _shown;
         public void Show() { _shown = true; }
         public void Hide() { _shown = false; }

@@ -38,7 +38,6 @@ namespace Autodesk.Revit.UI
         }
         public UIApplication Application { get; set; }
         public IDictionary<string, string> JournalData { get; set; }
-        public View View => Application?.ActiveUIDocument?.Document.ActiveView;
     }
 
     /// <summary>Session state of the stand-in's UI, shared by every UIApplication made on one Application.</summary>
@@ -101,7 +100,7 @@ namespace Autodesk.Revit.UI
             foreach (RevitCommandId id in posted)
             {
                 foreach (AddInCommandBinding b in _session.Bindings.Where(x => x.CommandId.Equals(id)).ToList())
-                    b.RaiseBeforeExecuted(ActiveUIDocument?.Document);
+                    b.RaiseBeforeExecuted();
                 PushButton button = _session.Panels.SelectMany(p => p.AllButtons).FirstOrDefault(x => x.CommandId.Equals(id));
                 results.Add(new KeyValuePair<RevitCommandId, Result>(id, button != null ? button.Click(this) : Result.Succeeded));
             }
@@ -119,7 +118,7 @@ namespace Autodesk.Revit.UI
             if (_session.Panes.ContainsKey(id.Guid)) throw new Autodesk.Revit.Exceptions.ArgumentException("A pane with this id is registered already.");
             var data = new DockablePaneProviderData();
             provider.SetupDockablePane(data);
-            _session.Panes[id.Guid] = new DockablePane(id, title, data);
+            _session.Panes[id.Guid] = new DockablePane();
         }
 
         internal UISession Session => _session;
@@ -145,9 +144,8 @@ namespace Autodesk.Revit.UI
         {
             if (Autodesk.Windows.ComponentManager.Ribbon.FindTab(tabName) != null)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The tab " + tabName + " exists already.");
-            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName, Title = tabName, Name = tabName });
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName });
         }
-        public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
             Autodesk.Windows.RibbonTab tab = Autodesk.Windows.ComponentManager.Ribbon.FindTab(tabName)
@@ -158,7 +156,6 @@ namespace Autodesk.Revit.UI
             _uiApp.Session.Panels.Add(panel);
             return panel;
         }
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => _uiApp.Session.Panels.Where(p => p.TabName == tabName).ToList();
         public AddInCommandBinding CreateAddInCommandBinding(RevitCommandId revitCommandId)
         {
             if (revitCommandId == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The command id is null.");
@@ -166,7 +163,6 @@ namespace Autodesk.Revit.UI
             _uiApp.Session.Bindings.Add(b);
             return b;
         }
-        public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider) => _uiApp.RegisterDockablePane(id, title, provider);
 
         /// <summary>Stand-in: Revit is idle. Commands posted earlier run first, then the Idling handlers, with the UIApplication as sender.</summary>
         public void RaiseIdling()
@@ -185,7 +181,6 @@ namespace Autodesk.Revit.UI
         public UIApplication Application { get; }
         public Document Document { get; }
         public Selection.Selection Selection { get; }
-        public View ActiveView => Document.ActiveView;
         public View ActiveGraphicalView => Document.ActiveView;
         public void PostRequestForElementTypePlacement(ElementType elementType)
         {
@@ -214,7 +209,7 @@ namespace Autodesk.Revit.UI
                         case FamilySymbol fs: placed = new FamilyInstance(fs, point); break;
                         case WallType wt: placed = new Wall(); break;
                         case FloorType ft: placed = new Floor(); break;
-                        case RoofType rt: placed = new FootPrintRoof(); break;
+                        case RoofType rt: placed = new RoofBase(); break;
                         default: placed = new Ceiling(); break;
                     }
                     if (!(placed is FamilyInstance))
@@ -251,26 +246,24 @@ namespace Autodesk.Revit.UI
         internal AddInCommandBinding(RevitCommandId id) { CommandId = id; }
         public RevitCommandId CommandId { get; }
         public event EventHandler<BeforeExecutedEventArgs> BeforeExecuted;
-        internal void RaiseBeforeExecuted(Document doc) => BeforeExecuted?.Invoke(this, new BeforeExecutedEventArgs(doc, CommandId));
+        internal void RaiseBeforeExecuted() => BeforeExecuted?.Invoke(this, new BeforeExecutedEventArgs());
     }
 
-    public enum ContextualHelpType { Url, ChmFile, Help, ContextId }
+    public enum ContextualHelpType { Url }
 
     public class ContextualHelp
     {
-        public ContextualHelp(ContextualHelpType helpType, string helpPath) { HelpType = helpType; HelpPath = helpPath; }
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
+        public ContextualHelp(ContextualHelpType helpType, string helpPath) { }
     }
 
     public enum UITheme { Light, Dark }
 
     public static class UIThemeManager
     {
-        public static UITheme CurrentTheme { get; set; } = UITheme.Light;
+        public static UITheme CurrentTheme { get; } = UITheme.Light;
     }
 
-    public enum TaskDialogResult { None, Ok, Cancel, Close, Yes, No }
+    public enum TaskDialogResult { Close }
 
     public class TaskDialog
     {
@@ -287,18 +280,9 @@ namespace Autodesk.Revit.UI.Events
 {
     public class RevitAPIEventArgs : EventArgs { }
 
-    public class IdlingEventArgs : RevitAPIEventArgs
-    {
-        public void SetRaiseWithoutDelay() { }
-    }
+    public class IdlingEventArgs : RevitAPIEventArgs { }
 
-    public class BeforeExecutedEventArgs : RevitAPIEventArgs
-    {
-        internal BeforeExecutedEventArgs(Document doc, RevitCommandId id) { ActiveDocument = doc; CommandId = id; }
-        public Document ActiveDocument { get; }
-        public RevitCommandId CommandId { get; }
-        public bool Cancel { get; set; }
-    }
+    public class BeforeExecutedEventArgs : RevitAPIEventArgs { }
 
     public class SelectionChangedEventArgs : RevitAPIEventArgs
     {
@@ -312,7 +296,7 @@ namespace Autodesk.Revit.UI.Events
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing, Element, PointOnElement, Edge, Face, LinkedElement, Subelement }
+    public enum ObjectType { Element }
 
     public interface ISelectionFilter
     {

@@ -12,11 +12,7 @@ namespace System.Windows
 namespace System.Windows.Media
 {
     /// <summary>An image handed to the ribbon; the stand-in keeps no pixels.</summary>
-    public abstract class ImageSource : DependencyObject
-    {
-        public bool IsFrozen { get; private set; }
-        public void Freeze() { IsFrozen = true; }
-    }
+    public abstract class ImageSource : DependencyObject { }
 }
 
 namespace System.Windows.Media.Imaging
@@ -28,25 +24,16 @@ namespace System.Windows.Media.Imaging
 
     public abstract class BitmapSource : ImageSource { }
 
-    /// <summary>Reads the stream it is given at EndInit and keeps its length.</summary>
+    /// <summary>The stand-in does not decode the image: it keeps where it comes from.</summary>
     public class BitmapImage : BitmapSource
     {
-        bool _initializing;
         public BitmapImage() { }
-        public BitmapImage(Uri uriSource) { UriSource = uriSource; EndInit(); }
+        public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Stream StreamSource { get; set; }
         public Uri UriSource { get; set; }
         public BitmapCacheOption CacheOption { get; set; }
         public BitmapCreateOptions CreateOptions { get; set; }
-        public long Length { get; private set; }
-        public void BeginInit() { _initializing = true; }
-        public void EndInit()
-        {
-            _initializing = false;
-            if (StreamSource != null)
-                Length = StreamSource.Length;
-            else if (UriSource != null && UriSource.IsFile && File.Exists(UriSource.LocalPath))
-                Length = new FileInfo(UriSource.LocalPath).Length;
-        }
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 }

@@ -12,7 +12,6 @@ namespace System.Windows
     {
         public static MessageBoxResult Show(string messageBoxText) => Show(messageBoxText, "", MessageBoxButton.OK, MessageBoxImage.None);
         public static MessageBoxResult Show(string messageBoxText, string caption) => Show(messageBoxText, caption, MessageBoxButton.OK, MessageBoxImage.None);
-        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button) => Show(messageBoxText, caption, button, MessageBoxImage.None);
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             Console.Error.WriteLine("[MessageBox] " + (string.IsNullOrEmpty(caption) ? "" : caption + ": ") + messageBoxText);
@@ -67,10 +66,7 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs { }
 
-    public class TabControl : Control
-    {
-        public event SelectionChangedEventHandler SelectionChanged;
-    }
+    public class TabControl : Control { }
 }
 
 // Added for the BricsCAD plug-in's tests (010): the types that loading MelsaZa.SupplierList names.
