@@ -8,8 +8,8 @@ using System.Xml.Linq;
 namespace ProdLib_Common
 {
     /// <summary>
-    /// DataSet.ReadXml that never throws: SafeReadXml returns true when the file was read, false
-    /// when it is missing or cannot be read.
+    /// DataSet.ReadXml: SafeReadXml returns true when the file was read, false when it is missing
+    /// or, in every mode but RespectEnvironment (the default), cannot be read.
     /// </summary>
     public static class ReadXmlExtension
     {
@@ -22,7 +22,6 @@ namespace ProdLib_Common
             Safe = Standard,
             Custom = Standard,
             Enterprise = Standard,
-            RespectEnvironment = Standard,
             SuppliersDataset = Standard,
             LowerRisk = Standard,
             /// <summary>An error is not logged.</summary>
@@ -46,11 +45,13 @@ namespace ProdLib_Common
             BestEffort = 256,
             IgnoreSchemaAndData = IgnoreSchema | BestEffort,
             IgnoreSchemaAndDataAndNamespace = IgnoreSchemaAndData | IgnoreNamespace,
+            /// <summary>A read error is thrown to the caller.</summary>
+            RespectEnvironment = 512,
         }
 
         private static readonly Dictionary<string, Tuple<DateTime, string>> _cache = new Dictionary<string, Tuple<DateTime, string>>();
 
-        public static bool SafeReadXml(this DataSet dataSet, string path, Mode mode = Mode.Standard)
+        public static bool SafeReadXml(this DataSet dataSet, string path, Mode mode = Mode.RespectEnvironment)
         {
             try
             {
@@ -103,6 +104,10 @@ namespace ProdLib_Common
                 if (!mode.HasFlag(Mode.Silent))
                 {
                     CommonHelpers.WriteLogLine("SafeReadXml: " + path + ": " + ex.Message);
+                }
+                if (mode.HasFlag(Mode.RespectEnvironment))
+                {
+                    throw;
                 }
                 return false;
             }

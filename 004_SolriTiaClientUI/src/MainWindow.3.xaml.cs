@@ -698,6 +698,17 @@ namespace SolriTia.ClientUI
                 case ActionInformation.Actions.HideConfigurators:
                     hideConfiguratorBrowsers(actioninfo.Data);
                     break;
+                case ActionInformation.Actions.TriggerDXFToPNG:
+                    PlaceholderCanvas.MouseActionsEnabled = false;
+                    PlaceholderCanvas.DisplayLineTypes = false;
+                    PlaceholderCanvas.Objects = (DrawingObjectDictionary)actioninfo.DataDict["drawing"];
+                    PlaceholderCanvas.RefreshItems();
+                    PlaceholderCanvas.ZoomExtents();
+                    PlaceholderCanvas.DrawGraphics();
+                    AllowUIToUpdate();
+                    SnapShotPNG(PlaceholderCanvas, new Uri((string)actioninfo.DataDict["target"]), 1.0);
+                    PlaceholderCanvas.Objects.Clear();
+                    break;
             }
         }
 

@@ -1607,7 +1607,7 @@ namespace ElreRia
                 }
                 return FileHelpers.PathCombine(filesPath, relativePath);
             }
-            if (Directory.Exists(filerow.FolderGUID))
+            if (!filerow.IsFolderGUIDNull() && Directory.Exists(filerow.FolderGUID))
             {
                 return FileHelpers.PathCombine(filerow.FolderGUID, filerow.Filename);
             }

@@ -68,7 +68,7 @@ namespace Common.Tests
             string broken = Path.Combine(_dir, "broken.xml");
             File.WriteAllText(broken, "<ClientSettings><Singles>");
             Assert.False(new Settings().SafeReadXml(broken, ReadXmlExtension.Mode.Silent));
-            Assert.False(new Settings().SafeReadXml(broken));
+            Assert.ThrowsAny<Exception>(() => new Settings().SafeReadXml(broken));
 
             // Empty clears what the DataSet held before reading
             Assert.True(written.SafeReadXml(valid, ReadXmlExtension.Mode.Empty));

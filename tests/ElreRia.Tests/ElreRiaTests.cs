@@ -125,6 +125,8 @@ namespace ElreRia.Tests
             Assert.Equal(expected, Helpers.GetFullFilePathOnDisk(ds, "FILE1"));
             Assert.True(File.Exists(Helpers.GetFullFilePathOnDisk(ds, ds.Attachments.First(a => a.GUID == "A_ROOT").FileGUID)));
             Assert.Equal("", Helpers.GetFullFilePathOnDisk(ds, "NO_SUCH_FILE"));
+            // a file at the library's root has no FolderGUID
+            Assert.Equal(Path.Combine(DataFolder.Path, "Suppliers", "SUP1", "Files", "root.pdf"), Helpers.GetFullFilePathOnDisk(ds, "FILE_ROOT"));
         }
     }
 

@@ -102,7 +102,7 @@ namespace Programs.Tests
         }
 
         [Fact]
-        public void CheckXmlFiles_ReadsTheListsSilently()
+        public void CheckXmlFiles_IsSilentOnGoodListsAndAnswersAnErrorOnABrokenOne()
         {
             using (var box = new Sandbox())
             {
@@ -110,6 +110,10 @@ namespace Programs.Tests
                 var (code, output) = box.Run(Exe, "CheckXmlFiles");
                 Assert.Equal(0, code);
                 Assert.Equal("", output);
+
+                // a broken list goes to Main's error reply
+                Sandbox.Write(Path.Combine(box.Data, "InstalledSuppliersData.xml"), "<InstalledSuppliersDataset><InstalledSuppliers>");
+                Assert.Equal(1, Reply(box, "CheckXmlFiles")["Status"]);
             }
         }
 

@@ -173,8 +173,8 @@ namespace Programs.Tests
             using (var box = new Sandbox())
             {
                 Sandbox.Write(Path.Combine(box.Data, "InstalledSuppliersData.xml"), "<InstalledSuppliersDataset><InstalledSuppliers><GUID>i1</GUID><SupplierGUID>s1</SupplierGUID></InstalledSuppliers><InstalledSuppliers><GUID>i2</GUID><SupplierGUID>gone</SupplierGUID></InstalledSuppliers></InstalledSuppliersDataset>");
-                Sandbox.Write(Path.Combine(box.Data, "Suppliers", "s1", "SupplierData.xml"), "<SupplierDataset><Supplier><GUID>s1</GUID><LogoImageFileGUID>f1</LogoImageFileGUID></Supplier><Folders><GUID>d1</GUID><Name>images</Name></Folders><Files><GUID>f1</GUID><Filename>logo.png</Filename><FolderGUID>d1</FolderGUID></Files></SupplierDataset>");
-                Sandbox.Write(Path.Combine(box.Data, "Suppliers", "s1", "Files", "images", "logo.png"), "PNG");
+                Sandbox.Write(Path.Combine(box.Data, "Suppliers", "s1", "SupplierData.xml"), "<SupplierDataset><Supplier><GUID>s1</GUID><LogoImageFileGUID>f1</LogoImageFileGUID></Supplier><Files><GUID>f1</GUID><Filename>logo.png</Filename></Files></SupplierDataset>");
+                Sandbox.Write(Path.Combine(box.Data, "Suppliers", "s1", "Files", "logo.png"), "PNG");
                 box.Run(Exe, "/fixinstalledsuppliersdata");
                 Assert.Contains("<LogoFilePath>data:image/png;base64, UE5H</LogoFilePath>", File.ReadAllText(Path.Combine(box.Data, "InstalledSuppliersData.xml")));
                 Assert.Contains("<ShowTutorial>true</ShowTutorial>", File.ReadAllText(Path.Combine(box.Home, ".local", "share", "SolriTia", "Settings.xml")));
