@@ -156,10 +156,12 @@ namespace BriteRia
         private void createProjectParameter(string propertyname, ParamType parametertype, ForgeTypeId forgetypeID)
         {
 
-            // New project parameters are bound to the Walls category only.
+            // New project parameters are bound to the Walls, Floors and Roofs categories.
             Category cat = _doc.Settings.Categories.get_Item(BuiltInCategory.OST_Walls);
             CategorySet categories = _commandData.Application.Application.Create.NewCategorySet();
             categories.Insert(cat);
+            categories.Insert(_doc.Settings.Categories.get_Item(BuiltInCategory.OST_Floors));
+            categories.Insert(_doc.Settings.Categories.get_Item(BuiltInCategory.OST_Roofs));
 
             RawCreateProjectParameter(_commandData.Application.Application, propertyname, parametertype,
                                    true, categories, forgetypeID, false);
@@ -1351,7 +1353,7 @@ namespace BriteRia
 
                                         // Every new material gets its own "HorPanel" pattern
                                         // element: lines at 0 for h and at 90 degrees for w.
-                                        FillPattern newpattern = new FillPattern("HorPanel", FillPatternTarget.Model, FillPatternHostOrientation.ToView);
+                                        FillPattern newpattern = new FillPattern("HorPanel " + newmaterialname, FillPatternTarget.Model, FillPatternHostOrientation.ToView);
                                         List<FillGrid> fillGridList = new List<FillGrid>();
 
                                         if (unitFactor != 0)
@@ -1397,7 +1399,8 @@ namespace BriteRia
                         foreach (KeyValuePair<string, PropertyValueInfo> pvi in e.PropertyValueInfos)
                         {
                             // Project properties that the type lacks become text parameters in the
-                            // Data group. createProjectParameter binds them to the Walls category.
+                            // Data group. createProjectParameter binds them to the Walls, Floors
+                            // and Roofs categories.
                             if (pvi.Value.PropertyValueRow.IsProjectProperty && !hasTypeParameter(floortypetomodify, pvi.Value.PropertyName))
                             {
                             
@@ -2174,7 +2177,7 @@ namespace BriteRia
                                                 out crosssectionHValue);
                                         }
 
-                                        FillPattern newpattern = new FillPattern("HorPanel", FillPatternTarget.Model, FillPatternHostOrientation.ToView);
+                                        FillPattern newpattern = new FillPattern("HorPanel " + newmaterialname, FillPatternTarget.Model, FillPatternHostOrientation.ToView);
                                         List<FillGrid> fillGridList = new List<FillGrid>();
 
                                         if (unitFactor != 0)
@@ -2529,7 +2532,7 @@ namespace BriteRia
                                             }
 
 
-                                            FillPattern newpattern = new FillPattern("HorPanel", FillPatternTarget.Model, FillPatternHostOrientation.ToView);
+                                            FillPattern newpattern = new FillPattern("HorPanel " + newmaterialname, FillPatternTarget.Model, FillPatternHostOrientation.ToView);
                                             List<FillGrid> fillGridList = new List<FillGrid>();
 
                                             if (unitFactor != 0)
