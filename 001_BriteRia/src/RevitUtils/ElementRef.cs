@@ -25,7 +25,7 @@ namespace RevitUtils
         /// </summary>
         public bool UpdateId(Document doc)
         {
-            ElementType elemType = CommonUtils.FindElementByName(doc, _typeName, typeof(ElementType)) as ElementType;
+            ElementType elemType = CommonUtils.FindElementByName(doc, _typeName, _type ?? typeof(ElementType)) as ElementType;
             if (elemType != null)
             {
                 _id.SetRevitId(elemType.Id);
