@@ -48,7 +48,7 @@ namespace Autodesk.Revit.DB
 
     public static class LabelUtils
     {
-        public static string GetLabelForBuiltInParameter(ForgeTypeId parameterTypeId) => parameterTypeId?.TypeId.Split(':').Last() ?? "";
+        public static string GetLabelForGroup(ForgeTypeId groupTypeId) => groupTypeId?.TypeId.Split(':').Last() ?? "";
     }
 
     /// <summary>The stand-in's own numbering; only equality matters to the add-in.</summary>

@@ -40,7 +40,7 @@ namespace RevitUtils
 				Name = def.Name;
 
 				ForgeTypeId gId = def.GetGroupTypeId();
-				Group = LabelUtils.GetLabelForBuiltInParameter(gId);
+				Group = LabelUtils.GetLabelForGroup(gId);
 
 				bool? ro = null;
 				bool? uv = null;
