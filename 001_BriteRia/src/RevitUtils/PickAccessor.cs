@@ -27,7 +27,9 @@ namespace RevitUtils
         {
             try
             {
-                return Marshal.ReadInt32(GetElemPicksArrPtr() - 0x10);
+                IntPtr arr = GetElemPicksArrPtr();
+                if (arr != IntPtr.Zero)
+                    return Marshal.ReadInt32(arr - 0x10);
             }
             catch
             {
@@ -43,7 +45,9 @@ namespace RevitUtils
         {
             try
             {
-                return new ElementId((long)Marshal.ReadInt32(GetElemPicksArrPtr() + idx * 32 + 8));
+                IntPtr arr = GetElemPicksArrPtr();
+                if (arr != IntPtr.Zero)
+                    return new ElementId((long)Marshal.ReadInt32(arr + idx * 32 + 8));
             }
             catch
             {
