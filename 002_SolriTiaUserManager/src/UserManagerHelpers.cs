@@ -120,7 +120,7 @@ namespace SolriTia.UserManager
                 var profile = JsonHelpers.Deserialize<UserProfile>(File.ReadAllText(System.IO.Path.Combine(Helpers.GetUserLocalFolderPath(), "profile.json")));
                 // The profile must have a non-empty id and username to count as present.
                 // Credentials are not checked.
-                if (profile != null && !string.IsNullOrEmpty(profile.profile.id) && !string.IsNullOrEmpty(profile.profile.username))
+                if (profile != null && profile.profile != null && !string.IsNullOrEmpty(profile.profile.id) && !string.IsNullOrEmpty(profile.profile.username))
                 { 
                     return true;
                 }

@@ -43,6 +43,8 @@ namespace Services.Tests
             });
             WithUserFile("profile.json", "{\"profile\":{\"id\":\"u-1\",\"username\":\"\"}}", () =>
                 Assert.False(new ClientLogInController().checkUserProfile()));
+            WithUserFile("profile.json", "{}", () =>
+                Assert.False(new ClientLogInController().checkUserProfile()));
             WithUserFile("profile.json", null, () =>
             {
                 Assert.False(new ClientLogInController().checkUserProfile());
