@@ -11,9 +11,9 @@ namespace SolriTia.UserManager
         {
             // The result of this call is discarded, so text is not trimmed.
             text.Trim().ToCharArray();
-            byte[] nativeBytes = Encoding.Unicode.GetBytes(text);
-            // The UTF-16 bytes are decoded as UTF-8. For ASCII text each character leaves a
-            // trailing zero byte, which is stripped here, e.g. "A" becomes 41 00 and then "A".
+            byte[] nativeBytes = Encoding.UTF8.GetBytes(text);
+            // The UTF-8 bytes are decoded as UTF-8. Any null characters in the text
+            // are stripped here, e.g. "A\0" becomes "A".
             return Regex.Replace(new string(Encoding.UTF8.GetChars(nativeBytes)), @"\0", "");
         }
 
