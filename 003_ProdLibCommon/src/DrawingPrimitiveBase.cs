@@ -164,9 +164,8 @@ public class DrawingPrimitiveBase
 	}
 
 	/// <summary>
-	/// Cuts one line against cutArea, where every element must be a DrawingLine or the foreach cast
-	/// throws. The polygon is built from each segment's start and end in sequence, so shared
-	/// corners appear twice.
+	/// Cuts one line against the DrawingLine elements of cutArea. The polygon is built from each
+	/// segment's start and end in sequence, so shared corners appear twice.
 	/// </summary>
 	public List<DrawingPrimitiveBase> lineSplit(List<DrawingPrimitiveBase> cutArea, DrawingLine lineToCut)
 	{
@@ -177,7 +176,7 @@ public class DrawingPrimitiveBase
 		List<Point2D> list4 = new List<Point2D>();
 		// The polygon wraps list3, which is filled by the loop below. It is read only after that.
 		clsPolygon2D item2 = new clsPolygon2D(list3);
-		foreach (DrawingLine item3 in cutArea)
+		foreach (DrawingLine item3 in cutArea.OfType<DrawingLine>())
 		{
 			list2.Add(new clsLine2D(item3.StartPoint, item3.EndPoint));
 			list3.Add(item3.StartPoint);
@@ -191,25 +190,29 @@ public class DrawingPrimitiveBase
 				list4.Add(intersectionWith);
 			}
 		}
-		// For each adjacent pair of intersections, pieces are kept only if both ends are outside.
-		// Pairs are taken in boundary order, not sorted along the line.
+		// Pieces are kept only if both ends of the line are outside. The intersections are sorted
+		// along the line, and each piece between them is kept when its midpoint lies outside.
 		if (list4.Count > 1)
 		{
-			for (int j = 0; j < list4.Count - 1; j++)
+			list4 = list4.OrderBy(x => new Vector2D(lineToCut.StartPoint, x).Length()).ToList();
+			for (int j = 0; j < list4.Count + 1; j++)
 			{
 				if (!IsPointInPolygon(item2, lineToCut.StartPoint) && !IsPointInPolygon(item2, lineToCut.EndPoint))
 				{
-					if (new Vector2D(lineToCut.StartPoint, list4[j]).Length() > new Vector2D(lineToCut.StartPoint, list4[j + 1]).Length())
+					Point2D pieceStart = (j == 0) ? lineToCut.StartPoint : list4[j - 1];
+					Point2D pieceEnd = (j == list4.Count) ? lineToCut.EndPoint : list4[j];
+					if (!IsPointInPolygon(item2, new DrawingLine(pieceStart, pieceEnd).middlePoint()))
 					{
-						list.Add(new DrawingLine(lineToCut.StartPoint, list4[j + 1]));
-						list.Add(new DrawingLine(list4[j], lineToCut.EndPoint));
-					}
-					else
-					{
-						list.Add(new DrawingLine(lineToCut.StartPoint, list4[j]));
-						list.Add(new DrawingLine(list4[j + 1], lineToCut.EndPoint));
+						list.Add(new DrawingLine(pieceStart, pieceEnd));
 					}
 				}
+			}
+		}
+		else if (list4.Count == 0)
+		{
+			if (!IsPointInPolygon(item2, lineToCut.StartPoint) && !IsPointInPolygon(item2, lineToCut.EndPoint))
+			{
+				list.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
 			}
 		}
 		else if (!IsPointInPolygon(item2, lineToCut.StartPoint) && IsPointInPolygon(item2, lineToCut.EndPoint))
