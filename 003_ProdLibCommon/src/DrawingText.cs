@@ -186,7 +186,7 @@ public class DrawingText : DrawingPrimitiveBase
 			y = num3 + num2 / dScaleFactor;
 		}
 		// Only min x is shifted by the rotation. max x and y ignore RotationAngle (in degrees).
-		x += num * RotateAroundWidthFactor * System.Math.Abs(System.Math.Sin(RotationAngle * System.Math.PI / 180.0));
+		x += num / dScaleFactor * RotateAroundWidthFactor * System.Math.Abs(System.Math.Sin(RotationAngle * System.Math.PI / 180.0));
 		return new clsBoundingBox2D
 		{
 			MinCorner = new Point2D(x, y),
