@@ -65,9 +65,9 @@ namespace ProdLib_Common
             // below fills the list afterwards.
             clsPolygon2D cutAreaPoly = new clsPolygon2D(Points);
 
-            // Each outline entry adds both of its endpoints, so shared corners appear twice in the
+            // Each outline line adds both of its endpoints, so shared corners appear twice in the
             // polygon point list.
-            foreach (DrawingLine drawingLine in cutArea)
+            foreach (DrawingLine drawingLine in cutArea.OfType<DrawingLine>())
             {
                 cutLines.Add(new clsLine2D(drawingLine.StartPoint, drawingLine.EndPoint));
                 Points.Add(drawingLine.StartPoint);
@@ -88,24 +88,30 @@ namespace ProdLib_Common
             // The pieces are only added when both ends of the line lie outside the outline.
             if(foundedPoints.Count>1)
             {
-                for(int i = 0;i < foundedPoints.Count - 1;i++)
+                // Sorting crossings by distance from the start puts them in order along the line,
+                // so consecutive points bound consecutive pieces.
+                foundedPoints = foundedPoints.OrderBy(x => new Vector2D(lineToCut.StartPoint, x).Length()).ToList();
+                for(int i = 0;i < foundedPoints.Count + 1;i++)
                 {
                     if(!IsPointInPolygon(cutAreaPoly, lineToCut.StartPoint) && !IsPointInPolygon(cutAreaPoly, lineToCut.EndPoint))
                     {
-                        // Compares distances from the start so the nearer crossing closes the
-                        // first piece and the farther one opens the last piece.
-                        if(new Vector2D(lineToCut.StartPoint, foundedPoints[i]).Length()> new Vector2D(lineToCut.StartPoint, foundedPoints[i + 1]).Length())
+                        // Each piece lies wholly on one side of the outline, so its midpoint
+                        // decides whether it is kept.
+                        Point2D pieceStart = (i == 0) ? lineToCut.StartPoint : foundedPoints[i - 1];
+                        Point2D pieceEnd = (i == foundedPoints.Count) ? lineToCut.EndPoint : foundedPoints[i];
+                        if (!IsPointInPolygon(cutAreaPoly, new DrawingLine(pieceStart, pieceEnd).middlePoint()))
                         {
-                            result.Add(new DrawingLine(lineToCut.StartPoint, foundedPoints[i+1]));
-                            result.Add(new DrawingLine(foundedPoints[i], lineToCut.EndPoint));
-
-                        }
-                        else
-                        {
-                            result.Add(new DrawingLine(lineToCut.StartPoint, foundedPoints[i]));
-                            result.Add(new DrawingLine(foundedPoints[i+1], lineToCut.EndPoint));
+                            result.Add(new DrawingLine(pieceStart, pieceEnd));
                         }
                     }
+                }
+            }
+            else if (foundedPoints.Count == 0)
+            {
+                // With no crossing the line is kept whole only when it lies outside the outline.
+                if (!IsPointInPolygon(cutAreaPoly, lineToCut.StartPoint) && !IsPointInPolygon(cutAreaPoly, lineToCut.EndPoint))
+                {
+                    result.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
                 }
             }
             else if (!IsPointInPolygon(cutAreaPoly, lineToCut.StartPoint) && IsPointInPolygon(cutAreaPoly, lineToCut.EndPoint))
@@ -300,7 +306,7 @@ namespace ProdLib_Common
                                 // on it if it is below end or above start.
                                 if (angleOfStart>angleOfEnd)
                                 {
-                                    if ((arcRadiusVector.AngleTo(firstIntersectionsVector) < angleOfEnd) && arcRadiusVector.AngleTo(firstIntersectionsVector)+2*Math.PI>angleOfStart)
+                                    if ((arcRadiusVector.AngleTo(firstIntersectionsVector) < angleOfEnd) && arcRadiusVector.AngleTo(firstIntersectionsVector)+2*Math.PI>angleOfStart && IsOnSegmentBounds(intersection1, line.StartPoint, line.EndPoint))
                                     {
                                         trueIntersection = intersection1;
                                     }
@@ -314,7 +320,7 @@ namespace ProdLib_Common
                                     // Without wrapping, a point is on the arc when its angle lies
                                     // strictly between start and end. Otherwise the second
                                     // crossing is taken.
-                                    if ((arcRadiusVector.AngleTo(firstIntersectionsVector) > angleOfStart) && arcRadiusVector.AngleTo(firstIntersectionsVector) < angleOfEnd)
+                                    if ((arcRadiusVector.AngleTo(firstIntersectionsVector) > angleOfStart) && arcRadiusVector.AngleTo(firstIntersectionsVector) < angleOfEnd && IsOnSegmentBounds(intersection1, line.StartPoint, line.EndPoint))
                                     {
                                         trueIntersection = intersection1;
                                     }
@@ -322,6 +328,12 @@ namespace ProdLib_Common
                                     {
                                         trueIntersection = intersection2;
                                     }
+                                }
+
+                                // Only a crossing that lies on the outline edge itself cuts the arc.
+                                if (!IsOnSegmentBounds(trueIntersection, line.StartPoint, line.EndPoint))
+                                {
+                                    continue;
                                 }
 
                                 // Start inside and end outside: keep the arc from the crossing to
@@ -426,6 +438,16 @@ namespace ProdLib_Common
 
                 return 2;
             }
+        }
+
+
+        /// <summary>
+        /// True when a point already known to lie on the line through a and b also lies within
+        /// the segment from a to b.
+        /// </summary>
+        private bool IsOnSegmentBounds(Point2D p, Point2D a, Point2D b)
+        {
+            return p.x >= Math.Min(a.x, b.x) && p.x <= Math.Max(a.x, b.x) && p.y >= Math.Min(a.y, b.y) && p.y <= Math.Max(a.y, b.y);
         }
 
 
@@ -813,25 +835,16 @@ namespace ProdLib_Common
                     {
                         var primitiveConverted = (DrawingCircle)primitive;
                         List<IntPoint> subPath = new List<IntPoint>();
-                        // Circle points go to the joined path in open mode, and to their own path
-                        // in closed mode. The branch order is the reverse of the line case above.
+                        // Circle points go to their own path in both open and closed mode.
                         foreach (Point2D point in primitiveConverted.ToPoints(-1))
                         {
-                            if (isclosed) 
-                            { 
-                                subPath.Add(point.ToIntPoint());
-                            } else
-                            {
-                                subjectpath.Add(point.ToIntPoint());
-                            }
-                            
+                            subPath.Add(point.ToIntPoint());
                         }
                         subjectPath.Add(subPath);
                     }
                 }
 
-                // The joined path is only added in closed mode. In open mode, circle points
-                // collected into it are never used.
+                // The joined path is only added in closed mode. In open mode it stays empty.
                 if (isclosed)
                 {
                     subjectPath.Add(subjectpath);
@@ -955,15 +968,7 @@ namespace ProdLib_Common
                         List<IntPoint> subPath = new List<IntPoint>();
                         foreach (Point2D point in primitiveConverted.ToPoints(-1))
                         {
-                            if (isclosed)
-                            {
-                                subPath.Add(point.ToIntPoint());
-                            }
-                            else
-                            {
-                                subjectpath.Add(point.ToIntPoint());
-                            }
-
+                            subPath.Add(point.ToIntPoint());
                         }
                         subjectPath.Add(subPath);
                     }
