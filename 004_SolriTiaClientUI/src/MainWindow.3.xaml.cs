@@ -206,7 +206,7 @@ namespace SolriTia.ClientUI
                     break;
                 case ActionInformation.Actions.ResizeUI:
 
-                    Size size = new Size(Border_WindowBackground.ActualWidth, Border_WindowBackground.ActualWidth);
+                    Size size = new Size(Border_WindowBackground.ActualWidth, Border_WindowBackground.ActualHeight);
                     Border_WindowBackground.Measure(size);
                     Border_WindowBackground.Arrange(new Rect(new System.Windows.Point(), size));
                     Border_WindowBackground.UpdateLayout();
@@ -335,7 +335,7 @@ namespace SolriTia.ClientUI
                             {
                                 ElreRia.SupplierDataset.ItemsRow itemCadClean3D = curSupWindow._supplierdataset.Items.FindByGUID(curSupWindow.SelectedItemGUID);
 
-                                if (!itemCadClean3D.IsCADPlatformsNull() && (itemCadClean3D.CADPlatforms & (int)CADSoftware.Default) == 0)      // hide 3D when component does not offer it for cad default
+                                if (itemCadClean3D != null && !itemCadClean3D.IsCADPlatformsNull() && (itemCadClean3D.CADPlatforms & (int)CADSoftware.Default) == 0)      // hide 3D when component does not offer it for cad default
                                     results.RemoveAll(x => x.AlternativeCategory == Alternative.AlternativeCategories.ThreeD);
                             }
 
