@@ -402,7 +402,7 @@ namespace SolriTia.ClientUI
                                                 "' is defined more than once");
                             }
 
-                            propertyValueInfos.Add(propertyValueInfo.PropertyName, propertyValueInfo);
+                            propertyValueInfos[propertyValueInfo.PropertyName] = propertyValueInfo;
                         }
                     }
                 }
@@ -561,8 +561,9 @@ namespace SolriTia.ClientUI
                 if (alternative != null)
                 {
                     string dxffilepath = "";
-                    // DWG files are copied to temp. Local files are used where they lie. All other
-                    // alternatives are generated as a new DXF from the property values.
+                    // DWG files are copied to temp. Local files are used where they lie, unless a
+                    // label must be stamped into a local DXF, which is then copied to temp. All
+                    // other alternatives are generated as a new DXF from the property values.
                     if (alternative.AlternativeType == ElreRia.Alternative.AlternativeTypes.LocalDynamicDWG ||
                         alternative.AlternativeType == Alternative.AlternativeTypes.DWG)
                     {
@@ -586,6 +587,24 @@ namespace SolriTia.ClientUI
                              ElreRia.Alternative.AlternativeTypes.LocalFile)
                     {
                         dxffilepath = alternative.FilePath;
+                        if (Path.GetExtension(dxffilepath).EndsWith("dxf") && !string.IsNullOrEmpty(alternative.TextInDXF))
+                        {
+                            string localfilepath = dxffilepath;
+                            dxffilepath =
+                                ProdLib_Common.FileHelpers.PathCombine(Helpers.GetSolriTiaTempFolder(), System.IO.Path.GetFileName(localfilepath));
+                            try
+                            {
+                                if (System.IO.File.Exists(dxffilepath))
+                                {
+                                    System.IO.File.Delete(dxffilepath);
+                                }
+                                System.IO.File.Copy(localfilepath, dxffilepath);
+                            }
+                            catch
+                            {
+
+                            }
+                        }
                     }
                     else
                     {
@@ -860,7 +879,7 @@ namespace SolriTia.ClientUI
             if (textInDXF.Contains("<%parent_category_name%>"))
             {
                 var item = supplierdataset.Items.FindByGUID(itemguid);
-                if (!item.IsParentCategoryGUIDNull())
+                if (item != null && !item.IsParentCategoryGUIDNull())
                 {
                     var category = supplierdataset.Categories.FindByGUID(item.ParentCategoryGUID);
                     string parentCategoryName = "";
