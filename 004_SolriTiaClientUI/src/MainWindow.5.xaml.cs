@@ -264,7 +264,7 @@ namespace SolriTia.ClientUI {
                 // If nothing was marked as an update, non-legend executables are relabelled
                 // "Update" first. Failing that, every Insert alternative is relabelled.
                 if (!hasupdatealtenrative) {
-                    foreach (var a in alternatives) {
+                    foreach (var a in newalternatives) {
                         if (a.AlternativeFunctionality == Alternative.AlternativeFunctionalities.Insert && a.AlternativeType == Alternative.AlternativeTypes.Windows_Exe && !a.Text.ToLower().Contains("legend")) {
                             a.FunctionalityText = "Update";
                             hasupdatealtenrative = true;
