@@ -462,7 +462,7 @@ namespace SolriTia.ClientUI
                                 {
                                     if (group.ItemsRows.FirstOrDefault(r => r.GUID == itemInfo.SelectedItemGUID) == null)
                                     {
-                                        break;
+                                        continue;
                                     }
                                     selectedGridItemGUID = itemInfo.SelectedItemGUID;
                                     break;
@@ -542,7 +542,7 @@ namespace SolriTia.ClientUI
                                         itemName = WebUtility.HtmlEncode(itemName);
 
                                         htmlItemGrid += "\n<div id='prodlib_item_" + griditemrow.GUID + "' class='prodlib_card' data-description='" + itemDescription + "' data-name='" + itemName + "'>";
-                                        htmlItemGrid += "<div class='gridItem' id='" + griditemrow.GUID + "' class='prodlib_itemdescription " + selectedClass + "' style='padding:10px;'>";
+                                        htmlItemGrid += "<div class='gridItem prodlib_itemdescription " + selectedClass + "' id='" + griditemrow.GUID + "' style='padding:10px;'>";
                                         htmlItemGrid += "\n<img id='prodlib_img_" + griditemrow.GUID + "' src='" + imagePath + "' alt='pic' class='prodlib_productimagestyle' border=1 >";
                                         htmlItemGrid += "\n<h3>" + itemName + "</h3>";
                                         htmlItemGrid += "\n</div>";
