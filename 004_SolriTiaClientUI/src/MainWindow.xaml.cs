@@ -581,7 +581,7 @@ namespace SolriTia.ClientUI
           }
         }
       }
-      else return "";
+      else if (!UseCentralizedDataStorage) return "";
 
       // If using centralized data storage, look into that folder
       if (UseCentralizedDataStorage)
