@@ -57,8 +57,8 @@ namespace SolriTia.ClientUI
         private string partialPageDefinition = null;
         /// <summary>
         /// Kept apart from supplierGUID. setSupplierGUID and SupplierScope change only
-        /// supplierGUID, while getSelectedItemGUID and the attachment lookups in getSupplierItem2
-        /// and getSupplierCategory2 read this field.
+        /// supplierGUID, while the attachment lookups in getSupplierItem2 and getSupplierCategory2
+        /// read this field.
         /// </summary>
         private string _supplierGUID = null;
         public bool alternativesReady = false;
@@ -88,6 +88,7 @@ namespace SolriTia.ClientUI
         /// GetModifiedPropertyValues and getAlternativeImage read whatever it holds at that moment.
         /// </summary>
         public List<List<PropertyValueInfo>> _propertyValuesWithInfos;
+        private readonly object _alternativesLock = new object();
 
         public bool isNewUI()
         {
@@ -148,7 +149,7 @@ namespace SolriTia.ClientUI
         {
             using(new SupplierScope(this, supplierGUID_))
             { 
-                var supplierwindow = MainWindow.GetSupplierWindow(this._supplierGUID);
+                var supplierwindow = MainWindow.GetSupplierWindow(this.supplierGUID);
                 if (supplierwindow != null) return supplierwindow.SelectedItemGUID;
             }
 
@@ -173,7 +174,7 @@ namespace SolriTia.ClientUI
             {
                 foreach (var item in ilist)
                 {
-                    tasks.Add(Task.Run(() => { alternatives.AddRange(CreateAlternatives(this.supplierGUID, item.GUID, false, false)); }));
+                    tasks.Add(Task.Run(() => { lock (_alternativesLock) { alternatives.AddRange(CreateAlternatives(this.supplierGUID, item.GUID, false, false)); } }));
                 }
             }
 
@@ -193,7 +194,7 @@ namespace SolriTia.ClientUI
                 var sList = SplitList<SupplierDataset.ItemsRow>(itemList.ToList(), Convert.ToInt32(itemList.ToList().Count / 4));
                 foreach (var itemlist in sList)
                 {
-                    tasks.Add(Task.Run(() => { foreach (var item in itemlist) { ats.AddRange(CreateAlternatives(supplierGUID, item.GUID, false, false)); } }));
+                    tasks.Add(Task.Run(() => { foreach (var item in itemlist) { lock (_alternativesLock) { ats.AddRange(CreateAlternatives(supplierGUID, item.GUID, false, false)); } } }));
                 }
                 await Task.WhenAll(tasks);
             }
@@ -1183,7 +1184,7 @@ namespace SolriTia.ClientUI
                 ParentCategoryGUID = c.IsParentCategoryGUIDNull() ? "" : c.ParentCategoryGUID,
                 Index = c.Index,
                 CADPlatforms = c.CADPlatforms,
-                ExcludeFromWebView = c.IsExcludeFromNewUINull() ? false : c.ExcludeFromWebView,
+                ExcludeFromWebView = c.IsExcludeFromWebViewNull() ? false : c.ExcludeFromWebView,
                 DisplaySubItemsAsPage = c.IsDisplaySubItemsAsPageNull() ? false : c.DisplaySubItemsAsPage,
                 HtmlFileGUID = c.IsHTMLFileGUIDNull() ? "" : c.HTMLFileGUID,
                 IsDivider = c.IsDivider
@@ -1211,7 +1212,7 @@ namespace SolriTia.ClientUI
                 MinValue = pv.IsMinValueNull() ? "" : pv.MinValue,
                 MaxValue = pv.IsMaxValueNull() ? "" : pv.MaxValue,
                 AttachmentFilenamePattern = pv.IsAttachmentFilenamePatternNull() ? "" : pv.AttachmentFilenamePattern,
-                BelongsToTableView = pv.IsIsAttachmentFilterNull() ? false : pv.BelongsToTableView,
+                BelongsToTableView = pv.IsBelongsToTableViewNull() ? false : pv.BelongsToTableView,
                 PropertyName = p.IsNameNull() ? "" : p.Name,
                 ToolTip = pv.IsToolTipNull() ? "" : pv.ToolTip,
                 IsAttachmentFilter = pv.IsIsAttachmentFilterNull() ? false : pv.IsAttachmentFilter
