@@ -354,7 +354,7 @@ namespace SolriTia.ClientUI
                     // Only the first build-up component is compared. A matching component with a
                     // different structural type further down the list is not considered.
                     Alternative satalt = alternatives.FirstOrDefault(x => x.AlternativeType == Alternative.AlternativeTypes.Component && x.SupplierGUID == ElreRia.SystemExtension.BuildUpSupplierGUID);
-                    if (satalt != null && satalt.StructuralType == alt.StructuralType)
+                    if (satalt == null || satalt.StructuralType != alt.StructuralType)
                         return true;
                 }
                 return false;
