@@ -91,15 +91,14 @@ namespace ElreRia
         public int Compare(SupplierDataset.ItemsRow x, SupplierDataset.ItemsRow y)
         {
             // A null row compares equal to anything. Rows with a null Index sort before rows that
-            // have an index, but two null-index rows still return -1, so the ordering is not
-            // consistent among them.
+            // have an index, and two null-index rows compare equal.
             if (x == null || y == null)
             {
                 return 0;
             }
             if (x.IsIndexNull())
             {
-                return -1;
+                return y.IsIndexNull() ? 0 : -1;
             }
             else if (y.IsIndexNull())
             {
