@@ -218,8 +218,7 @@ namespace ElreRia
         /// <summary>
         /// Resolves index, quantity, material and unit name for each sub-item, applying overrides
         /// set on parentguid. Null index, quantity and name are written back as "" on the rows. A
-        /// sub-item whose ItemGUID is not in Items makes the name step throw, because the null
-        /// check above only covers the material.
+        /// sub-item whose ItemGUID is not in Items gets an empty name and unit name.
         /// </summary>
         public static Dictionary<string, SubItemValues> GetSubItemsFinalValues(SupplierDataset supplierdataset, SolriTiaDataset solritiadataset, List<SupplierDataset.SubItemsRow> subitemrows, string parentguid)
         {
@@ -260,12 +259,12 @@ namespace ElreRia
                         materialguid = overriderow.OverriddenMaterialGUID;
                     }
                 }
-                if (itemrow.IsNameNull())
+                if (itemrow != null && itemrow.IsNameNull())
                 {
                     itemrow.Name = "";
                 }
                 string unitname = "";
-                if (!itemrow.IsUnitGUIDNull() && itemrow.UnitGUID != "")
+                if (itemrow != null && !itemrow.IsUnitGUIDNull() && itemrow.UnitGUID != "")
                 {
                     SolriTiaDataset.UnitsRow unitrow = solritiadataset.Units.FindByGUID(itemrow.UnitGUID);
                     if (unitrow != null)
@@ -274,7 +273,7 @@ namespace ElreRia
                     }
                 }
                 // Dictionary.Add throws when the same sub-item row appears twice in the list.
-                values.Add(row.GUID, new SubItemValues(itemrow.Name, index, quantity, materialguid, unitname));
+                values.Add(row.GUID, new SubItemValues(itemrow != null ? itemrow.Name : "", index, quantity, materialguid, unitname));
             }
             return values;
         }

@@ -102,6 +102,20 @@ namespace ElreRia.Tests
             Assert.Equal(0.001, back.PropertyValueInfos["Width"].UnitFactor, 10);
             Assert.Equal(2, back.PropertyValueInfos["Code"].PropertyValueRow.UIEditingMode);
         }
+
+        [Fact]
+        public void SubItemValues_KeepTheirQuantityWhenTheItemIsGone()
+        {
+            SupplierDataset ds = DataFolder.Supplier();
+            SupplierDataset.SubItemsRow orphan = ds.SubItems.NewSubItemsRow();
+            orphan.GUID = "SUB_ORPHAN";
+            orphan.ItemGUID = "NO_SUCH_ITEM";
+            orphan.Quantity = "2";
+
+            SubItemValues values = Helpers.GetSubItemsFinalValues(ds, DataFolder.SolriTia(), new List<SupplierDataset.SubItemsRow> { orphan }, "ITEM1")["SUB_ORPHAN"];
+            Assert.Equal("", values.Name);
+            Assert.Equal("2", values.Quantity);
+        }
     }
 
     public class AttachmentTests : UsesDataFolder
