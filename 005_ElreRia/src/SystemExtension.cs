@@ -246,7 +246,7 @@ namespace ElreRia
         public override List<Alternative> MergeAlternatives(List<Alternative> alternatives, List<Alternative> addAlternatives)
         {
             Init();
-            return _object?.MergeAlternatives(alternatives, addAlternatives);
+            return _object != null ? _object.MergeAlternatives(alternatives, addAlternatives) : base.MergeAlternatives(alternatives, addAlternatives);
         }
         
         // Privates
