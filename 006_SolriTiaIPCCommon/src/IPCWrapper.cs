@@ -392,10 +392,12 @@ namespace SolriTia.IPCCommon
                                 {
                                     args2[ii] = Convert(args[ii], param[ii].ParameterType);
                                     // The call is made only if every converted argument has
-                                    // exactly the parameter type; a null argument makes GetType
-                                    // throw here, and a derived or interface-typed argument blocks
+                                    // exactly the parameter type, or is null for a parameter that
+                                    // accepts null; a derived or interface-typed argument blocks
                                     // the call.
-                                    if (param[ii].ParameterType != args2[ii].GetType())
+                                    if (args2[ii] == null
+                                        ? (param[ii].ParameterType.IsValueType && Nullable.GetUnderlyingType(param[ii].ParameterType) == null)
+                                        : param[ii].ParameterType != args2[ii].GetType())
                                         canInvoke = false;
                                 }
 

@@ -43,6 +43,7 @@ namespace Services.Tests
             {
                 IPCResponse answer = caller.Send(new IPCCall("ServedWindow", "Greet", new IPCValues().Push("Ann").Push(true)), true);
                 Assert.Equal("Good day Ann", answer.Value.AsString());
+                Assert.Equal("Hello ", caller.Send(new IPCCall("ServedWindow", "Greet", new IPCValues().Push(null).Push(false)), true).Value.AsString());
                 caller.Send(new IPCCall("ServedWindow", "Title", new IPCValue("Library")), false);
                 Assert.Equal("Library", caller.Send(new IPCCall("ServedWindow", "Title"), true).Value.AsString());
                 var error = Assert.Throws<Exception>(() => caller.Send(new IPCCall("ServedWindow", "Missing"), true));
