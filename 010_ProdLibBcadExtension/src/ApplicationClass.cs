@@ -137,7 +137,12 @@ namespace ProdLib_BcadExtension
                     this.InsertRfa(e);
                     break;
                 case ".dll":
-                    LaunchItemExtension(e); // We have an extension dll, invoke via reflection if possible.
+                    string extensionResult = LaunchItemExtension(e); // We have an extension dll, invoke via reflection if possible.
+                    if (!String.IsNullOrEmpty(extensionResult) && extensionResult.StartsWith("Error "))
+                    {
+                        ShowMessage(extensionResult, true);
+                        return;
+                    }
                     break;
                 default:
                     // Any extension that is not .rfa or .dll, including .dxf, goes through the
@@ -587,9 +592,8 @@ namespace ProdLib_BcadExtension
         [CommandMethod("PRODLIB_MAIN", "PRODLIB_SHOW_HIDE_PRODLIB", CommandFlags.Session)]
         public void PRODLIB_SHOW_HIDE_PRODLIB()
         {
-            // With no palette yet, the argument is !true, so the palette is created hidden. Only
-            // the second call makes it visible.
-            CreateDockingPalette(!(_ps != null ? _ps.Visible : true));
+            // With no palette yet, the argument is !false, so the palette is created visible.
+            CreateDockingPalette(!(_ps != null ? _ps.Visible : false));
         }
 
         private void FillSupplierLists()
@@ -881,20 +885,22 @@ namespace ProdLib_BcadExtension
                 // FILEDIA 0 makes _import read the file name from the command line instead of
                 // opening a dialog.
                 Application.SetSystemVariable("FILEDIA", 0);
+                bool queued = false;
                 try
                 {
-                    // SendStringToExecute is queued and runs later, so the finally block may
-                    // restore FILEDIA before _import actually runs.
-                    acDoc.SendStringToExecute($"._import \"{filename}\"\n", true, false, false);
+                    // SendStringToExecute is queued and runs later, so FILEDIA is restored by a
+                    // command queued after _import.
+                    acDoc.SendStringToExecute($"._import \"{filename}\"\n" + (filedia != 0 ? $"FILEDIA\n{filedia}\n" : ""), true, false, false);
+                    queued = true;
                 }
                 catch (System.Exception)
                 {
                 }
                 finally
                 {
-                    // FILEDIA is written back only when its old value was non-zero, since a zero
-                    // value is already in place.
-                    if (filedia != 0)
+                    // FILEDIA is written back here only when queuing failed and its old value was
+                    // non-zero, since a zero value is already in place.
+                    if (filedia != 0 && !queued)
                         Application.SetSystemVariable("FILEDIA", filedia);
                 }
             }
