@@ -142,7 +142,8 @@ namespace MelsaZa
                 img.Source = item.ImageBitmap;
                 // A single failed image download marks the whole panel offline, which also stops
                 // ImageBitmap from starting further downloads.
-                item.ImageBitmap.DownloadFailed += _picture_DownloadFailed;
+                if (item.ImageBitmap != null)
+                    item.ImageBitmap.DownloadFailed += _picture_DownloadFailed;
                 img.ToolTip = item.Name;
                 brd.Child = img;
                 _wpClassification.Children.Add(brd);
