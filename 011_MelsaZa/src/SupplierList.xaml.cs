@@ -86,7 +86,7 @@ namespace MelsaZa
             if (item != null)
             {
                 // Tag is bound to CommandId, so an item with no command id sends no command.
-                string args = item?.Tag.ToString();
+                string args = item?.Tag?.ToString();
                 if (!String.IsNullOrEmpty(args))
                 {
                     CADCommandCalledEventArgs arg = new CADCommandCalledEventArgs();
