@@ -51,6 +51,7 @@ namespace DaldeVo
             timer.Interval = new TimeSpan(ShowMilliSeconds * 10000);
             timer.Tick += Timer_Tick;
             timer.Start();
+            Closed += (s, a) => timer.Stop();
         }
 
         private void Timer_Tick(object sender, EventArgs e)
