@@ -211,8 +211,23 @@ public static class UIHelpers
     /// <returns></returns>
     public static ImageSource ToImageSource(Icon icon)
     {
-        // The HBITMAP from GetHbitmap is not released here.
-        return Imaging.CreateBitmapSourceFromHBitmap(icon.ToBitmap().GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+        // The HBITMAP from GetHbitmap is released once the image source has been created.
+        using (Bitmap bitmap = icon.ToBitmap())
+        {
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
+        }
     }//ToImageSource
+
+    [DllImport("gdi32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static extern bool DeleteObject(IntPtr hObject);
 
 }
