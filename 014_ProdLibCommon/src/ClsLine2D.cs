@@ -371,9 +371,9 @@ namespace ProdLib_Common
                 }
                 else
                 {
-                    // With neither flag set, the start point is still accepted, because the tests
-                    // are the same as the start-only case.
-                    if (ua >= 0.0 && ua < 1.0 && ub >= 0.0 && ub < 1.0)
+                    // With neither flag set, the open range (0,1) on both segments leaves out a
+                    // touch at either end point.
+                    if (ua > 0.0 && ua < 1.0 && ub > 0.0 && ub < 1.0)
                     {
                         nResult = eResult.eLinesCrossing;
                     }
@@ -480,13 +480,13 @@ namespace ProdLib_Common
                 }
                 else
                 {
-                    // Same as the start-only branch, so the start point still counts when neither
-                    // flag is set.
-                    if (ua >= 0.0 && ua < 1.0)
+                    // Neither flag set: the open range (0,1) on each segment, so no end point
+                    // counts.
+                    if (ua > 0.0 && ua < 1.0)
                     {
                         nResult1 = eResult.eLinesCrossing;
                     }
-                    if (ub >= 0.0 && ub < 1.0)
+                    if (ub > 0.0 && ub < 1.0)
                     {
                         nResult2 = eResult.eLinesCrossing;
                     }
