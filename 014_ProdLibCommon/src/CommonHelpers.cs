@@ -47,10 +47,10 @@ namespace ProdLib_Common
             byte[] bytearray = Convert.FromBase64String(base64string);
             if (bytearray.Length > 0)
             {
-                using (MemoryStream ms = new MemoryStream(bytearray))
+                MemoryStream ms = new MemoryStream(bytearray);
                 {
                     // GDI+ needs the source stream to stay open for the lifetime of an image read
-                    // from a stream, and here the stream is disposed when the using block ends.
+                    // from a stream, so the stream is left open here.
                     Image image = Image.FromStream(ms);
                     return image;
                 }
