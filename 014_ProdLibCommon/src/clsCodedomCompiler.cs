@@ -117,8 +117,14 @@ namespace ProdLib_Common
             provider.Dispose();
             if (results.Errors.HasErrors ) 
             {
-                // Only the first error is reported, even when there are more.
-                return results.Errors[0].ErrorText + ", Line: " + results.Errors[0].Line;
+                foreach (CompilerError err in results.Errors)
+                {
+                    if (!err.IsWarning)
+                    {
+                        // Only the first error is reported, even when there are more.
+                        return err.ErrorText + ", Line: " + err.Line;
+                    }
+                }
             }
             return "";
         }
