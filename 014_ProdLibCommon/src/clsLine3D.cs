@@ -130,7 +130,7 @@ namespace ProdLib_Common
             // Example: unit x and unit y directions give 1*1 - 0 = 1.
             denom = d2121 * d4343 - d4321 * d4321;                                      // Length-squared of segments squared, minus.
             // lines are parallel
-            if (Math.Abs(denom) < double.Epsilon)
+            if (Math.Abs(denom) <= 16.0 * Math.Pow(2.0, -52) * d2121 * d4343)
             {
                 // On an early false return, mua, mub and oLineBetween are left as the caller
                 // passed them.
