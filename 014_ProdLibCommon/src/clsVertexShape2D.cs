@@ -51,6 +51,8 @@ namespace ProdLib_Common
             // have to be cleared first. Otherwise stale cuts would split the segments again.
             foreach (var segment in oPolygonA.Segments) segment.CutPoints.Clear();
             foreach (var segment in oPolygonB.Segments) segment.CutPoints.Clear();
+            foreach (var segment in oPolygonA.Segments) segment.IsCommonSegment = false;
+            foreach (var segment in oPolygonB.Segments) segment.IsCommonSegment = false;
 
             bool bIntersection = false;
             foreach (var segmentA in oPolygonB.Segments)
@@ -159,8 +161,8 @@ namespace ProdLib_Common
                     {
                         // Azonosak
                         CommonSegments.Add(segmentA);
-                        // The flag is left set on the segment objects, so a segment that had no
-                        // cuts stays marked for later calls on the same outline.
+                        // The flag is set on the segment objects and is cleared at the start of
+                        // each call.
                         segmentA.IsCommonSegment = true;
                         segmentB.IsCommonSegment = true;
                     }
@@ -238,6 +240,7 @@ namespace ProdLib_Common
                             oFirstList.Add(segment);
                             NextStartPoint = segment.EndVertex;
                             CommonSegments.RemoveAt(ix);
+                            bFound = true;
                             break;
                         }
                         else if (segment.EndVertex.Point == NextStartPoint.Point)
@@ -245,13 +248,14 @@ namespace ProdLib_Common
                             oFirstList.Add(segment);
                             NextStartPoint = segment.StartVertex;
                             CommonSegments.RemoveAt(ix);
+                            bFound = true;
                             break;
                         }
                     }
                 }
-                // The loop ends only when the walk returns to the start of the first piece. If no
-                // continuation is ever found, this point is never reached and the while loop does
-                // not end.
+                // The loop ends when the walk returns to the start of the first piece. If no
+                // continuation is found, the walk stops with the chains collected so far.
+                if (!bFound) break;
                 if (NextStartPoint.Point == FirstSegment.StartVertex.Point)
                 {
                     // a lánc vége

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using ProdLib_Common;
 using Xunit;
 
@@ -103,6 +104,15 @@ namespace Common.Tests
             var inner = Square(1, 1, 1);
             Assert.Same(inner, Assert.Single(clsVertexShape2D.VertexShapeAandB(inner, Square(0, 0, 4))));
             Assert.Empty(clsVertexShape2D.VertexShapeAandB(Square(0, 0, 1), Square(5, 5, 1)));
+
+            // an outline whose left edge was shared in an earlier call still bounds the next overlap
+            var reused = Square(0, 0, 4);
+            clsVertexShape2D.VertexShapeAandB(reused, Square(-4, 0, 4));
+            var again = Task.Run(() => clsVertexShape2D.VertexShapeAandB(reused, Square(-4, -1, 6)));
+            Assert.True(again.Wait(5000));
+            corners = Assert.Single(again.Result).AsPolygon2D().Points;
+            foreach (var corner in new[] { P(0, 0), P(2, 0), P(2, 4), P(0, 4) })
+                Assert.Contains(corner, corners);
         }
 
         [Fact]
