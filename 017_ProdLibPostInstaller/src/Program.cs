@@ -1459,7 +1459,7 @@ namespace ProdLib_PostInstaller
                 foreach (FileInfo plnfile in plnfiles)
                 {
                     DirectoryInfo parent = plnfile.Directory;
-                    DirectoryInfo prev = null;
+                    DirectoryInfo prev = parent;
                     int ctr = 0;
                     // Walks upward from each .apx file's folder until the install folder is
                     // reached. prev then holds the direct child of the install folder on that
@@ -1551,7 +1551,7 @@ namespace ProdLib_PostInstaller
                 foreach (FileInfo plnfile in plnfiles)
                 {
                     DirectoryInfo parent = plnfile.Directory;
-                    DirectoryInfo prev = null;
+                    DirectoryInfo prev = parent;
                     int ctr = 0;
                     do
                     {

@@ -106,11 +106,11 @@ namespace Programs.Tests
             }
         }
 
-        /// <summary>An ArchiCAD 27 whose Add-Ons folder holds more add-ons than its other folder.</summary>
+        /// <summary>An ArchiCAD 27 whose Add-Ons folder holds more add-ons than its other folder, one of them directly.</summary>
         static string ArchiCAD(Sandbox box)
         {
             string archicad = Path.Combine(box.Root, "ArchiCAD 27");
-            foreach (string addon in new[] { Path.Combine("Add-Ons", "Import", "a.apx"), Path.Combine("Add-Ons", "Export", "b.apx"), Path.Combine("Accessories", "Tools", "c.apx") })
+            foreach (string addon in new[] { Path.Combine("Add-Ons", "Import", "a.apx"), Path.Combine("Add-Ons", "b.apx"), Path.Combine("Accessories", "Tools", "c.apx") })
                 Sandbox.Write(Path.Combine(archicad, addon), "");
             Sandbox.SetKey(Registry.ClassesRoot, @"ArchiCAD-64.pln.27\shell\open\command", (null, "\"" + Path.Combine(archicad, "ARCHICAD.exe") + "\" \"%1\""));
             return archicad;
