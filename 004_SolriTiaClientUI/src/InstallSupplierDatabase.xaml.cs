@@ -149,7 +149,7 @@ namespace SolriTia.ClientUI
                     {
                         installedSuppliersDataset.SafeReadXml(path2, ReadXmlExtension.Mode.InferTypedSchema);
 
-                        InstalledSuppliersDataset.InstalledSuppliersRow instdataset = installedSuppliersDataset.InstalledSuppliers.Where(x => x.SupplierGUID.Equals(SupplierGUID)).FirstOrDefault();
+                        InstalledSuppliersDataset.InstalledSuppliersRow instdataset = installedSuppliersDataset.InstalledSuppliers.Where(x => !x.IsSupplierGUIDNull() && x.SupplierGUID.Equals(SupplierGUID)).FirstOrDefault();
 
                         if (instdataset != null)
                         {

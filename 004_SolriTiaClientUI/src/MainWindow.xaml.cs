@@ -571,7 +571,7 @@ namespace SolriTia.ClientUI
 
         foreach (InstalledSuppliersDataset.InstalledSuppliersRow insr in installedsuppliersdataset.InstalledSuppliers)
         {
-          if (insr.SupplierGUID.Equals(SupplierGUID))
+          if (!insr.IsSupplierGUIDNull() && insr.SupplierGUID.Equals(SupplierGUID))
           {
             // By default the template subfolder is returned. With templatefiles false, the library
             // root is returned instead. Either one counts only if the directory exists.
@@ -591,7 +591,7 @@ namespace SolriTia.ClientUI
 
         foreach (InstalledSuppliersDataset.InstalledSuppliersRow insr in installedsuppliersdataset.InstalledSuppliers)
         {
-          if (insr.SupplierGUID.Equals(SupplierGUID))
+          if (!insr.IsSupplierGUIDNull() && insr.SupplierGUID.Equals(SupplierGUID))
           {
             string pathtest = Path.Combine(insr.CustomLibraryPath, Helpers.MyLibFTemplateFolderName);
             if (templatefiles == false) pathtest = insr.CustomLibraryPath;

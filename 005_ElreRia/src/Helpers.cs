@@ -934,7 +934,7 @@ namespace ElreRia
                 if (File.Exists(installedSuppliersPath))
                 {
                     ReadXmlExtension.SafeReadXml(installedSuppliers, installedSuppliersPath, ReadXmlExtension.Mode.CREATE_CATCH_SILENT);
-                    InstalledSuppliersDataset.InstalledSuppliersRow supplierrow = installedSuppliers.InstalledSuppliers.SingleOrDefault(r => r.SupplierGUID == supplierGUID);
+                    InstalledSuppliersDataset.InstalledSuppliersRow supplierrow = installedSuppliers.InstalledSuppliers.SingleOrDefault(r => !r.IsSupplierGUIDNull() && r.SupplierGUID == supplierGUID);
                     if (supplierrow != null)
                     {
                         return Path.Combine(supplierrow.CustomLibraryPath, "SolriTia.MyLib.Files", "SupplierData.xml");
@@ -986,7 +986,7 @@ namespace ElreRia
                     {
                         return Path.Combine(supplierrow.CustomLibraryPath, "SolriTia.MyLib.Files", "SupplierData.xml");
                     }
-                    if (supplierrow.SupplierGUID.Equals(supplierGUID))
+                    if (!supplierrow.IsSupplierGUIDNull() && supplierrow.SupplierGUID.Equals(supplierGUID))
                     {
                         return Path.Combine(supplierrow.CustomLibraryPath, "SolriTia.MyLib.Files", "SupplierData.xml");
                     }
@@ -1024,7 +1024,7 @@ namespace ElreRia
                         {
                             return Path.Combine(supplierrow.CustomLibraryPath, MyLibFTemplateFolderName, "SupplierData.xml");
                         }
-                        supplierrow = installedSuppliers.InstalledSuppliers.FirstOrDefault(x => x.SupplierGUID.Equals(supplierGUID));
+                        supplierrow = installedSuppliers.InstalledSuppliers.FirstOrDefault(x => !x.IsSupplierGUIDNull() && x.SupplierGUID.Equals(supplierGUID));
                         if (supplierrow != null)
                         {
                             return Path.Combine(supplierrow.CustomLibraryPath, MyLibFTemplateFolderName, "SupplierData.xml");
@@ -1227,13 +1227,13 @@ namespace ElreRia
             InstalledSuppliersDataset.InstalledSuppliersRow supplierrow = localSuppliers.InstalledSuppliers.FirstOrDefault(x => x.GUID.Equals(supplierGUID));
             if (supplierrow == null)
             {
-                supplierrow = localSuppliers.InstalledSuppliers.FirstOrDefault(x => x.SupplierGUID.Equals(supplierGUID));
+                supplierrow = localSuppliers.InstalledSuppliers.FirstOrDefault(x => !x.IsSupplierGUIDNull() && x.SupplierGUID.Equals(supplierGUID));
                 if (supplierrow == null)
                 {
                     supplierrow = suppliers.InstalledSuppliers.FirstOrDefault(x => x.GUID.Equals(supplierGUID));
                     if (supplierrow == null)
                     {
-                        supplierrow = suppliers.InstalledSuppliers.FirstOrDefault(x => x.SupplierGUID.Equals(supplierGUID));
+                        supplierrow = suppliers.InstalledSuppliers.FirstOrDefault(x => !x.IsSupplierGUIDNull() && x.SupplierGUID.Equals(supplierGUID));
                     }
                 }
             }
@@ -1256,10 +1256,10 @@ namespace ElreRia
             InstalledSuppliersDataset suppliers = new InstalledSuppliersDataset();
             ReadXmlExtension.SafeReadXml(localSuppliers, localPath, ReadXmlExtension.Mode.CREATE_CATCH_SILENT);
             ReadXmlExtension.SafeReadXml(suppliers, path, ReadXmlExtension.Mode.CREATE_CATCH_SILENT);
-            InstalledSuppliersDataset.InstalledSuppliersRow supplierrow = localSuppliers.InstalledSuppliers.FirstOrDefault(x => x.SupplierGUID.Equals(supplierGUID));
+            InstalledSuppliersDataset.InstalledSuppliersRow supplierrow = localSuppliers.InstalledSuppliers.FirstOrDefault(x => !x.IsSupplierGUIDNull() && x.SupplierGUID.Equals(supplierGUID));
             if (supplierrow == null)
             {
-                supplierrow = suppliers.InstalledSuppliers.FirstOrDefault(x => x.SupplierGUID.Equals(supplierGUID));
+                supplierrow = suppliers.InstalledSuppliers.FirstOrDefault(x => !x.IsSupplierGUIDNull() && x.SupplierGUID.Equals(supplierGUID));
             }
             if (supplierrow != null)
             {

@@ -1479,7 +1479,7 @@ namespace ProdLib_BcadExtension
                         customDS.SafeReadXml(customProdLibDatasetPath, ReadXmlExtension.Mode.Custom);
                         foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in rows)
                         {
-                            var tempRows = customDS.Suppliers.Cast<ProdLibDataset.SuppliersRow>().Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
+                            var tempRows = customDS.Suppliers.Cast<ProdLibDataset.SuppliersRow>().Where(suppliersrow => !row.IsSupplierGUIDNull() && suppliersrow.GUID == row.SupplierGUID);
                             if (tempRows.Count() > 0)
                             {
                                 var tempSupplierRow = tempRows.First();

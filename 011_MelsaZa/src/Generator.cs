@@ -290,7 +290,7 @@ namespace MelsaZa
                         localSolriTiaDataset.SafeReadXml(customLocalDataPath, ReadXmlExtension.Mode.BestEffort);
                         foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in customInstalledSuppliers)
                         {
-                            EnumerableRowCollection<SolriTiaDataset.SuppliersRow> installedData = localSolriTiaDataset.Suppliers.Cast<SolriTiaDataset.SuppliersRow>().Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
+                            EnumerableRowCollection<SolriTiaDataset.SuppliersRow> installedData = localSolriTiaDataset.Suppliers.Cast<SolriTiaDataset.SuppliersRow>().Where(suppliersrow => !row.IsSupplierGUIDNull() && suppliersrow.GUID == row.SupplierGUID);
                             if (installedData.Count() > 0)
                             {
                                 SolriTiaDataset.SuppliersRow data = installedData.First();

@@ -227,7 +227,7 @@ namespace SolriTia.NodeDotNetHelpers
             List<MyLibData> list = new List<MyLibData>();
             foreach (var row in installeddataset.InstalledSuppliers)
             {
-                SolriTiaDataset.SuppliersRow supplier = prodlibdataset.Suppliers.FindByGUID(row.SupplierGUID);
+                SolriTiaDataset.SuppliersRow supplier = row.IsSupplierGUIDNull() ? null : prodlibdataset.Suppliers.FindByGUID(row.SupplierGUID);
                 if (supplier != null)
                 {
                     MyLibData data = new MyLibData()
@@ -268,7 +268,7 @@ namespace SolriTia.NodeDotNetHelpers
                     //      Go through libraries in installeddataset
                     foreach (var row in installeddataset2.InstalledSuppliers)
                     {
-                        SolriTiaDataset.SuppliersRow supplier = prodlibdataset2.Suppliers.FindByGUID(row.SupplierGUID);
+                        SolriTiaDataset.SuppliersRow supplier = row.IsSupplierGUIDNull() ? null : prodlibdataset2.Suppliers.FindByGUID(row.SupplierGUID);
                         if (supplier != null)
                         {
                             MyLibData data = new MyLibData()

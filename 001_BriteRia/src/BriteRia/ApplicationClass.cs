@@ -475,7 +475,7 @@ namespace BriteRia
                     foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in suppliers)
                     {
                         EnumerableRowCollection<SolriTiaDataset.SuppliersRow> supliersrows = customSuppliers.Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
-                           .Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
+                           .Where(suppliersrow => !row.IsSupplierGUIDNull() && suppliersrow.GUID == row.SupplierGUID);
                         if (supliersrows.Count() > 0)
                         {
                             SolriTiaDataset.SuppliersRow foundsuppliersrow = supliersrows.First();
@@ -529,7 +529,7 @@ namespace BriteRia
                                 foreach (InstalledSuppliersDataset.InstalledSuppliersRow row in suppliers)
                                 {
                                     EnumerableRowCollection<SolriTiaDataset.SuppliersRow> supliersrows = centCustomSuppliers.Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
-                                        .Where(suppliersrow => suppliersrow.GUID == row.SupplierGUID);
+                                        .Where(suppliersrow => !row.IsSupplierGUIDNull() && suppliersrow.GUID == row.SupplierGUID);
                                     if (supliersrows.Count() > 0)
                                     {
                                         SolriTiaDataset.SuppliersRow foundsuppliersrow = supliersrows.First();
