@@ -4,7 +4,7 @@ using System.Linq;
 using ProdLib_Common;
 using Xunit;
 
-// What the catalogue lists for a .dmd attachment (004 MainWindow.8 DetermineDMDAlternatives):
+// What the catalogue lists for a .dmd attachment (MainWindow.Attachments DetermineDMDAlternatives):
 // before FreeCAD has run there are no stored properties, so it regenerates; after, the drawings,
 // their previews and the other exports are told apart.
 public class FreeCADHelperTests

@@ -69,7 +69,7 @@ namespace System.Windows.Controls
     public class TabControl : Control { }
 }
 
-// Added for the BricsCAD plug-in's tests (010): the types that loading MelsaZa.SupplierList names.
+// For the BricsCAD plug-in's tests: the types that loading MelsaZa.SupplierList names.
 namespace System.Windows.Markup
 {
     public interface IStyleConnector
