@@ -276,7 +276,7 @@ namespace SolriTia.ClientUI
 
                         filterAlternativesByRules(curSupWindow, results);
 
-                        // O7820510 Remove 3D alternatives unavailable in context of selected part
+                        // Remove 3D alternatives unavailable in context of selected part
                         if (results.FirstOrDefault(x => x.AlternativeCategory == Alternative.AlternativeCategories.ThreeD) != null)
                         {
                             ElreRia.SupplierDataset.ItemsRow itemCad3D = curSupWindow._supplierdataset.Items.FindByGUID(curSupWindow.SelectedItemGUID);
@@ -330,7 +330,7 @@ namespace SolriTia.ClientUI
 
                             filterAlternativesByRules(curSupWindow, results);
 
-                            // O7820510 Remove 3D alternatives unavailable in context of selected part
+                            // Remove 3D alternatives unavailable in context of selected part
                             if (results.FirstOrDefault(x => x.AlternativeCategory == Alternative.AlternativeCategories.ThreeD) != null)
                             {
                                 ElreRia.SupplierDataset.ItemsRow itemCadClean3D = curSupWindow._supplierdataset.Items.FindByGUID(curSupWindow.SelectedItemGUID);
@@ -555,7 +555,7 @@ namespace SolriTia.ClientUI
                                     break;
                                 case CADSoftware.AutoCAD:
                                     Close();
-                                    OnRestartUI?.Invoke(this, new RestartUIEventArgs() { SupplierName = suppliername });    // #O7984832
+                                    OnRestartUI?.Invoke(this, new RestartUIEventArgs() { SupplierName = suppliername });
                                     break;
                                 default:
                                     Close();
