@@ -38,14 +38,14 @@ namespace SolriTia.ClientUI
     /// <summary>
     /// Four values written together as one JSON object.
     /// </summary>
-    public class d<T1, T2, T3, T4>
+    public class JsonTuple<T1, T2, T3, T4>
     {
         public T1 Item1 { get; set; }
         public T2 Item2 { get; set; }
         public T3 Item3 { get; set; }
         public T4 Item4 { get; set; }
 
-        public d(T1 item1, T2 item2, T3 item3, T4 item4)
+        public JsonTuple(T1 item1, T2 item2, T3 item3, T4 item4)
         {
             Item1 = item1;
             Item2 = item2;

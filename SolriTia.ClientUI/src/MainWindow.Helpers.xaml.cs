@@ -40,7 +40,7 @@ namespace SolriTia.ClientUI
 
         #region Additional Factor In Standard Sorting
 
-        private void dz(Alternative a)
+        private void pushUnsupportedAlternativeBack(Alternative a)
         {
             if (!a.IsAlternativeSupportedBy(this.CadSoftware, this.SoftwareVersion))
             {

@@ -670,11 +670,10 @@ namespace SolriTia.ClientUI
                     // The path, the plain property values and the item ids are written to standard
                     // output as one JSON line. An external host process reads the insert event
                     // from there.
-                    d<string, Dictionary<string, string>, string, string> dd =
-                        new d<string, Dictionary<string, string>, string, string>(dxffilepath, dic, InsertInfo.ItemGUID,
+                    JsonTuple<string, Dictionary<string, string>, string, string> insertEvent =
+                        new JsonTuple<string, Dictionary<string, string>, string, string>(dxffilepath, dic, InsertInfo.ItemGUID,
                             itemGuid);
-                    Process pcurrent = Process.GetCurrentProcess();
-                    Console.WriteLine("external_outputvalue_insertevent=" + JsonHelpers.Serialize(dd));
+                    Console.WriteLine("external_outputvalue_insertevent=" + JsonHelpers.Serialize(insertEvent));
 
                     if (this._onInsertRequested != null)
                     {

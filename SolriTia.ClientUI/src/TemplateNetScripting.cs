@@ -1980,7 +1980,7 @@ namespace SolriTia.ClientUI
         /// Same shift as in CreateAlternatives, but for any host: an unsupported alternative moves
         /// past all supported ones by 100000.
         /// </summary>
-        private void eq(Alternative a)
+        private void pushUnsupportedAlternativeBack(Alternative a)
         {
             if (!IsAlternativeSupportedBy(a, _cadSoftware, _softwareVersion))
             {
