@@ -742,7 +742,7 @@ namespace SolriTia.ClientUI
             {
                 installedsuppliers.SafeReadXml(path, ReadXmlExtension.Mode.ForceSolriTiaCmn);
 
-                var rows = ((IEnumerable)installedsuppliers.InstalledSuppliers).Cast<InstalledSuppliersDataset.InstalledSuppliersRow>().Where(supplier => !supplier.IsSupplierGUIDNull() && supplier.SupplierGUID.Equals(supplierGUID));
+                var rows = installedsuppliers.InstalledSuppliers.Where(supplier => !supplier.IsSupplierGUIDNull() && supplier.SupplierGUID.Equals(supplierGUID));
                 if (rows != null && rows.Any())
                 {
                     string CustomLibraryPath = rows.First().CustomLibraryPath;
