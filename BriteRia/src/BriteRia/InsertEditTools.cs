@@ -2576,9 +2576,8 @@ namespace BriteRia
 
                                             materialtocreateorsettings.SurfaceForegroundPatternId = patternElement.Id;
                                         }
-                                        catch(Exception ex)
+                                        catch(Exception)
                                         {
-                                            string test= ex.Message;
                                         }
                                     }
 
