@@ -29,42 +29,42 @@ public class DrawingLine : DrawingPrimitiveBase
 
 	public override double GetMaxX(double dScaleFactor)
 	{
-		double num = StartPoint.x;
-		if (EndPoint.x > num)
+		double maxX = StartPoint.x;
+		if (EndPoint.x > maxX)
 		{
-			num = EndPoint.x;
+			maxX = EndPoint.x;
 		}
-		return num;
+		return maxX;
 	}
 
 	public override double GetMaxY(double dScaleFactor)
 	{
-		double num = StartPoint.y;
-		if (EndPoint.y > num)
+		double maxY = StartPoint.y;
+		if (EndPoint.y > maxY)
 		{
-			num = EndPoint.y;
+			maxY = EndPoint.y;
 		}
-		return num;
+		return maxY;
 	}
 
 	public override double GetMinX(double dScaleFactor)
 	{
-		double num = StartPoint.x;
-		if (EndPoint.x < num)
+		double minX = StartPoint.x;
+		if (EndPoint.x < minX)
 		{
-			num = EndPoint.x;
+			minX = EndPoint.x;
 		}
-		return num;
+		return minX;
 	}
 
 	public override double GetMinY(double dScaleFactor)
 	{
-		double num = StartPoint.y;
-		if (EndPoint.y < num)
+		double minY = StartPoint.y;
+		if (EndPoint.y < minY)
 		{
-			num = EndPoint.y;
+			minY = EndPoint.y;
 		}
-		return num;
+		return minY;
 	}
 
 	/// <summary>
@@ -72,10 +72,10 @@ public class DrawingLine : DrawingPrimitiveBase
 	/// </summary>
 	public override void Rotate(double angle, Point2D bypoint)
 	{
-		Vector2D vector2D = (StartPoint - bypoint.AsVector2D()).AsVector2D().rotatedBy(angle);
-		StartPoint = vector2D.AsPoint2D() + bypoint;
-		Vector2D vector2D2 = (EndPoint - bypoint.AsVector2D()).AsVector2D().rotatedBy(angle);
-		EndPoint = vector2D2.AsPoint2D() + bypoint;
+		Vector2D rotatedStart = (StartPoint - bypoint.AsVector2D()).AsVector2D().rotatedBy(angle);
+		StartPoint = rotatedStart.AsPoint2D() + bypoint;
+		Vector2D rotatedEnd = (EndPoint - bypoint.AsVector2D()).AsVector2D().rotatedBy(angle);
+		EndPoint = rotatedEnd.AsPoint2D() + bypoint;
 	}
 
 	public override void Translate(Vector2D translation)

@@ -93,15 +93,15 @@ public class DrawingPrimitiveBase
 	/// </summary>
 	public bool GetExtents(out double minX, out double minY, out double maxX, out double maxY)
 	{
-		double minX2 = GetMinX(1.0);
-		double minY2 = GetMinY(1.0);
-		double maxX2 = GetMaxX(1.0);
-		double maxY2 = GetMaxY(1.0);
-		minX = System.Math.Min(minX2, maxX2);
-		maxX = System.Math.Max(minX2, maxX2);
-		minY = System.Math.Min(minY2, maxY2);
-		maxY = System.Math.Max(minY2, maxY2);
-		if (minX2 == 0.0 && maxX2 == 0.0 && minY2 == 0.0 && maxY2 == 0.0)
+		double rawMinX = GetMinX(1.0);
+		double rawMinY = GetMinY(1.0);
+		double rawMaxX = GetMaxX(1.0);
+		double rawMaxY = GetMaxY(1.0);
+		minX = System.Math.Min(rawMinX, rawMaxX);
+		maxX = System.Math.Max(rawMinX, rawMaxX);
+		minY = System.Math.Min(rawMinY, rawMaxY);
+		maxY = System.Math.Max(rawMinY, rawMaxY);
+		if (rawMinX == 0.0 && rawMaxX == 0.0 && rawMinY == 0.0 && rawMaxY == 0.0)
 		{
 			return false;
 		}
@@ -151,14 +151,14 @@ public class DrawingPrimitiveBase
 		bool result = false;
 		// Starts with the closing edge from the last vertex to the first. An empty polygon gives
 		// -1 here, the loop never runs, and the result is false.
-		int index = polygon.Points.Count - 1;
+		int previousIndex = polygon.Points.Count - 1;
 		for (int i = 0; i < polygon.Points.Count; i++)
 		{
-			if (((polygon.Points[i].y < testPoint.y && polygon.Points[index].y >= testPoint.y) || (polygon.Points[index].y < testPoint.y && polygon.Points[i].y >= testPoint.y)) && polygon.Points[i].x + (testPoint.y - polygon.Points[i].y) / (polygon.Points[index].y - polygon.Points[i].y) * (polygon.Points[index].x - polygon.Points[i].x) < testPoint.x)
+			if (((polygon.Points[i].y < testPoint.y && polygon.Points[previousIndex].y >= testPoint.y) || (polygon.Points[previousIndex].y < testPoint.y && polygon.Points[i].y >= testPoint.y)) && polygon.Points[i].x + (testPoint.y - polygon.Points[i].y) / (polygon.Points[previousIndex].y - polygon.Points[i].y) * (polygon.Points[previousIndex].x - polygon.Points[i].x) < testPoint.x)
 			{
 				result = !result;
 			}
-			index = i;
+			previousIndex = i;
 		}
 		return result;
 	}
@@ -169,61 +169,61 @@ public class DrawingPrimitiveBase
 	/// </summary>
 	public List<DrawingPrimitiveBase> lineSplit(List<DrawingPrimitiveBase> cutArea, DrawingLine lineToCut)
 	{
-		List<DrawingPrimitiveBase> list = new List<DrawingPrimitiveBase>();
-		List<clsLine2D> list2 = new List<clsLine2D>();
-		List<Point2D> list3 = new List<Point2D>();
-		clsLine2D item = new clsLine2D(lineToCut.StartPoint, lineToCut.EndPoint);
-		List<Point2D> list4 = new List<Point2D>();
-		// The polygon wraps list3, which is filled by the loop below. It is read only after that.
-		clsPolygon2D item2 = new clsPolygon2D(list3);
-		foreach (DrawingLine item3 in cutArea.OfType<DrawingLine>())
+		List<DrawingPrimitiveBase> result = new List<DrawingPrimitiveBase>();
+		List<clsLine2D> cutAreaEdges = new List<clsLine2D>();
+		List<Point2D> polygonPoints = new List<Point2D>();
+		clsLine2D lineToCut2D = new clsLine2D(lineToCut.StartPoint, lineToCut.EndPoint);
+		List<Point2D> crossingPoints = new List<Point2D>();
+		// The polygon wraps polygonPoints, which is filled by the loop below. It is read only after that.
+		clsPolygon2D cutAreaPolygon = new clsPolygon2D(polygonPoints);
+		foreach (DrawingLine cutAreaLine in cutArea.OfType<DrawingLine>())
 		{
-			list2.Add(new clsLine2D(item3.StartPoint, item3.EndPoint));
-			list3.Add(item3.StartPoint);
-			list3.Add(item3.EndPoint);
+			cutAreaEdges.Add(new clsLine2D(cutAreaLine.StartPoint, cutAreaLine.EndPoint));
+			polygonPoints.Add(cutAreaLine.StartPoint);
+			polygonPoints.Add(cutAreaLine.EndPoint);
 		}
-		for (int i = 0; i < list2.Count; i++)
+		for (int i = 0; i < cutAreaEdges.Count; i++)
 		{
-			Point2D intersectionWith = list2[i].getIntersectionWith(item, true, true);
+			Point2D intersectionWith = cutAreaEdges[i].getIntersectionWith(lineToCut2D, true, true);
 			if (intersectionWith != null)
 			{
-				list4.Add(intersectionWith);
+				crossingPoints.Add(intersectionWith);
 			}
 		}
 		// Pieces are kept only if both ends of the line are outside. The intersections are sorted
 		// along the line, and each piece between them is kept when its midpoint lies outside.
-		if (list4.Count > 1)
+		if (crossingPoints.Count > 1)
 		{
-			list4 = list4.OrderBy(x => new Vector2D(lineToCut.StartPoint, x).Length()).ToList();
-			for (int j = 0; j < list4.Count + 1; j++)
+			crossingPoints = crossingPoints.OrderBy(x => new Vector2D(lineToCut.StartPoint, x).Length()).ToList();
+			for (int j = 0; j < crossingPoints.Count + 1; j++)
 			{
-				if (!IsPointInPolygon(item2, lineToCut.StartPoint) && !IsPointInPolygon(item2, lineToCut.EndPoint))
+				if (!IsPointInPolygon(cutAreaPolygon, lineToCut.StartPoint) && !IsPointInPolygon(cutAreaPolygon, lineToCut.EndPoint))
 				{
-					Point2D pieceStart = (j == 0) ? lineToCut.StartPoint : list4[j - 1];
-					Point2D pieceEnd = (j == list4.Count) ? lineToCut.EndPoint : list4[j];
-					if (!IsPointInPolygon(item2, new DrawingLine(pieceStart, pieceEnd).middlePoint()))
+					Point2D pieceStart = (j == 0) ? lineToCut.StartPoint : crossingPoints[j - 1];
+					Point2D pieceEnd = (j == crossingPoints.Count) ? lineToCut.EndPoint : crossingPoints[j];
+					if (!IsPointInPolygon(cutAreaPolygon, new DrawingLine(pieceStart, pieceEnd).middlePoint()))
 					{
-						list.Add(new DrawingLine(pieceStart, pieceEnd));
+						result.Add(new DrawingLine(pieceStart, pieceEnd));
 					}
 				}
 			}
 		}
-		else if (list4.Count == 0)
+		else if (crossingPoints.Count == 0)
 		{
-			if (!IsPointInPolygon(item2, lineToCut.StartPoint) && !IsPointInPolygon(item2, lineToCut.EndPoint))
+			if (!IsPointInPolygon(cutAreaPolygon, lineToCut.StartPoint) && !IsPointInPolygon(cutAreaPolygon, lineToCut.EndPoint))
 			{
-				list.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
+				result.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
 			}
 		}
-		else if (!IsPointInPolygon(item2, lineToCut.StartPoint) && IsPointInPolygon(item2, lineToCut.EndPoint))
+		else if (!IsPointInPolygon(cutAreaPolygon, lineToCut.StartPoint) && IsPointInPolygon(cutAreaPolygon, lineToCut.EndPoint))
 		{
-			list.Add(new DrawingLine(lineToCut.StartPoint, list4[0]));
+			result.Add(new DrawingLine(lineToCut.StartPoint, crossingPoints[0]));
 		}
 		else
 		{
-			list.Add(new DrawingLine(lineToCut.EndPoint, list4[0]));
+			result.Add(new DrawingLine(lineToCut.EndPoint, crossingPoints[0]));
 		}
-		return list;
+		return result;
 	}
 
 	/// <summary>
@@ -232,78 +232,78 @@ public class DrawingPrimitiveBase
 	/// </summary>
 	public List<DrawingPrimitiveBase> lineSplit(clsPolygon2D obounds, List<DrawingPrimitiveBase> linesToCut)
 	{
-		List<DrawingPrimitiveBase> list = new List<DrawingPrimitiveBase>();
-		List<clsLine2D> list2 = new List<clsLine2D>();
+		List<DrawingPrimitiveBase> result = new List<DrawingPrimitiveBase>();
+		List<clsLine2D> boundsEdges = new List<clsLine2D>();
 		for (int i = 0; i < obounds.Points.Count - 1; i++)
 		{
-			list2.Add(new clsLine2D(obounds.Points[i], obounds.Points[i + 1]));
+			boundsEdges.Add(new clsLine2D(obounds.Points[i], obounds.Points[i + 1]));
 		}
-		list2.Add(new clsLine2D(obounds.Points.Last(), obounds.Points.First()));
-		foreach (DrawingPrimitiveBase item in linesToCut)
+		boundsEdges.Add(new clsLine2D(obounds.Points.Last(), obounds.Points.First()));
+		foreach (DrawingPrimitiveBase primitiveToCut in linesToCut)
 		{
-			DrawingLine lineToCut = (DrawingLine)item;
-			List<Point2D> list3 = new List<Point2D>();
-			clsLine2D item2 = new clsLine2D(lineToCut.StartPoint, lineToCut.EndPoint);
-			for (int j = 0; j < list2.Count; j++)
+			DrawingLine lineToCut = (DrawingLine)primitiveToCut;
+			List<Point2D> crossingPoints = new List<Point2D>();
+			clsLine2D lineToCut2D = new clsLine2D(lineToCut.StartPoint, lineToCut.EndPoint);
+			for (int j = 0; j < boundsEdges.Count; j++)
 			{
-				Point2D intersectionWith = list2[j].getIntersectionWith(item2, true, true);
+				Point2D intersectionWith = boundsEdges[j].getIntersectionWith(lineToCut2D, true, true);
 				if (intersectionWith != null)
 				{
-					list3.Add(intersectionWith);
+					crossingPoints.Add(intersectionWith);
 				}
 			}
 			// Sorting by distance from the start orders the cut points along the line. That lets
 			// consecutive points bound the pieces below.
-			list3 = list3.OrderBy((Point2D x) => new Vector2D(lineToCut.StartPoint, new Point2D(x.x, x.y)).Length()).ToList();
-			if (list3.Count > 1)
+			crossingPoints = crossingPoints.OrderBy((Point2D x) => new Vector2D(lineToCut.StartPoint, new Point2D(x.x, x.y)).Length()).ToList();
+			if (crossingPoints.Count > 1)
 			{
 				Point2D startPoint = lineToCut.StartPoint;
 				Point2D endPoint = new Point2D();
 				// With m cut points this makes m+1 pieces: start to p0, p0 to p1, ... p(m-1) to
 				// end. A piece is kept when its midpoint is outside. For example, with 2 cuts it
 				// tests 3 midpoints.
-				for (int k = 0; k < list3.Count + 1; k++)
+				for (int k = 0; k < crossingPoints.Count + 1; k++)
 				{
-					if (k >= list3.Count)
+					if (k >= crossingPoints.Count)
 					{
 						endPoint = lineToCut.EndPoint;
 					}
 					else
 					{
-						endPoint = list3[k];
+						endPoint = crossingPoints[k];
 					}
 					if (k > 0)
 					{
-						startPoint = list3[k - 1];
+						startPoint = crossingPoints[k - 1];
 					}
 					if (!IsPointInPolygon(obounds, new DrawingLine(startPoint, endPoint).middlePoint()))
 					{
-						list.Add(new DrawingLine(startPoint, endPoint));
+						result.Add(new DrawingLine(startPoint, endPoint));
 					}
 				}
 				continue;
 			}
 			// One crossing: keep the outside part. If the start is not the outside end, the end is
 			// assumed to be.
-			if (list3.Count == 1)
+			if (crossingPoints.Count == 1)
 			{
 				if (!IsPointInPolygon(obounds, lineToCut.StartPoint) && IsPointInPolygon(obounds, lineToCut.EndPoint))
 				{
-					list.Add(new DrawingLine(lineToCut.StartPoint, list3[0]));
+					result.Add(new DrawingLine(lineToCut.StartPoint, crossingPoints[0]));
 				}
 				else
 				{
-					list.Add(new DrawingLine(lineToCut.EndPoint, list3[0]));
+					result.Add(new DrawingLine(lineToCut.EndPoint, crossingPoints[0]));
 				}
 				continue;
 			}
 			// No crossings: the line is kept whole only if both ends are outside.
 			if (!IsPointInPolygon(obounds, lineToCut.StartPoint) && !IsPointInPolygon(obounds, lineToCut.EndPoint))
 			{
-				list.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
+				result.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
 			}
 		}
-		return list;
+		return result;
 	}
 
 	/// <summary>
@@ -312,70 +312,70 @@ public class DrawingPrimitiveBase
 	/// </summary>
 	public List<DrawingPrimitiveBase> lineSplit(List<DrawingPrimitiveBase> cutArea, List<DrawingPrimitiveBase> linesToCut)
 	{
-		List<DrawingPrimitiveBase> list = new List<DrawingPrimitiveBase>();
-		foreach (DrawingPrimitiveBase item in linesToCut)
+		List<DrawingPrimitiveBase> result = new List<DrawingPrimitiveBase>();
+		foreach (DrawingPrimitiveBase primitiveToCut in linesToCut)
 		{
-			DrawingLine lineToCut = (DrawingLine)item;
-			List<clsLine2D> list2 = new List<clsLine2D>();
-			List<Point2D> list3 = new List<Point2D>();
-			List<Point2D> list4 = new List<Point2D>();
-			clsLine2D item2 = new clsLine2D(lineToCut.StartPoint, lineToCut.EndPoint);
-			clsPolygon2D item3 = new clsPolygon2D(list3);
-			foreach (DrawingLine item4 in cutArea)
+			DrawingLine lineToCut = (DrawingLine)primitiveToCut;
+			List<clsLine2D> cutAreaEdges = new List<clsLine2D>();
+			List<Point2D> polygonPoints = new List<Point2D>();
+			List<Point2D> crossingPoints = new List<Point2D>();
+			clsLine2D lineToCut2D = new clsLine2D(lineToCut.StartPoint, lineToCut.EndPoint);
+			clsPolygon2D cutAreaPolygon = new clsPolygon2D(polygonPoints);
+			foreach (DrawingLine cutAreaLine in cutArea)
 			{
-				list2.Add(new clsLine2D(item4.StartPoint, item4.EndPoint));
-				list3.Add(item4.StartPoint);
-				list3.Add(item4.EndPoint);
+				cutAreaEdges.Add(new clsLine2D(cutAreaLine.StartPoint, cutAreaLine.EndPoint));
+				polygonPoints.Add(cutAreaLine.StartPoint);
+				polygonPoints.Add(cutAreaLine.EndPoint);
 			}
-			for (int i = 0; i < list2.Count; i++)
+			for (int i = 0; i < cutAreaEdges.Count; i++)
 			{
-				Point2D intersectionWith = list2[i].getIntersectionWith(item2, true, true);
+				Point2D intersectionWith = cutAreaEdges[i].getIntersectionWith(lineToCut2D, true, true);
 				if (intersectionWith != null)
 				{
-					list4.Add(intersectionWith);
+					crossingPoints.Add(intersectionWith);
 				}
 			}
-			list4 = list4.OrderBy((Point2D x) => new Vector2D(lineToCut.StartPoint, new Point2D(x.x, x.y)).Length()).ToList();
-			if (list4.Count > 1)
+			crossingPoints = crossingPoints.OrderBy((Point2D x) => new Vector2D(lineToCut.StartPoint, new Point2D(x.x, x.y)).Length()).ToList();
+			if (crossingPoints.Count > 1)
 			{
 				Point2D startPoint = lineToCut.StartPoint;
 				Point2D endPoint = new Point2D();
-				for (int j = 0; j < list4.Count + 1; j++)
+				for (int j = 0; j < crossingPoints.Count + 1; j++)
 				{
-					if (j >= list4.Count)
+					if (j >= crossingPoints.Count)
 					{
 						endPoint = lineToCut.EndPoint;
 					}
 					else
 					{
-						endPoint = list4[j];
+						endPoint = crossingPoints[j];
 					}
 					if (j > 0)
 					{
-						startPoint = list4[j - 1];
+						startPoint = crossingPoints[j - 1];
 					}
-					if (!IsPointInPolygon(item3, new DrawingLine(startPoint, endPoint).middlePoint()))
+					if (!IsPointInPolygon(cutAreaPolygon, new DrawingLine(startPoint, endPoint).middlePoint()))
 					{
-						list.Add(new DrawingLine(startPoint, endPoint));
+						result.Add(new DrawingLine(startPoint, endPoint));
 					}
 				}
 			}
-			else if (list4.Count == 1)
+			else if (crossingPoints.Count == 1)
 			{
-				if (!IsPointInPolygon(item3, lineToCut.StartPoint) && IsPointInPolygon(item3, lineToCut.EndPoint))
+				if (!IsPointInPolygon(cutAreaPolygon, lineToCut.StartPoint) && IsPointInPolygon(cutAreaPolygon, lineToCut.EndPoint))
 				{
-					list.Add(new DrawingLine(lineToCut.StartPoint, list4[0]));
+					result.Add(new DrawingLine(lineToCut.StartPoint, crossingPoints[0]));
 				}
 				else
 				{
-					list.Add(new DrawingLine(lineToCut.EndPoint, list4[0]));
+					result.Add(new DrawingLine(lineToCut.EndPoint, crossingPoints[0]));
 				}
 			}
-			else if (!IsPointInPolygon(item3, lineToCut.StartPoint) && !IsPointInPolygon(item3, lineToCut.EndPoint))
+			else if (!IsPointInPolygon(cutAreaPolygon, lineToCut.StartPoint) && !IsPointInPolygon(cutAreaPolygon, lineToCut.EndPoint))
 			{
-				list.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
+				result.Add(new DrawingLine(lineToCut.StartPoint, lineToCut.EndPoint));
 			}
 		}
-		return list;
+		return result;
 	}
 }

@@ -132,65 +132,65 @@ public class DrawingText : DrawingPrimitiveBase
 		{
 			dScaleFactor = 1.0;
 		}
-		double num = NonScaledWidth * FontSize;
-		double num2 = NonScaledHeight * FontSize;
-		double x = InsertionPoint.x;
+		double textWidth = NonScaledWidth * FontSize;
+		double textHeight = NonScaledHeight * FontSize;
+		double leftX = InsertionPoint.x;
 		switch (HorizontalTextAlignment)
 		{
 		case HorizontalTextAlignments.Center:
-			x -= num / 2.0 / dScaleFactor;
+			leftX -= textWidth / 2.0 / dScaleFactor;
 			break;
 		case HorizontalTextAlignments.Right:
-			x -= num / dScaleFactor;
+			leftX -= textWidth / dScaleFactor;
 			break;
 		case HorizontalTextAlignments.Left:
 			break;
 		}
-		double num3 = InsertionPoint.y;
+		double topY = InsertionPoint.y;
 		switch (VerticalTextAlignment)
 		{
 		case VerticalTextAlignments.Center:
 			if (YAxisUp)
 			{
-				num3 += num2 / 2.0 / dScaleFactor;
+				topY += textHeight / 2.0 / dScaleFactor;
 			}
 			else
 			{
-				num3 -= num2 / 2.0 / dScaleFactor;
+				topY -= textHeight / 2.0 / dScaleFactor;
 			}
 			break;
 		case VerticalTextAlignments.Bottom:
 			if (YAxisUp)
 			{
-				num3 += num2 / dScaleFactor;
+				topY += textHeight / dScaleFactor;
 			}
 			else
 			{
-				num3 -= num2 / dScaleFactor;
+				topY -= textHeight / dScaleFactor;
 			}
 			break;
 		case VerticalTextAlignments.Top:
 			break;
 		}
-		double x2 = x + num / dScaleFactor;
-		double y;
-		// With YAxisUp the box extends downward from num3. Otherwise it extends upward in number,
-		// so num3 is then the smaller y and MinCorner.y is the larger one. GetExtents reorders
+		double rightX = leftX + textWidth / dScaleFactor;
+		double bottomY;
+		// With YAxisUp the box extends downward from topY. Otherwise it extends upward in number,
+		// so topY is then the smaller y and MinCorner.y is the larger one. GetExtents reorders
 		// them.
 		if (YAxisUp)
 		{
-			y = num3 - num2 / dScaleFactor;
+			bottomY = topY - textHeight / dScaleFactor;
 		}
 		else
 		{
-			y = num3 + num2 / dScaleFactor;
+			bottomY = topY + textHeight / dScaleFactor;
 		}
 		// Only min x is shifted by the rotation. max x and y ignore RotationAngle (in degrees).
-		x += num / dScaleFactor * RotateAroundWidthFactor * System.Math.Abs(System.Math.Sin(RotationAngle * System.Math.PI / 180.0));
+		leftX += textWidth / dScaleFactor * RotateAroundWidthFactor * System.Math.Abs(System.Math.Sin(RotationAngle * System.Math.PI / 180.0));
 		return new clsBoundingBox2D
 		{
-			MinCorner = new Point2D(x, y),
-			MaxCorner = new Point2D(x2, num3)
+			MinCorner = new Point2D(leftX, bottomY),
+			MaxCorner = new Point2D(rightX, topY)
 		};
 	}
 
@@ -200,7 +200,7 @@ public class DrawingText : DrawingPrimitiveBase
 	/// </summary>
 	private void SetNonScaledSize()
 	{
-		System.Windows.Media.FontFamily typeface = new System.Windows.Media.FontFamily(FontFamily);
+		System.Windows.Media.FontFamily fontFamily = new System.Windows.Media.FontFamily(FontFamily);
 		System.Windows.FontStyle fontStyle = System.Windows.FontStyles.Normal;
 		switch (FontStyle)
 		{
@@ -214,8 +214,8 @@ public class DrawingText : DrawingPrimitiveBase
 			fontStyle = System.Windows.FontStyles.Oblique;
 			break;
 		}
-		Typeface typeface2 = new Typeface(typeface, fontStyle, FontWeights.Normal, FontStretches.Normal);
-		FormattedText formattedText = new FormattedText(Text, CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface2, 1.0, Brushes.Transparent);
+		Typeface typeface = new Typeface(fontFamily, fontStyle, FontWeights.Normal, FontStretches.Normal);
+		FormattedText formattedText = new FormattedText(Text, CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, 1.0, Brushes.Transparent);
 		NonScaledWidth = formattedText.Width;
 		NonScaledHeight = formattedText.Height;
 	}
