@@ -193,9 +193,9 @@ namespace ProdLib_Common
             {
                 if (par.ContainsKey(name))
                 {
-                    // Parses with the current culture, so the decimal separator depends on the
-                    // machine's locale.
-                    if (double.TryParse(par[name].ToString(), out double retval))
+                    // Parses with the invariant culture, so a dot is the decimal separator whatever
+                    // the machine's locale.
+                    if (double.TryParse(Convert.ToString(par[name], CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out double retval))
                     {
                         return retval;
                     }
@@ -208,7 +208,7 @@ namespace ProdLib_Common
                 {
                     if (par.ContainsKey(alt))
                     {
-                        if (double.TryParse(par[alt].ToString(), out double retval))
+                        if (double.TryParse(Convert.ToString(par[alt], CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out double retval))
                         {
                             return retval;
                         }

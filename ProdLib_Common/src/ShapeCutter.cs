@@ -306,7 +306,7 @@ namespace ProdLib_Common
                                 // on it if it is below end or above start.
                                 if (angleOfStart>angleOfEnd)
                                 {
-                                    if ((arcRadiusVector.AngleTo(firstIntersectionsVector) < angleOfEnd) && arcRadiusVector.AngleTo(firstIntersectionsVector)+2*Math.PI>angleOfStart && IsOnSegmentBounds(intersection1, line.StartPoint, line.EndPoint))
+                                    if ((arcRadiusVector.AngleTo(firstIntersectionsVector) < angleOfEnd || arcRadiusVector.AngleTo(firstIntersectionsVector) > angleOfStart) && IsOnSegmentBounds(intersection1, line.StartPoint, line.EndPoint))
                                     {
                                         trueIntersection = intersection1;
                                     }

@@ -484,12 +484,12 @@ namespace SolriTia.ClientUI
                     if (!valuelistguids.ContainsKey(valuerow.SubValueListGUID))
                     {
                         // A sub-list reached more than once keeps the level and position of its
-                        // first visit, yet it is walked again every time it is reached.
+                        // first visit, and is walked only then.
                         valuelistguids.Add(valuerow.SubValueListGUID, new LevelAndListGUIDs(level, valuerow.SubValueListGUID));
+                        // Sub-lists are recorded one level deeper than the list that contains them, so
+                        // those directly under the start list get level 0.
+                        getValueListOptionsRecursively(supplierDataset, valuerow.SubValueListGUID, valuelistguids, level + 1);
                     }
-                    // Sub-lists are recorded one level deeper than the list that contains them, so
-                    // those directly under the start list get level 0.
-                    getValueListOptionsRecursively(supplierDataset, valuerow.SubValueListGUID, valuelistguids, level + 1);
                 }
             }
         }

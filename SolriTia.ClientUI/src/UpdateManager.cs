@@ -10,6 +10,7 @@ using ProdLib_Common;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Runtime.InteropServices;
 using System.Net;
 using SolriTia.UserManager;
 using File = System.IO.File;
@@ -719,6 +720,12 @@ namespace SolriTia.ClientUI
                 }
             }
             catch { }
+            // The setup is launched only when it carries a valid Authenticode signature.
+            if (!IsSignedFile(apath))
+            {
+                System.Windows.MessageBox.Show("Could not load the new version", "SolriTia", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return;
+            }
             Process.Start(path);
         }
 
@@ -752,6 +759,58 @@ namespace SolriTia.ClientUI
 
                     
                 }
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private class WinTrustFileInfo
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            public string pcwszFilePath;
+            public IntPtr hFile = IntPtr.Zero;
+            public IntPtr pgKnownSubject = IntPtr.Zero;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class WinTrustData
+        {
+            public int cbStruct = Marshal.SizeOf(typeof(WinTrustData));
+            public IntPtr pPolicyCallbackData = IntPtr.Zero;
+            public IntPtr pSIPClientData = IntPtr.Zero;
+            public int dwUIChoice = 2; // WTD_UI_NONE
+            public int fdwRevocationChecks = 0; // WTD_REVOKE_NONE
+            public int dwUnionChoice = 1; // WTD_CHOICE_FILE
+            public IntPtr pFile;
+            public int dwStateAction = 0;
+            public IntPtr hWVTStateData = IntPtr.Zero;
+            public IntPtr pwszURLReference = IntPtr.Zero;
+            public int dwProvFlags = 0;
+            public int dwUIContext = 0;
+        }
+
+        [DllImport("wintrust.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, WinTrustData pWVTData);
+
+        /// <summary>
+        /// True when Windows trusts the file's Authenticode signature (WINTRUST_ACTION_GENERIC_VERIFY_V2).
+        /// </summary>
+        private static bool IsSignedFile(string filePath)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo { pcwszFilePath = filePath };
+            IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(fileInfo));
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            try
+            {
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), new WinTrustData { pFile = pFile }) == 0;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(pFile);
             }
         }
 

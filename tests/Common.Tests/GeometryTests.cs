@@ -116,6 +116,19 @@ namespace Common.Tests
         }
 
         [Fact]
+        public void ArcThroughAngleZeroIsCutWhereItLeavesTheOutline()
+        {
+            // the outline's top edge y = -0.5 meets the circle at 210° and 330°; the arc runs from 300° through 0° to 60°
+            var outline = new List<DrawingPrimitiveBase> { new DrawingLine(P(-2, -0.5), P(2, -0.5)), new DrawingLine(P(2, -0.5), P(2, -2)), new DrawingLine(P(2, -2), P(-2, -2)), new DrawingLine(P(-2, -2), P(-2, -0.5)) };
+            var arc = new DrawingArc { CenterPoint = P(0, 0), Radius = 1, StartAngle = 5 * Math.PI / 3, EndAngle = Math.PI / 3 };
+
+            var kept = (DrawingArc)Assert.Single(new ShapeCutter().lineSplit(outline, new List<DrawingPrimitiveBase> { arc }));
+
+            Assert.Equal(-Math.PI / 6, kept.StartAngle, 9);
+            Assert.Equal(Math.PI / 3, kept.EndAngle, 9);
+        }
+
+        [Fact]
         public void CultureInfoExtAddsOneImperialEnglish()
         {
             var cultures = CultureInfoExt.GetCultures(CultureTypes.AllCultures);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -33,6 +34,23 @@ namespace Common.Tests
             Assert.Equal(true, values["b"]);
             Assert.Null(values["n"]);
             Assert.Null(JsonHelpers.Deserialize<CommonHelpers.LocalSettings>(""));
+        }
+
+        [Fact]
+        public void GetParameterReadsADotDecimalUnderAnyLocale()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var par = new Dictionary<string, object> { ["w"] = "2.5", ["h"] = 1.25 };
+                Assert.Equal(2.5, CommonHelpers.GetParameter(par, "w", 0.0));
+                Assert.Equal(1.25, CommonHelpers.GetParameter(par, "x", 0.0, "h"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -32,6 +32,8 @@ namespace Revit.Tests
 
         static Session()
         {
+            // The add-in watches the user's Settings.xml; other test assemblies that run meanwhile write the real one.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataFolder, "user"));
             string supplier = Path.Combine(DataFolder, "Suppliers", "SUP1");
             Directory.CreateDirectory(Path.Combine(supplier, "Files"));
             File.Copy(typeof(Session).Assembly.Location, Path.Combine(supplier, "Files", "annotate.dll"));
@@ -173,6 +175,29 @@ namespace Revit.Tests
             Assert.Equal(("SUP1", "CHAIR1", SchemaDbObject.TypeItems), (schema.SupplierGuid, schema.ItemGuid, schema.Type));
             Assert.Null(command._insertInProgress);
             Assert.False(schema.HasEntity(existing));
+        }
+
+        [Fact]
+        public void LevelsTakeTheStoredOpeningsOfTheLevelsThatStillStand()
+        {
+            Transact(() => Doc.AddElement(new Level("Level 2", 10)));
+            var fid = new FamilyInstanceData();
+            fid.LevelOpenings.Rows.Add(1, true, false);
+            fid.LevelOpenings.Rows.Add(2, false, true); // a level deleted since
+
+            List<CADLevel> levels = AbstractCommandClassForSupplier.GetLevels(Doc, fid);
+
+            Assert.Equal(new[] { "Level 1", "Level 2" }, levels.Select(l => l.Name));
+            Assert.Equal((true, false), (levels[1].FrontDoor, levels[1].RearDoor));
+        }
+
+        [Fact]
+        public void ElementRefWithoutAnIdTakesTheIdOfTheNamedType()
+        {
+            var wallRef = new RevitUtils.ElementRef(typeof(WallType), "Generic");
+            Assert.True(wallRef.UpdateId(Doc));
+            Assert.Equal("Generic", Doc.GetElement(wallRef._id.GetRevitId()).Name);
+            Assert.False(new RevitUtils.ElementRef(typeof(WallType), "Missing").UpdateId(Doc));
         }
 
         [Fact]

@@ -173,7 +173,7 @@ namespace BriteRia
             }
             else if(!_currentSupplierGUID.StartsWith("Supplier_"))
             {
-                IEnumerable<SolriTiaDataset.SuppliersRow> suppliersrows = _customProdlibdataset.Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
+                IEnumerable<SolriTiaDataset.SuppliersRow> suppliersrows = (_customProdlibdataset ?? new SolriTiaDataset()).Suppliers.Cast<SolriTiaDataset.SuppliersRow>()
                     .Where(row => row.GUID == _currentSupplierGUID);
 
                 if(suppliersrows.Count() == 0)
@@ -196,8 +196,13 @@ namespace BriteRia
                     }
                 }
 
-                // First() throws if the centralized dataset does not contain the GUID either.
-                SolriTiaDataset.SuppliersRow suppliersrow = suppliersrows.First();
+                // The command fails as well when the centralized dataset does not contain the GUID either.
+                SolriTiaDataset.SuppliersRow suppliersrow = suppliersrows.FirstOrDefault();
+                if (suppliersrow == null)
+                {
+                    MessageBox.Show("Could not find supplier index from ProdLib database");
+                    return Autodesk.Revit.UI.Result.Failed;
+                }
 
                 IPCWrapper_MainWindow.MainSupplierGUID = suppliersrow.GUID;
                 
@@ -464,6 +469,9 @@ namespace BriteRia
             // match.
             foreach (FamilyInstanceData.LevelOpeningsRow l in fid.LevelOpenings)
             {
+                // A row for a level that has since been deleted has no level to go to.
+                if (l.Index >= returnCADLevels.Count)
+                    continue;
                 returnCADLevels[l.Index].FrontDoor = l.Front;
                 returnCADLevels[l.Index].RearDoor = l.Rear;
             }

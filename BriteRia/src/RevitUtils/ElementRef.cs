@@ -21,13 +21,15 @@ namespace RevitUtils
 
         /// <summary>
         /// Looks the type up by name in the given document. Returns false and leaves the id
-        /// unchanged when no ElementType has that name. A null wrapper is not handled.
+        /// unchanged when no ElementType has that name. A null wrapper is made when the type is found.
         /// </summary>
         public bool UpdateId(Document doc)
         {
             ElementType elemType = CommonUtils.FindElementByName(doc, _typeName, _type ?? typeof(ElementType)) as ElementType;
             if (elemType != null)
             {
+                if (_id == null)
+                    _id = new ElementIdWrapper();
                 _id.SetRevitId(elemType.Id);
                 return true;
             }

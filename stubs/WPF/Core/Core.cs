@@ -1,4 +1,5 @@
-// Stand-in for WPF's PresentationCore under Mono (tests and examples only): the visual and image types that non-WPF jobs of the Revit add-in name.
+// Stand-in for WPF's PresentationCore under Mono (tests and examples only): the visual and image types that non-WPF jobs of the Revit add-in name,
+// and the colour that every drawing primitive holds.
 using System;
 using System.IO;
 
@@ -13,6 +14,14 @@ namespace System.Windows.Media
 {
     /// <summary>An image handed to the ribbon; the stand-in keeps no pixels.</summary>
     public abstract class ImageSource : DependencyObject { }
+
+    /// <summary>A drawing primitive's colour; nothing here reads its channels.</summary>
+    public struct Color { }
+
+    public static class Colors
+    {
+        public static Color Black => new Color();
+    }
 }
 
 namespace System.Windows.Media.Imaging
